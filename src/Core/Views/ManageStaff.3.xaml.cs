@@ -1,0 +1,18 @@
+using System.Runtime.CompilerServices;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using ZALTALIA.Core.Classes;
+using ZALTALIA.Core.Pages;
+using ZALTALIA.Core.Models;
+using ZALTALIA.Core.Controllers;
+using Acr.UserDialogs;
+
+namespace ZALTALIA.Core
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ManageStaff : ContentPage
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace ZALTALIA.Core
+{
+    public partial class StaffItem : ContentView
+    {
+        public StaffItem ()
+        { 
+            InitializeComponent ();
+        }
+    }
+}

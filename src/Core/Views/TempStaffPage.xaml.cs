@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+
+
+namespace ZALTALIA.Core 
+{
+    public partial class TempStaffPage : ContentPage
+    {
+        public TempStaffPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

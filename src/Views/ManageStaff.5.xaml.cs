@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZALTALIA.Core.Properties;
+using Newtonsoft.Json;
+using System.Net.Http;
+
+
+namespace ZALTALIA.Core
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ManageStaff : ContentPage
+	{
+		
+	}
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace ZALTALIA.Core
+{
+    public interface ILocationConsent
+    {
+        Task GetLocationConsent();
+    }
+}

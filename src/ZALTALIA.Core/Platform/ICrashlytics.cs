@@ -1,0 +1,9 @@
+namespace ZALTALIA.Core
+{
+    public interface ICrashlytics
+    {
+        void UpdateCrashlyticsLogIn(string Name, string Identification, string CrashlyticsLog);
+        void UpdateCrashlytics(string CrashlyticsLog);
+    }
+        
+}

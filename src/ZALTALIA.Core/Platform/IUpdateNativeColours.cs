@@ -1,0 +1,7 @@
+namespace ZALTALIA.Core
+{
+    public interface IUpdateNativeColours
+    {
+        void UpdateColour(string PrimaryDarkColour, string AccentColour);
+    }
+}

@@ -1,0 +1,21 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using ZXing.Net.Mobile.Forms;
+
+using ZALTALIA.Core.Messages;
+using ZALTALIA.Core.ViewModels;
+
+using Rg.Plugins.Popup.Extensions;
+
+namespace ZALTALIA.Core
+{
+    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    public partial class ManageStaff : ContentPage
+    {
+        public ManageStaff()
+        {
+            InitializeComponent();
+        }
+    }
+}
