@@ -1,6 +1,5 @@
 using ZALTALIA.Core.Controls;
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Services;
 using Plugin.Iconize;
 using System;
 using System.Collections.ObjectModel;
@@ -116,7 +115,7 @@ namespace ZALTALIA.Core
 
                 foreach (var Emp in EmploymentReferences)
                 {
-                    if (Emp.LocalID == LocalID && LastDateSince != Convert.ToDateTime("01/01/0001 00:00:00"))
+                    if (Emp.LocalID == LocalID - 1 && LastDateSince != Convert.ToDateTime("01/01/0001 00:00:00"))
                     {
                         EndDateInput.Text = LastDateSince.ToString("D");
                         StartDateInput.Text = LastDateSince.AddMonths(-1).ToString("D");
@@ -271,6 +270,7 @@ namespace ZALTALIA.Core
                                     Emp.FinalWage = FinalWageInput.Text;
                                     Emp.RolesAndResponsibilities = QuestionEditor.Text;
                                     Emp.HouseNameNo = HouseNameNoInput.Text;
+                                    Emp.CurrentlyEmployedHere = CurrentlyEmployedHere;
                                 }
                             }
 

@@ -19,6 +19,8 @@ namespace ZALTALIA.Core
         /// <summary>
         /// This method loads the page's XAML and looks up the named elements of the log in page
         /// </summary>
+        private void InitializeComponent() => __InitComponentRuntime();
+
         private void __InitComponentRuntime()
         {
             Xamarin.Forms.Xaml.Extensions.LoadFromXaml<LogIn>(this, typeof(LogIn));

@@ -14,8 +14,6 @@ using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Utils;
-using Utils.Database;
-using Utils.WebService;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -89,7 +87,7 @@ namespace ZALTALIA.Core
                 catch (Exception f)
                 {
                     var aler = "There was an error whilst parsing the AddressSince (on dissapearing) (Application Personal Details Page): " + f.Message;
-                    var auditLog = new Audit().AuditLog(aler);
+                    new Audit().AuditLog(aler);
                 }
                 try
                 {
@@ -101,7 +99,7 @@ namespace ZALTALIA.Core
                 catch (Exception _e)
                 {
                     var aler = "There was an error whilst parsing the DOB (on dissapearing) (Application Personal Details Page): " + _e.Message;
-                    var auditLog = new Audit().AuditLog(aler);
+                    new Audit().AuditLog(aler);
                 }
                 ApplicationDetails.EmailAddress = emailInput.Text;
                 ApplicationDetails.Forename = firstNameInput.Text;
@@ -137,7 +135,7 @@ namespace ZALTALIA.Core
                 catch (Exception g)
                 {
                     var aler = "There was an error whilst parsing the SIAExpiry (on dissapearing) (Application Personal Details Page): " + g.Message;
-                    var auditLog = new Audit().AuditLog(aler);
+                    new Audit().AuditLog(aler);
                 }
                 ApplicationDetails.SIANo = SIANoInput.Text;
                 ApplicationDetails.SortCode = SortCodeInput.Text;
@@ -155,7 +153,7 @@ namespace ZALTALIA.Core
             catch (Exception e)
             {
                 var alert = "There was an error whilst converting details (on dissapearing) (Application Personal Details Page): " + e.Message;
-                var auditLog = new Audit().AuditLog(alert);
+                new Audit().AuditLog(alert);
             }
             try
             {
@@ -172,7 +170,7 @@ namespace ZALTALIA.Core
             catch (Exception e)
             {
                 var alert = "There was an error whilst saving details (on dissapearing) (Application Personal Details Page): " + e.Message;
-                var auditLog = new Audit().AuditLog(alert);
+                new Audit().AuditLog(alert);
             }
         }
         public async void RegisterFaceClick(object sender, EventArgs args)
@@ -211,7 +209,7 @@ namespace ZALTALIA.Core
             catch (Exception x)
             {
                 var logEntry = "There was an error retaking a photo  (Application personal details page): " + x.Message;
-                var log = new Audit().DOHLog("", logEntry);
+                new Audit().DOHLog("", logEntry);
             }
         }
         public async void TickBoxClicked(Object sender, EventArgs e)
@@ -252,7 +250,7 @@ namespace ZALTALIA.Core
             catch (Exception x)
             {
                 var fail = "There was an error whilst ticking legally entitled to drive (Application Page): " + x.Message;
-                var log = new Audit().AuditLog(fail);
+                new Audit().AuditLog(fail);
                 await DisplayAlert("Alert","There was an error whilst changing your selection.", "Ok");
             }
         }
@@ -431,7 +429,7 @@ namespace ZALTALIA.Core
             {
                 await DisplayAlert("Alert","There was an error whilst attempting to take a photo", "Ok");
                 var alert = "There was an error whilst attempting to take a photo (login): " + e.Message + ".";
-                var log = new Audit().DOHLog("", alert);
+                new Audit().DOHLog("", alert);
             }
         }
         protected override bool OnBackButtonPressed()

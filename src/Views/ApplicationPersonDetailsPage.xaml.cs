@@ -15,6 +15,21 @@ namespace ZALTALIA.Core
 {
     public partial class ApplicationPersonDetailsPage : ContentPage
     {
+        ApplicationDetails ApplicationDetails = new ApplicationDetails();
+        bool Verified = true;
+        bool AlreadyLoaded;
+        bool GDPRWebView, GDPRPDFView, GDPRTextView;
+        bool CanDriveSelection;
+        string dataUrl;
+        string photoUrl;
+        double HeightReq;
+
+        public ApplicationPersonDetailsPage()
+        {
+            InitializeComponent();
+            LoadApplicationForm();
+        }
+
         public async void LoadApplicationForm()
         {
             try

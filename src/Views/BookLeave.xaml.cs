@@ -171,6 +171,7 @@ namespace ZALTALIA.Core {
                     Loading.Hide();
                 }
                 else {
+                    Loading.Hide();
                     await DisplayAlert("Alert", "You do not appear to be connected to the internet. Please ensure you are connected to the internet!", "Ok");
                 }
             }

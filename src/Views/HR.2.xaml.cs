@@ -6,6 +6,11 @@ namespace ZALTALIA.Core
 {
     public partial class HR : ContentPage
     {
+        private SearchBar searchStaff, SearchHoliday;
+        private ListView listView, HolidayListView;
+        private Frame HolidayFrame;
+        private Label HolidayTitle;
+
         private void InitializeComponent()
         {
             SetDynamicResource(BackgroundColorProperty, "Primary");

@@ -1,18 +1,18 @@
-using ZALTALIA.Core.CBC;
-using ZALTALIA.Core.WebServices;
-using ZALTALIA.ViewModel;
 using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HR : ContentPage
     {
         /// <summary>
         /// Builds the list cell that shows a single absence request.
         /// </summary>
+        private object LoadStaffItem() => new StaffCellTemplate().LoadDataTemplate();
+
+        private object LoadHolidayItem() => CreateRequestCell();
+
         private static ViewCell CreateRequestCell()
         {
             var grid = new Grid

@@ -183,14 +183,17 @@ namespace ZALTALIA.Core
 								Photo = JsonResult.Photo,
 								Landline = JsonResult.Landline,
 								BankAccount = JsonResult.BankAccount,
-								BankSortCode = JsonResult.BankSortCode,
+								BankSortcode = JsonResult.BankSortcode,
 								IBAN = JsonResult.IBAN,
 								SWIFT = JsonResult.SWIFT,
 								Currency = JsonResult.Currency,
 								SIANumber = JsonResult.SIANumber,
 								SIAExpiryDate = JsonResult.SIAExpiryDate,
 								DBS = JsonResult.DBS,
-								DBSExpiryDate = JsonResult.DBSExpiryDate
+								DBSExpiryDate = JsonResult.DBSExpiryDate,
+								NameAndID = JsonResult.NameAndID,
+								District = JsonResult.District,
+								OutStandingDocs = JsonResult.OutStandingDocs
 							});
 						}
 
@@ -249,7 +252,7 @@ namespace ZALTALIA.Core
 				string answer = "";
 					if (Settings.CanManageStaff == true && Settings.CanViewUploadedDocuments == true)
 					{
-						answer = await DisplayActionSheet("Staff Member: " + Staff.StaffName, "Cancel", null, "Regenerate " + Staff.StaffName + "'s Pin", "Call " + Staff.StaffName, "Call " + Staff.StaffName + "'s Next of Kin", "Call " + Staff.StaffName + "'s Manager", "View Staff Details", "View vetting documents for " + Staff.StaffName + ".");
+						answer = await DisplayActionSheet("Staff Member: " + Staff.StaffName, "Cancel", null, "Regenerate " + Staff.StaffName + "'s Pin", "Call " + Staff.StaffName, "Call " + Staff.StaffName + "'s Next of Kin", "Call " + Staff.StaffName + "'s Manager", "View Staff Details", "View vetting documents for " + Staff.StaffName + ".", "Upload vetting documents for " + Staff.StaffName + ".");
 					}
 					else if (Settings.CanManageStaff == true)
 					{
@@ -329,6 +332,10 @@ namespace ZALTALIA.Core
 					Application.Current.MainPage = new MainMenu();
 					//Navigate to the next page!
 					await Navigation.PopAsync();
+				}
+				else if (answer == "Upload vetting documents for " + Staff.StaffName + ".")
+				{
+					UploadVettingDocs(Staff);
 				}
 				//Deselect the selected ListViewItem
 				SelectedMenu.SelectedItem = null;
@@ -414,7 +421,7 @@ namespace ZALTALIA.Core
 						OutstandingDocuments.Clear();
 						foreach (JObject content in JArray.Parse(Documents).Children<JObject>())
 						{
-							VettingDocuments JsonResult = content.ToObject<VettingDocuments>();
+							Utils.VettingDocuments JsonResult = content.ToObject<Utils.VettingDocuments>();
 
 							if (JsonResult.DateReceived == null)
 							{
@@ -566,12 +573,9 @@ namespace ZALTALIA.Core
 			try
 			{
 				HolidayListView.IsVisible = false;
-				listView.IsVisible = false;
 
 
 				await SelectDates();
-
-				await GatherHolidayRequestsAsync();
 
 				HolidayListView.IsRefreshing = false;
 			}
@@ -599,7 +603,7 @@ namespace ZALTALIA.Core
 			{
 				HolidayRequests.Clear();
 
-				IReturnDataFilter FetchList = new GetHolidayRequests();
+				IReturnDataFilter FetchList = new GetHolidayRequests(RangeFrom, RangeTo);
 				HttpResponseMessage Response = await FetchList.GetReturnDataAsync();
 				
 				var Requests = Response.Content.ReadAsStringAsync().Result;
@@ -621,7 +625,10 @@ namespace ZALTALIA.Core
 								AbsentFromShort = JsonResult.AbsentFromShort,
 								AbsentTo = JsonResult.AbsentTo,
 								AbsentToShort = JsonResult.AbsentToShort,
-								AbsenceType = JsonResult.AbsenceType
+								AbsenceType = JsonResult.AbsenceType,
+								Description = JsonResult.Description,
+								AbsenceStatus = JsonResult.AbsenceStatus,
+								LeaveDates = JsonResult.LeaveDates
 							});
 						}
 						HolidayListView.ItemsSource = HolidayRequests;
@@ -931,6 +938,13 @@ namespace ZALTALIA.Core
 				Audit _audit = new Audit();
 				_audit.AuditLog(Error);
 			}
+		}
+
+		//Calls a number for a super admin, logging the call to the super admin audit first
+		public async Task SuperAdminCall(HRDetails Staff, string NumberToCall)
+		{
+			new Audit().DOHLog("", Settings.FirstName + " " + Settings.LastName + " called " + NumberToCall + " for " + Staff.StaffName + " id " + Staff.StaffID.ToString() + ".");
+			await Launcher.OpenAsync(new Uri(string.Format("tel:{0}", NumberToCall)));
 		}
 
 		protected override bool OnBackButtonPressed()

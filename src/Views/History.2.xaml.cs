@@ -161,7 +161,7 @@ namespace ZALTALIA.Core
 				Grid.SetRow(notesLabel, 5);
 				Grid.SetColumn(notesLabel, 0);
 				Grid.SetColumnSpan(notesLabel, 6);
-				notesLabel.SetBinding(Label.TextProperty, "shiftnotes");
+				notesLabel.SetBinding(Label.TextProperty, "Notes");
 				notesLabel.SetDynamicResource(Label.TextColorProperty, "ControlNormal");
 				grid.Children.Add(notesLabel);
 
@@ -172,6 +172,37 @@ namespace ZALTALIA.Core
 				cell.View = stack;
 				return cell;
 			}
+		}
+
+		//Notification cell: date, title and body (ListItems made from a notification log)
+		private static ViewCell CreateNotificationCell()
+		{
+			var grid = new Grid { Margin = new Thickness(5) };
+			grid.SetDynamicResource(VisualElement.BackgroundColorProperty, "Primary");
+			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+			var dateLabel = new Label { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), HorizontalTextAlignment = TextAlignment.Center };
+			dateLabel.SetBinding(Label.TextProperty, "Date");
+			dateLabel.SetDynamicResource(Label.TextColorProperty, "ControlNormal");
+			grid.Children.Add(dateLabel);
+
+			var titleLabel = new Label { FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.Center };
+			Grid.SetRow(titleLabel, 1);
+			titleLabel.SetBinding(Label.TextProperty, "RoleName");
+			titleLabel.SetDynamicResource(Label.TextColorProperty, "ControlNormal");
+			grid.Children.Add(titleLabel);
+
+			var bodyLabel = new Label { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), HorizontalTextAlignment = TextAlignment.Center };
+			Grid.SetRow(bodyLabel, 2);
+			bodyLabel.SetBinding(Label.TextProperty, "Notes");
+			bodyLabel.SetDynamicResource(Label.TextColorProperty, "ControlNormal");
+			grid.Children.Add(bodyLabel);
+
+			var stack = new StackLayout();
+			stack.Children.Add(grid);
+			return new ViewCell { View = stack };
 		}
 	}
 }

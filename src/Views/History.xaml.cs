@@ -47,6 +47,8 @@ namespace ZALTALIA.Core
             }));
 
             this.InitializeComponent();
+            WorkListView.ItemTemplate = new DataTemplate(new ga().LoadDataTemplate);
+            NotificationListView.ItemTemplate = new DataTemplate(CreateNotificationCell);
         }
         protected async override void OnAppearing()
         {
@@ -84,7 +86,7 @@ namespace ZALTALIA.Core
                 Settings.IsAShiftOffer = false;
                 Settings.QuestionID = 0;
                 Settings.NotificationBody = "";
-                Settings.NotificationBody = "";
+                Settings.NotificationTitle = "";
             }
         }
         public async void OnRefresh(object sender, EventArgs e)
@@ -108,6 +110,7 @@ namespace ZALTALIA.Core
                     NotificationListView.IsVisible = false;
                     WorkListView.IsVisible = false;
                     await GetNotificationHistory();
+                    NotificationListView.IsVisible = true;
                     NotificationListView.IsRefreshing = false;
                 }
             }
@@ -130,6 +133,7 @@ namespace ZALTALIA.Core
                 WorkListView.IsVisible = false;
                 NotificationListView.IsVisible = false;
                 await GetNotificationHistory();
+                NotificationListView.IsVisible = true;
                 NotificationListView.IsRefreshing = false;
             }
             catch (Exception ex)
@@ -174,103 +178,6 @@ namespace ZALTALIA.Core
                 audit.AuditLog(er);
             }
         }
-        async Task GetWorkHistory()
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("GetWorkHistory, History");
-            }
-            catch { }
-            try
-            {
-                string cmd = Settings.CoDB.ToString();
-                string StaffID = Settings.StaffID.ToString();
-                var request = new
-                {
-                    CoDB = cmd,
-                    StaffID = StaffID
-                };
-
-                string json = JsonConvert.SerializeObject(request);
-
-                HttpResponseMessage responseMessage =
-                await LetsGetData.PostDataAuth("https://www.dorreria.example/dorreria/staff/work_history", json);
-
-                string content = responseMessage.Content.ReadAsStringAsync().Result;
-                var responseItems = JsonConvert.DeserializeObject<HistoryResponse>(content);
-
-                if (responseItems.Logs.Count == 0)
-                {
-                    ObservableCollection<ListItems> NewItems = new ObservableCollection<ListItems> { };
-                    NewItems.Add(new ListItems(" ", "No work history recorded"));
-                    WorkListView.ItemsSource = NewItems;
-                    return;
-                }
-
-                for(int i=0; i<responseItems.Logs.Count; i++)
-                {
-                    var testTime = responseItems.Logs[i].DateUpdated.Substring(11, TimeStampLength(responseItems.Logs[i].DateUpdated));
-                    responseItems.Logs[i].DateStaffTime = responseItems.Logs[i].DateUpdated.Substring(8, 2) + "/" + responseItems.Logs[i].DateUpdated.Substring(5, 2) + "/" + responseItems.Logs[i].DateUpdated.Substring(0, 4) + " " + responseItems.Logs[i].DateUpdated.Substring(11, TimeStampLength(responseItems.Logs[i].DateUpdated));
-
-                    if(responseItems.Logs[i].DateStaffEndTime=="")
-                    {
-                        double hours = (DateTime.Now - Convert.ToDateTime(responseItems.Logs[i].DateStaffTime)).TotalHours;
-                        string[] num = Convert.ToString(Math.Round(hours, 2)).Split('.');
-                        if (num.Count() == 1)
-                            num = Convert.ToString(Math.Round(hours, 2) + ".00").Split('.');
-                        else if (num[1].Length == 1)
-                            num[1] = num[1] + "0";
-                        double minutes = Convert.ToDouble(num[1]);
-                        double minHours = minutes / 60;
-                        hours = Math.Truncate(Convert.ToDouble(num[0])) + minHours;
-                        num = Convert.ToString(Math.Round(hours, 2)).Split('.');
-                        if (num.Count() == 1)
-                            num = Convert.ToString(Math.Round(hours, 2) + ".00").Split('.');
-                        else if (num[1].Length == 1)
-                            num[1] = num[1] + "0";
-                        responseItems.Logs[i].Total = num[0] + ":" + num[1];
-                    }
-                    else
-                    {
-                        double hours = (Convert.ToDateTime(responseItems.Logs[i].DateStaffEndTime)-Convert.ToDateTime(responseItems.Logs[i].DateStaffTime)).TotalHours;
-                        string[] num = Convert.ToString(Math.Round(hours, 2)).Split('.');
-                        if (num.Count() == 1)
-                            num = Convert.ToString(Math.Round(hours, 2) + ".00").Split('.');
-                        else if (num[1].Length == 1)
-                            num[1] = num[1] + "0";
-                        double minutes = Convert.ToDouble(num[1]);
-                        double minHours = minutes / 60;
-                        hours = Math.Truncate(Convert.ToDouble(num[0])) + minHours;
-                        num = Convert.ToString(Math.Round(hours, 2)).Split('.');
-                        if (num.Count() == 1)
-                            num = Convert.ToString(Math.Round(hours, 2) + ".00").Split('.');
-                        else if (num[1].Length == 1)
-                            num[1] = num[1] + "0";
-                        responseItems.Logs[i].Total = num[0] + ":" + num[1];
-                    }
-                    responseItems.Logs[i].DateStaffEndTime = responseItems.Logs[i].DateUpdated.Substring(8, 2) + "/" + responseItems.Logs[i].DateUpdated.Substring(5, 2) + "/" + responseItems.Logs[i].DateUpdated.Substring(0, 4) + " " + responseItems.Logs[i].DateUpdated.Substring(11, TimeStampLength(responseItems.Logs[i].DateUpdated));
-                }
-
-                var items = (from it in responseItems.Logs
-                            orderby it.DateStaffTime descending
-                            select it).ToList();
-             
-                ObservableCollection<ListItems> Items = new ObservableCollection<ListItems> { };
-
-                for (int i = 0; i < items.Count; i++)
-                {
-                    Items.Add(new ListItems(items[i].DateStaffTime, items[i].ServiceUserName, items[i].RoleName, items[i].RoleID, items[i].ServiceUserID, items[i].Status, items[i].Notes, items[i].OrderNo));
-                }
-                WorkListView.ItemsSource = Items;
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("No work history", "There was no work history available", "OK");
-                string er = "There was an error whilst getting work history (History): " + ex.Message.ToString();
-                Audit audit = new Audit();
-                audit.AuditLog(er);
-            }
-        }
         async Task GetNotificationHistory()
         {
             try
@@ -281,7 +188,7 @@ namespace ZALTALIA.Core
             try
             {
                 string StaffTo = Settings.StaffID.ToString();
-                int CoDB = Settings.CoDB;
+                string CoDB = Settings.CoDB;
                 int StaffID = Settings.StaffID;
                 long tblID = 0;
                 var request = new
@@ -314,7 +221,7 @@ namespace ZALTALIA.Core
                 }
 
                 var items = (from it in responseItems.Logs
-                             orderby it.DateStaffTime descending
+                             orderby it.DateUpdated descending
                              select it).ToList();
 
                 ObservableCollection<ListItems> Items = new ObservableCollection<ListItems> { };
@@ -446,6 +353,10 @@ namespace ZALTALIA.Core
             }
             catch { }
             return true;
+        }
+        static int TimeStampLength(string DateUpdated)
+        {
+            return Math.Min(5, DateUpdated.Length - 11);
         }
     }
 }

@@ -8,10 +8,6 @@ using Xamarin.Essentials;
 using ModernHttpClient;
 using Plugin.AudioRecorder;
 using Plugin.Geolocator;
-using static Utils.RouteData;
-using static Utils.StaffData;
-using static Utils.Constants;
-using static Utils.Stores;
 using Plugin.Media.Abstractions;
 using Syncfusion.SfPicker.XForms;
 using System.ComponentModel;
@@ -20,11 +16,9 @@ using Plugin.Settings;
 using SignaturePad.Forms;
 using Plugin.NFC;
 using Plugin.Iconize;
-using Sound = Utils.Sounds;
 using ZXing.Net.Mobile.Forms;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Services;
-using ZALTALIA.Core.Services;
 using Microsoft.AppCenter.Crashes;
 using Button = Xamarin.Forms.Button;
 
@@ -34,6 +28,19 @@ namespace ZALTALIA.Core
     {
         public ManageStaff() {
             InitializeComponent();
+
+            listView.GroupHeaderTemplate = new DataTemplate(() => new ButtonCellTemplate().LoadDataTemplate());
+            EventListView.ItemTemplate = new DataTemplate(() => new ShiftCellTemplate { root = this }.LoadDataTemplate());
+            EventListView.GroupHeaderTemplate = CreateKeyItemTemplate();
+            SingleEventListView.ItemTemplate = new DataTemplate(CreateShiftsPerDayCell);
+            SiteListView.ItemTemplate = demoTemplate;
+            VenueListView.ItemTemplate = new DataTemplate(CreateRotaCell);
+            LoadDataTemplate();
+            SelectedStaffListView.ItemTemplate = SelectedStaffTemplate;
+            TasksToDoListView.ItemTemplate = new DataTemplate(() => new ms().LoadDataTemplate());
+            HistoricalOccurrencesListView.ItemTemplate = CreateStaffItemTemplate();
+            WelfareListView.ItemTemplate = new DataTemplate(CreateNotificationCell);
+            StaffWelfareListView.ItemTemplate = new DataTemplate(() => new NotificationTemplate().LoadDataTemplate());
         }
 
         private void btd(object sender, TextChangedEventArgs e) {

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
         DataTemplate demoTemplate = new DataTemplate(() =>

@@ -77,7 +77,7 @@ namespace ZALTALIA.Core
                 viewCell.View = stackLayoutMain;
                 return viewCell;
             });
-            _up.ItemTemplate = dt;
+            StaffListView.ItemTemplate = dt;
         }
     }
 }

@@ -3,15 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/ManageStaff.xaml")]
     public partial class ManageStaff : ContentPage
     {
-        public ManageStaff()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class NotificationTemplate
         {
             internal object LoadDataTemplate()

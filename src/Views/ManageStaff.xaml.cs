@@ -1,6 +1,5 @@
 using ZALTALIA.Core.Controls;
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Services;
 using Plugin.Geolocator;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Extensions;
@@ -10,7 +9,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Utils;
-using Xamarin.Forms.Internals;
 
 namespace ZALTALIA.Core
 {
@@ -69,6 +67,20 @@ namespace ZALTALIA.Core
                         await SingleEventView.FadeTo(0, 250);
                         SingleEventView.IsVisible = false;
                         break;
+                    case "AllocateStaffView":
+                        foreach (EventItem events in MyEventItems)
+                        {
+                            events.Highlighted = false;
+                            events.HighlightColour = Color.FromHex(Settings.Primary);
+                        }
+                        await AllocateStaffView.FadeTo(0, 250);
+                        AllocateStaffView.IsVisible = false;
+                        break;
+                    default:
+                        var view = this.FindByName<View>(ViewName);
+                        await view.FadeTo(0, 250);
+                        view.IsVisible = false;
+                        break;
                 }
             }
             catch (Exception ex)
@@ -83,11 +95,11 @@ namespace ZALTALIA.Core
         {
             DateStartInput.Unfocus();
 
-            var DateResult = new DatePicker(
+            var DateResult = new Controls.DatePicker(
                 new DatePickerConfig()
                 {
                     HeaderText = "Start Date",
-                    SelectedDate = DateTime.Parse(DateStartInput.Text)
+                    SelectedDate = DateTime.ParseExact(DateStartInput.Text, "dd-MM-yy", null)
                 }
             );
 
@@ -105,11 +117,11 @@ namespace ZALTALIA.Core
         {
             DateFinishInput.Unfocus();
 
-            var DateResult = new DatePicker(
+            var DateResult = new Controls.DatePicker(
                 new DatePickerConfig()
                 {
                     HeaderText = "End Date",
-                    SelectedDate = DateTime.Parse(DateFinishInput.Text)
+                    SelectedDate = DateTime.ParseExact(DateFinishInput.Text, "dd-MM-yy", null)
                 }
             );
 

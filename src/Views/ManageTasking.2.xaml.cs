@@ -1,7 +1,4 @@
 using Xamarin.Forms;
-using ZALTALIA.Core.Generics;
-using ZALTALIA.Core.ViewModels;
-using ZALTALIA.Core.Services;
 
 namespace ZALTALIA.Core
 {

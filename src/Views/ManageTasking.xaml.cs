@@ -9,7 +9,6 @@ namespace ZALTALIA.Core
     using Acr.UserDialogs;
     using ZALTALIA.Core;
     using ZALTALIA.Core.Helpers;
-    using ZALTALIA.Core.Utils;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Plugin.Iconize;
@@ -284,8 +283,6 @@ namespace ZALTALIA.Core
                         break;
                 }
 
-                // reset the before/after string
-                BeforeAfterValue = "";
             }
             catch (Exception ex)
             {
@@ -308,7 +305,7 @@ namespace ZALTALIA.Core
             {
             }
 
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 if (SearchableView.IsVisible)
                 {
@@ -767,6 +764,15 @@ namespace ZALTALIA.Core
                 }
 
                 FindVenue item = ((ListView)sender).SelectedItem as FindVenue;
+
+                if (IsSiteToCharge)
+                {
+                    SiteToChargePicker.Text = item.VenueName;
+                    IsSiteToCharge = false;
+                    SiteView.IsVisible = false;
+                    SiteListView.ItemsSource = MySites;
+                    return;
+                }
 
                 //Deselect from UI
                 foreach (FindVenue site in MySites)

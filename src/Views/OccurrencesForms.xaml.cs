@@ -79,6 +79,9 @@ namespace ZALTALIA.Core
             catch { }
 
             InitializeComponent();
+            FormOptionList.ItemTemplate = new DataTemplate(new pi().LoadDataTemplate);
+            RadioButtonList.ItemTemplate = new DataTemplate(typeof(HorizontalAnswer));
+            PhotoList.ItemTemplate = new DataTemplate(typeof(OccurrenceAnswerPageTemplate));
 
             if (Device.RuntimePlatform == "iOS")
             {
@@ -249,7 +252,8 @@ namespace ZALTALIA.Core
 
                         if (Helpers.Settings.LinkedFormID == form.ID)
                         {
-                            FormPicker.SelectedIndex = indexcount;
+                            formID = form.ID.ToString();
+                            FormPicker.SelectedIndex = FormPicker.Items.IndexOf(IDAndTitle);
                             FormPicker.IsEnabled = false;
                             EnableFormPicker = false;
 
@@ -260,11 +264,17 @@ namespace ZALTALIA.Core
 
                             NavigateBackToSchedule = true;
                             Helpers.Settings.LinkedFormID = 0;
+
+                            if (HistoricalIncidentID != 0 && Helpers.Settings.ChildOccurrenceFormID <= 0)
+                            {
+                                await GetFormQuestions(formID);
+                            }
                         }
 
                         if (Helpers.Settings.ChildOccurrenceFormID == form.ID)
                         {
-                            ChildFormPicker.SelectedIndex = indexcount;
+                            formID = form.ID.ToString();
+                            ChildFormPicker.SelectedIndex = ChildFormPicker.Items.IndexOf(ChildIDAndTitle);
 
                             if (ChildIDAndTitle.Count() > 0)
                             {
@@ -367,7 +377,7 @@ namespace ZALTALIA.Core
                     Loading.Hide();
                     NavigateBackToSchedule = false;
                     StayOnOccurrences = true;
-                    await SaveOccurrence(true);
+                    await Save(true);
                     return;
                 }
 
@@ -423,12 +433,12 @@ namespace ZALTALIA.Core
 
                                     if (imgTotal == 1)
                                     {
-                                        questions.QuestionDescription = "Occurrence Photo";
+                                        questions.Description = "Occurrence Photo";
                                         questions.DisplayAnswer = "One photo saved";
                                     }
                                     else if (imgTotal > 1)
                                     {
-                                        questions.QuestionDescription = "Occurrence Photo's";
+                                        questions.Description = "Occurrence Photo's";
                                         questions.DisplayAnswer = imgTotal.ToString() + " photos saved.";
                                     }
                                 }

@@ -142,6 +142,7 @@ namespace ZALTALIA.Core
             try
             {
                 byte[] TheFile = await LetsGetData.GetByteArray(Shift.AssignmentDocShift);
+                DocumentShift = Shift;
                 PDFView.Uri = DependencyService.Get<ISaveAndLoad>().SaveReturn(Shift.AssignmentDocShift.Replace(" ", ""), TheFile);
                 SaveSignButton.IsEnabled = false;
                 PDFFrame.Opacity = 0;
@@ -420,6 +421,7 @@ namespace ZALTALIA.Core
                         }
 
                         int t = 0;
+                        AdHocLocations.Clear();
                         string[] AdhocArray = new string[o.Count];
                         foreach (JObject root in o.Children<JObject>())
                         {
@@ -435,7 +437,7 @@ namespace ZALTALIA.Core
 
                         load.Hide();
 
-                        string AdhocList = await UserDialogs.Instance.ActionSheetAsync("Please select the site you want to create an Ad-Hoc shift for", "Cancel", null, null, AdhocArray);
+                        string AdhocList = await UserDialogs.Instance.ActionSheetAsync("Please select the site you want to create an Ad-Hoc shift for", "Cancel", null, null, AdhocArray.Take(t).ToArray());
 
                         if (AdhocList != "Cancel")
                         {

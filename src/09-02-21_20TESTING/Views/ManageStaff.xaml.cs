@@ -162,6 +162,7 @@ namespace ZALTALIA.Core
                             if (ShiftData.FirstName == null && ShiftData.LastName == null && Settings.CanManageRota) {
                                 ShiftData.AllocationColour = Color.FromHex("#990000");
                                 ShiftData.FullName = "Unallocated";
+                                ShiftData.Unallocated = "Shift Unallocated";
                                 ShiftData.BookOnOffIcon = "md-group";
                                 ShiftData.BookOnOffVisibility = true;
                             }
@@ -296,7 +297,7 @@ namespace ZALTALIA.Core
                         // There is no shift data
                         listView.IsVisible = true;
                         MyItems.Add(new ListItems { Unconfirmed = $"No shift data was found for {SelectedDateTime.ToString().Substring(0, SelectedDateTime.ToString().Length - 9)}." });
-                        listView.ItemsSource = MyItems;
+                        listView.ItemsSource = new ObservableCollection<Grouping<string, ListItems>> { new Grouping<string, ListItems>("", MyItems) };
                         loading.Hide();
 
                         await Task.Delay(500);

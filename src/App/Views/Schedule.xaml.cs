@@ -39,6 +39,10 @@ namespace ZALTALIA.Core
         {
             try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("Schedule, Schedule"); } catch { }
             InitializeComponent();
+            this.Title = "Schedule";
+            ShiftListView.ItemTemplate = new DataTemplate(CreateScheduleItemCell);
+            HistoricalOccurrencesListView.ItemTemplate = new DataTemplate(LoadScheduleItemTemplate);
+            ChildOccurrencesListView.ItemTemplate = new DataTemplate(new rd().LoadDataTemplate);
             Helpers.Settings.OccurrenceVenueID = 0;
             CultureDecimal.NumberFormat.NumberDecimalSeparator = (".");
             try
@@ -81,6 +85,7 @@ namespace ZALTALIA.Core
             {
                 ShiftListView.IsVisible = false;
                 await GetShifts(); // Gets and sorts the list of jobs
+                ShiftListView.IsVisible = true;
                 ShiftListView.IsRefreshing = false;
                 GeolocationGot = false;
                 position = await Geolocator.Geolocate();

@@ -44,6 +44,7 @@ namespace ZALTALIA.Core
             }
             catch { }
             InitializeComponent();
+            ExpenseList.ItemTemplate = new DataTemplate(new eo().LoadDataTemplate);
             ExpensesSetUp();
         }
         public async void ExpensesSetUp()
@@ -61,6 +62,8 @@ namespace ZALTALIA.Core
                     {
                         ExpensesLabel.Text = "New Expense";
                         SelectedExpense = new Utils.Expenses();
+                        dataUri = "";
+                        PhotoButton.IsEnabled = ExpenseDate.IsEnabled = ExpenseClaim.IsEnabled = true;
                         ExpensePicker.SelectedItem = null;
                         ExpensePicker.IsEnabled = true;
                         ExpenseDate.Text = null;
@@ -393,6 +396,7 @@ namespace ZALTALIA.Core
                             }
                             SelectedExpense.ExpenseType = Ex.ExpenseType;
                             SelectedExpense.ExpenseTitle = Ex.Description;
+                            SelectedExpense.CappedAmount = Ex.CappedAmount;
                             ExpenseNotes.Text = Ex.Notes;
                         }
                     }

@@ -15,7 +15,6 @@ using Plugin.Iconize;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ApplicationEmploymentRefPage : ContentPage
     {
         private async void LoadDetails()
@@ -109,6 +108,7 @@ namespace ZALTALIA.Core
                             count++;
                             LastDateSince = History.EmployedSince;
                         }
+                        LocalID = count;
                         if(!Application.Current.Properties.ContainsKey("EmploymentReferences"))
                         {
                             Application.Current.Properties.Add("EmploymentReferences", new ObservableCollection<EmploymentReferences>());
@@ -130,11 +130,6 @@ namespace ZALTALIA.Core
                 }
             }
         }
-        public ApplicationEmploymentRefPage()
-        {
-            InitializeComponent();
-        }
-
         private async void CloseClicked(object sender, EventArgs e)
         {
             try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("CloseClicked, ApplicationEmploymentRefPage"); } catch { }

@@ -3,6 +3,7 @@ using ZALTALIA.Core.Helpers;
 using Utils;
 using System.Net.Http;
 using System.Globalization;
+using System.Collections.ObjectModel;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using ZALTALIA.Core.Messages;
@@ -13,6 +14,19 @@ namespace ZALTALIA.Core
 {
 	public partial class LogIn : ContentPage
     {
+        CultureInfo CultureDecimal;
+        string AssistanceNumericOnly;
+        ObservableCollection<string> PhotoSelection = new ObservableCollection<string>();
+        bool _logInStarted, rememberMe, StopApplication;
+        int _loginAttempts;
+        IProgressDialog _loadingDialog;
+        string userName, pword, dataUrl;
+        long DocID;
+        decimal Latitude, Longitude;
+
+        // The theme a company without its own colours gets
+        string Primary = "#006633", PrimaryDark = "#004d26", ControlNormal = "#eeeeee", ButtonText = "#ffffff", Accent = "#f8c028", Gray = "#999999", LogoBackground = "#ffffff", CompanyLogo = "";
+
 		public LogIn()
 		{
             try
@@ -20,9 +34,10 @@ namespace ZALTALIA.Core
                 DependencyService.Get<ICrashlytics>().UpdateCrashlytics("Login, LogIn");
             }
             catch { }
-            CultureInfo CultureDecimal = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            CultureDecimal = (CultureInfo)CultureInfo.InvariantCulture.Clone();
             CultureDecimal.NumberFormat.NumberDecimalSeparator = ".";
             InitializeComponent();
+            PhotoList.ItemTemplate = CreateImageCellTemplate();
         }
 
         static DataTemplate CreateImageCellTemplate()

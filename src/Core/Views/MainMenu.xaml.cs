@@ -349,7 +349,7 @@ namespace ZALTALIA.Core
                     JArray DocsArray = JArray.Parse(content);
                     foreach (JObject jsonObject in DocsArray.Children<JObject>())
                     {
-                        VettingDocuments VettingDoc = jsonObject.ToObject<VettingDocuments>();
+                        Utils.VettingDocuments VettingDoc = jsonObject.ToObject<Utils.VettingDocuments>();
 
                         if(VettingDoc.DateReceived != null)
                         {

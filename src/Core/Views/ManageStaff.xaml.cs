@@ -26,7 +26,7 @@ namespace ZALTALIA.Core
             foreach (var item in MyItems)
             {
                 {
-                    if (e.NewTextValue.ToLower() != null && (item.FullName.ToLower() + item.VenueName.ToLower() + item.Date.ToLower()).Contains(e.NewTextValue.ToLower()))
+                    if (e.NewTextValue != null && (item.FullName + item.VenueName + item.Date).ToLower().Contains(e.NewTextValue.ToLower()))
                     {
                         Results.Add(item);
                     }
@@ -88,7 +88,7 @@ namespace ZALTALIA.Core
                     
                     ignoremargin = 1;
                     
-                    switch (shift.Option)
+                    switch (RowAction == null ? shift.Option : "")
                     {
                         case "on":
                             if (Core.Helpers.Settings.CanManageRota)
@@ -149,6 +149,12 @@ namespace ZALTALIA.Core
                             break;
                     }
 
+                    if (RowAction != null)
+                    {
+                        Response = RowAction;
+                        RowAction = null;
+                    }
+
                     switch (Response)
                     {
 
@@ -167,7 +173,7 @@ namespace ZALTALIA.Core
                             break;
 
                         case "View/Alter Shift":
-                            if (shift.StaffName == "Unallocated")
+                            if (shift.FullName == "Unallocated")
                             {
                                 if (Core.Helpers.Settings.CanEditRota)
                                 {
@@ -258,7 +264,7 @@ namespace ZALTALIA.Core
                             break;
 
                         case "Chase":
-                            await ChaseStaff(shift.RotaShiftID, shift.StaffName, shift.VenueName);
+                            await ChaseStaff(shift.RotaShiftID, shift.FullName, shift.VenueName);
                             ((ListView)sender).SelectedItem = null;
                             return;
 
@@ -284,6 +290,7 @@ namespace ZALTALIA.Core
 
                         case "Broadcast To Available Staff":
                             BroadcastShiftID = shift.RotaShiftID;
+                            VenueName = shift.VenueName;
                             await BroadcastToAvailableStaff();
                             break;
                         case "Remove Staff Member":

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Utils;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -18,7 +18,6 @@ using ZXing.Common;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageTasking : ContentPage
     {
         private global::Xamarin.Forms.SearchBar search;
@@ -171,6 +170,86 @@ namespace ZALTALIA.Core
         
         private global::Xamarin.Forms.Entry RangeEntry;
 
+        private void InitializeComponent()
+        {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ManageTasking));
+            search = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "search");
+            ViewTasksGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "ViewTasksGrid");
+            CreateTaskGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "CreateTaskGrid");
+            CreateTaskTitle = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "CreateTaskTitle");
+            SelectTaskGroup = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "SelectTaskGroup");
+            MainLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "MainLabel");
+            OversightUser = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "OversightUser");
+            TaskEnabledButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "TaskEnabledButton");
+            description = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "description");
+            reccurenceType = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "reccurenceType");
+            FrequencyLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "FrequencyLabel");
+            ResponseText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "ResponseText");
+            TextText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "TextText");
+            TextSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "TextSwitch");
+            TimeDateText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "TimeDateText");
+            TimeDateSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "TimeDateSwitch");
+            PhotoText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "PhotoText");
+            PhotoSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "PhotoSwitch");
+            NumericText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "NumericText");
+            NumericSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "NumericSwitch");
+            CurrencyText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "CurrencyText");
+            CurrencySwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "CurrencySwitch");
+            FileUploadText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "FileUploadText");
+            FileUploadSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "FileUploadSwitch");
+            IncidentFormText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "IncidentFormText");
+            IncidentFormSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "IncidentFormSwitch");
+            LinkedOccurrenceForm = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "LinkedOccurrenceForm");
+            AlertsText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "AlertsText");
+            AlertStaffMins = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "AlertStaffMins");
+            AlertStaffHours = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "AlertStaffHours");
+            AlertStaffDays = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "AlertStaffDays");
+            AlertStaffMemberOfTaskVia = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "AlertStaffMemberOfTaskVia");
+            StaffAlertCDMButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "StaffAlertCDMButton");
+            StaffAlertEmailButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "StaffAlertEmailButton");
+            StaffSearch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "StaffSearch");
+            AlertMobNo = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "AlertMobNo");
+            AlertEmail = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "AlertEmail");
+            FailAlertStaffMins = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "FailAlertStaffMins");
+            FailAlertStaffHours = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "FailAlertStaffHours");
+            FailAlertStaffDays = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "FailAlertStaffDays");
+            FailureAlertCDMButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "FailureAlertCDMButton");
+            FailureAlertEmailButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "FailureAlertEmailButton");
+            GPSText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "GPSText");
+            EnforceGpsButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "EnforceGpsButton");
+            DropPinButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "DropPinButton");
+            myMap = global::Xamarin.Forms.NameScopeExtensions.FindByName<ZALTALIA.Core.CustomMap>(this, "myMap");
+            PinLat = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "PinLat");
+            PinRange = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "PinRange");
+            PinLong = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "PinLong");
+            PinAlt = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "PinAlt");
+            BillingText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "BillingText");
+            SiteToChargePicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "SiteToChargePicker");
+            ChargePerSite = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "ChargePerSite");
+            TaskGroupGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "TaskGroupGrid");
+            TaskGroupGridTitle = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "TaskGroupGridTitle");
+            groupName = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "groupName");
+            groupType = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "groupType");
+            CopyIncidentEmail = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "CopyIncidentEmail");
+            CopyIncidentMobile = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "CopyIncidentMobile");
+            SelectSite = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "SelectSite");
+            SelectedSitesListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "SelectedSitesListView");
+            SiteView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "SiteView");
+            SiteSelection = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "SiteSelection");
+            SearchSiteItems = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "SearchSiteItems");
+            SiteListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "SiteListView");
+            SearchableView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "SearchableView");
+            SearchableSelection = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "SearchableSelection");
+            SearchPickableItems = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "SearchPickableItems");
+            SearchableViewClose = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "SearchableViewClose");
+            SearchableListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "SearchableListView");
+            MapFrame = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "MapFrame");
+            pinDropMap = global::Xamarin.Forms.NameScopeExtensions.FindByName<ZALTALIA.Core.CustomMap>(this, "pinDropMap");
+            PinOverlay = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(this, "PinOverlay");
+            AltitudeEntry = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "AltitudeEntry");
+            RangeEntry = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "RangeEntry");
+        }
+
         private async void ShowAddMenu()
         {
             var action = await UserDialogs.Instance.ActionSheetAsync("Add:", "Cancel", null, null, new[] { "Task Group", "Task Definition" });
@@ -206,6 +285,9 @@ namespace ZALTALIA.Core
                     TaskEnabled = false;
                     StaffAlertCDM = false;
                     FailureAlertCDM = false;
+                    EnforceGPS = StaffAlertEmail = FailureAlertEmail = false;
+                    PinAltitude = 0;
+                    TaskEnabledButton.Text = StaffAlertCDMButton.Text = StaffAlertEmailButton.Text = FailureAlertCDMButton.Text = FailureAlertEmailButton.Text = EnforceGpsButton.Text = Tick(false);
                     AlertStaffMins.Text = "";
                     AlertStaffHours.Text = "";
                     AlertStaffDays.Text = "";

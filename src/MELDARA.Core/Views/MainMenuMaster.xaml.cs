@@ -15,15 +15,8 @@ using ZALTALIA.Core.Helpers;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainMenuMaster : ContentPage
     {
-        public MainMenuMaster()
-        {
-            InitializeComponent();
-
-            this.BindingContext = new MainMenuMasterViewModel();
-        }
 
         class MainMenuMasterViewModel : INotifyPropertyChanged
         {

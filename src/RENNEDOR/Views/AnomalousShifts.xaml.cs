@@ -23,16 +23,8 @@ using Settings = ZALTALIA.Core.Helpers.Settings;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AnomalousShifts : ContentPage
     {
-        public AnomalousShifts()
-        {
-            InitializeComponent();
-
-            searchBar.Text = "";
-        }
-
         protected override async void OnAppearing()
         {
             await GetAnomalousShifts();
@@ -302,6 +294,7 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
+                    toast.Hide();
                     await DisplayAlert("Alert", "You do not appear to be connected to the internet. Please ensure you are connected to the internet!", "Ok");
                 }
             }

@@ -19,7 +19,6 @@ using static ZALTALIA.Core.Utils;
 using Color = Xamarin.Forms.Color;
 
 namespace ZALTALIA.Core {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage {
 
         #region status alterations
@@ -282,6 +281,7 @@ namespace ZALTALIA.Core {
                 else if(response.IsSuccessStatusCode && response.Content.ReadAsStringAsync().Result == "[]" && StaffWelfareListView.IsVisible == false) {
                     WelfareListView.IsVisible = false;
                     NoNotificationsLabel.IsVisible = true;
+                    DependencyService.Get<IToolbarItemBadgeService>().SetBadge(this, ToolbarItems.First(), Convert.ToString(BadgeCount), Color.Red, Color.White);
                 }
 
                 await UpdateWelfareNotification();
@@ -307,7 +307,7 @@ namespace ZALTALIA.Core {
                 WelfareListView.ItemsSource = new ObservableCollection<Utils.WelfareNotifications>();
 
                 int count = 0;
-                int index = 0;
+                int index = -1;
 
                 foreach (Utils.WelfareNotifications notif in WelfareNotifications) {
                     if (notif.ID == notification.ID) {
@@ -318,7 +318,7 @@ namespace ZALTALIA.Core {
                     count++;
                 }
 
-                if (WelfareNotifications.Count != 0) {
+                if (index != -1) {
                     WelfareNotifications.RemoveAt(index);
                 }
 

@@ -10,7 +10,6 @@ using Utils;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class History : ContentPage
     {
         private async Task GetWorkHistory()
@@ -54,6 +53,7 @@ namespace ZALTALIA.Core
                             if (item.RecStatus == 99)
                             {
                                 item.VenueName = "LEAVE TYPE";
+                                item.VenueAndLocation = item.VenueName + ": " + item.LocationName;
                                 item.LeaveDates = item.ShiftStart.ToString("dd/MM/yyyy HH:mm") + " - " + item.ShiftFinish.ToString("dd/MM/yyyy HH:mm");
                                 item.Date = "Leave";
                                 item.TimesAllocatedLabel = "Leave Start";

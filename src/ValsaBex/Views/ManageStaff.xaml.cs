@@ -3,15 +3,9 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
-        public ManageStaff()
-        {
-            InitializeComponent();
-        }
-
-        public DataTemplate LoadDataTemplate
+        public DataTemplate SelectedStaffTemplate
         {
             get
             {

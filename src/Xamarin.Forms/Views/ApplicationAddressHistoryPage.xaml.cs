@@ -38,6 +38,7 @@ namespace ZALTALIA.Core
             try
             {
                 InitializeComponent();
+                AddressHistoryListView.ItemTemplate = new DataTemplate(new bk().LoadDataTemplate);
                 LoadDetails();
                 if (Settings.CanEditApplication)
                 {

@@ -17,6 +17,7 @@ namespace ZALTALIA.Core
         }
         public class Absences
         {
+			[Newtonsoft.Json.JsonIgnore] public Color AbsenceColour { get; set; }
 			public int ID { get; set; }
 			public long StaffID { get; set; }
 			public string AbsentFrom { get; set; }
@@ -37,6 +38,7 @@ namespace ZALTALIA.Core
 
         public class Address
         {
+			[Newtonsoft.Json.JsonIgnore] public Color BackgroundColour { get; set; }
 			public string CoDB { get; set; }
 			public long ID { get; set; }
 			public long StaffID { get; set; }
@@ -74,6 +76,7 @@ namespace ZALTALIA.Core
 
         public class Alert
         {
+			[Newtonsoft.Json.JsonIgnore] public Color NotificationColour { get; set; }
 			public DateTime DateTimeToPost { get; set; }
 			public string DateTimePostedString { get; set; }
 			public string Title { get; set; }
@@ -145,6 +148,9 @@ namespace ZALTALIA.Core
 
         public class AnomalousShifts
         {
+			[Newtonsoft.Json.JsonIgnore] public Color OnColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color OffColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color StaffNameColour { get; set; }
 			public string CoDB { get; set; }
 			public DateTime ShiftDateCode { get; set; }
 			public long ShiftID { get; set; }
@@ -579,6 +585,7 @@ namespace ZALTALIA.Core
         }
         public class EmploymentReferences
         {
+			[Newtonsoft.Json.JsonIgnore] public Color BackgroundColour { get; set; }
 			public string CoDB { get; set; }
 			public long ID { get; set; }
 			public long StaffID { get; set; }
@@ -619,6 +626,7 @@ namespace ZALTALIA.Core
 
         public class EventItem
         {
+			[Newtonsoft.Json.JsonIgnore] public Color HighlightColour { get; set; }
 			public string CoDB { get; set; }
 			public int LocalID { get; set; }
 			public string VenueName { get; set; }
@@ -661,6 +669,7 @@ namespace ZALTALIA.Core
 
         public class Expenses
         {
+			[Newtonsoft.Json.JsonIgnore] public Color ClaimColour { get; set; }
 			public string CoDB { get; set; }
 			public long StaffID { get; set; }
 			public string Description { get; set; }
@@ -699,6 +708,7 @@ namespace ZALTALIA.Core
         }
         public class FindVenue
         {
+			[Newtonsoft.Json.JsonIgnore] public Color ItemColour { get; set; }
 			public string VenueName { get; set; }
 			public string Notes { get; set; }
 			public long RotaVenueID { get; set; }
@@ -792,6 +802,36 @@ namespace ZALTALIA.Core
 			public string OutStandingDocs { get; set; }
 			public string NameAndID { get; set; }
 			public double Distance { get; set; }
+			public string SortOrder { get; set; }
+			public string ContractedHours { get; set; }
+			public string DepartmentName { get; set; }
+			public string SiteName { get; set; }
+			public string HREmail { get; set; }
+			public string RoadTrafficNo { get; set; }
+			public string PermanentArea { get; set; }
+			public string StaffLevel { get; set; }
+			public string LineManager { get; set; }
+			public string AreaManagerEmail { get; set; }
+			public string NextOfKinAddress { get; set; }
+			public string NextOfKinEmail { get; set; }
+			public string Mileage { get; set; }
+			public string PaymentMethod { get; set; }
+			public string Manager { get; set; }
+			public string DateOfBirth { get; set; }
+			public string AddedBy { get; set; }
+			public string AddDate { get; set; }
+			public string Active { get; set; }
+			public string HolidayAllowance { get; set; }
+			public string Photo { get; set; }
+			public string Landline { get; set; }
+			public string BankAccount { get; set; }
+			public string IBAN { get; set; }
+			public string SWIFT { get; set; }
+			public string Currency { get; set; }
+			public string SIANumber { get; set; }
+			public string SIAExpiryDate { get; set; }
+			public string DBS { get; set; }
+			public string DBSExpiryDate { get; set; }
         }
 
         public class HolidayRequests
@@ -808,9 +848,14 @@ namespace ZALTALIA.Core
 			public int AuthStatus { get; set; }
 			public int AbsenceResponse { get; set; }
 			public string AbsenceStatus { get; set; }
+			public double AbsenceHours { get; set; }
+			public string AbsentFromShort { get; set; }
+			public string AbsentToShort { get; set; }
+			public string AbsenceType { get; set; }
         }
         public class IncidentForm
         {
+			[Newtonsoft.Json.JsonIgnore] public Color DescriptionColour { get; set; }
 			public int ID { get; set; }
 			public int Deleted { get; set; }
 			public string Description { get; set; }
@@ -821,6 +866,8 @@ namespace ZALTALIA.Core
         }
         public class IncidentQuestions
         {
+			[Newtonsoft.Json.JsonIgnore] public Color StatusColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color DescriptionColour { get; set; }
 			public int ID { get; set; }
 			public string Icon { get; set; }
 			public int Deleted { get; set; }
@@ -924,6 +971,11 @@ namespace ZALTALIA.Core
 
         public class ListItems
         {
+			[Newtonsoft.Json.JsonIgnore] public Color OnColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color OffColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color RoleColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color AllocationColour { get; set; }
+			[Newtonsoft.Json.JsonIgnore] public Color AvailColour { get; set; }
 			public string AccountNotes { get; set; }
 			public bool AllowDeclineBool { get; set; }
 			public string AssignmentDocAndID { get; set; }
@@ -996,12 +1048,39 @@ namespace ZALTALIA.Core
 			public double LastLat { get; set; }
 			public double LastLong { get; set; }
 			public long SiteID { get; set; }
-			public ImageSource BookOnOffIcon { get; set; }
+			public string BookOnOffIcon { get; set; }
 			public bool BookOnOffVisibility { get; set; }
 			public string Workbase { get; set; }
 			public string AvailStatus { get; set; }
 			public bool AvailVisibility { get; set; }
 			public bool IsAdHocShift { get; set; }
+
+			public ListItems() { }
+			// Placeholder row of a history list
+			public ListItems(string date, string text) { Date = date; RoleName = text; }
+			// Notification row of History
+			public ListItems(string date, string title, string body, long tblID, string endTime, int noticeLogCount)
+			{
+				Date = date; RoleName = title; Notes = body; RecordID = Convert.ToInt32(tblID); FinishTime = endTime; NotificationStatus = noticeLogCount;
+			}
+        }
+
+        // Answer of staff/GetStaffNotifications: the staff member's notification logs
+        public class HistoryResponse
+        {
+			public List<HistoryLog> Logs { get; set; }
+			public int NoticeLogCount { get; set; }
+        }
+
+        public class HistoryLog
+        {
+			public string DateUpdated { get; set; }
+			public string DateStaffTime { get; set; }
+			public string DateStaffEndTime { get; set; }
+			public string Total { get; set; }
+			public string Title { get; set; }
+			public string Body { get; set; }
+			public long tblID { get; set; }
         }
 
         public class LiveShiftItems
@@ -1227,6 +1306,7 @@ namespace ZALTALIA.Core
 
         public class PersonalReferences
         {
+			[Newtonsoft.Json.JsonIgnore] public Color BackgroundColour { get; set; }
 			public string CoDB { get; set; }
 			public long ID { get; set; }
 			public long StaffID { get; set; }
@@ -1283,6 +1363,7 @@ namespace ZALTALIA.Core
         }
         public class RadioList
         {
+[Newtonsoft.Json.JsonIgnore] public Color AnswerColour { get; set; }
 
 			public string IndividualAnswer { get; set; }
         }
@@ -1726,6 +1807,7 @@ namespace ZALTALIA.Core
 
         public class WelfareNotifications
         {
+            [Newtonsoft.Json.JsonIgnore] public Color NotificationColour { get; set; }
             public string CoDB { get; set; }
             public long ID { get; set; }
             public string StaffName { get; set; }

@@ -3,7 +3,7 @@ namespace ZALTALIA.Core
     public interface ICrashlytics
     {
         void UpdateCrashlyticsLogIn(string Name, string Identification, string CrashlyticsLog);
-        void UpdateCrashlytics(string CrashlyticsLog);
+        void UpdateCrashlytics(string pageName);
     }
         
 }

@@ -1,7 +1,4 @@
 using Syncfusion.Licensing;
-using ZALTALIA.Core.Model;
-using ZALTALIA.Core.Resource;
-using ZALTALIA.Core.ViewModel;
 using Plugin.Settings;
 using Rg.Plugins.Popup.Extensions;
 using Syncfusion.SfPicker.XForms;

@@ -199,6 +199,10 @@ namespace ZALTALIA.Core
                     applicationFormData.SageEmpID = applicationDetails.SageEmpID;
                     applicationFormData.TaxCode = applicationDetails.TaxCode;
                     applicationFormData.Tags = applicationDetails.Tags;
+                    applicationFormData.PAYE = applicationDetails.PAYE;
+                    applicationFormData.SubcontractorID = Convert.ToInt64(applicationDetails.SubcontractorID);
+                    applicationFormData.Workbase = applicationDetails.WorkBase;
+                    applicationFormData.SelfEmployed = applicationDetails.SelfEmployed;
                 }
                 applicationFormData.GDPRsignature = applicationDetails.Signature;
                 if (addressReferences.Count != 0)

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class FormDefinitions : ContentPage
 	{
-		public FormDefinitions()
-		{
-			InitializeComponent();
-		}
-
 		private static DataTemplate CreateFormItemTemplate()
 		{
 			return new DataTemplate(() =>

@@ -364,6 +364,7 @@ namespace ZALTALIA.Core
                             {
                                 PolicyDocsListView.ItemsSource = null;
                                 option.Icon = "md-check";
+                                option.IsRead = true;
                                 PolicyDocsListView.ItemsSource = InstructionChoices;
                             }
                         }

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ZALTALIA.Core.Helpers;
 using ZALTALIA.Core.Messages;
-using ZALTALIA.Models.Behaviours;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.Iconize;
@@ -39,6 +38,9 @@ namespace ZALTALIA.Core
         public MainMenuMaster()
         {
             InitializeComponent();
+
+            Icon = "menu.png";
+            Title = "Master";
 
             if(CrossNFC.IsSupported && Device.RuntimePlatform == "iOS")
             {

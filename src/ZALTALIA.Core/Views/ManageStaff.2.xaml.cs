@@ -24,7 +24,6 @@ using SignaturePad.Forms;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
         async void HistoricalOccurrenceSelected(object sender, SelectedItemChangedEventArgs e)
@@ -216,7 +215,11 @@ namespace ZALTALIA.Core
                     var answer = await DisplayAlert("Alert", "Are you sure you wish to delete this occurrence and any sub occurrences. This is perminant!", "Yes", "No");
 
                     if (answer == false)
+                    {
+                        HistoricalOccurrencesListView.ItemsSource = HistoricalOccurrences;
+                        ChildOccurrencesListView.ItemsSource = ChildOccurrences;
                         return;
+                    }
                     else
                     {
                         response.Status = 2;
@@ -304,7 +307,7 @@ namespace ZALTALIA.Core
                 {
                     IncidentQuestions bu = root.ToObject<IncidentQuestions>();
 
-                    if (bu.ParentID == response.IncidentID)
+                    if (bu.ParentID == response.ParentID)
                     {
                         ChildOccurrences.Add(bu);
 

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
         private sealed partial class ShiftCellTemplate
@@ -76,7 +75,7 @@ namespace ZALTALIA.Core
                 finishTimeButton.SetDynamicResource(Button.TextColorProperty, "ControlNormal");
                 finishTimeButton.SetDynamicResource(VisualElement.BackgroundColorProperty, "Primary");
                 Grid.SetColumn(finishTimeButton, 2);
-                finishTimeButton.Clicked += root.FinshTimeButton_Clicked;
+                finishTimeButton.Clicked += root.FinishButton_Clicked;
                 finishTimeButton.SetBinding(Button.CommandParameterProperty, new Binding(".", BindingMode.OneWay));
                 grid.Children.Add(finishTimeButton);
 

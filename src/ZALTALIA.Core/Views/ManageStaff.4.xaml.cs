@@ -1,7 +1,4 @@
-using ZALTALIA.Core.DataObjects;
-using ZALTALIA.Core.Tools;
 using Plugin.Iconize;
-using Syncfusion.Core.XForms;
 using Xamarin.Forms;
 
 namespace ZALTALIA.Core

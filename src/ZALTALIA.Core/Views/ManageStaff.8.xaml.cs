@@ -1,13 +1,9 @@
-using ZALTALIA.Core.Models;
-using ZALTALIA.Core.Util;
-using ZALTALIA.Core.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
         private ViewCell CreateNotificationCell()

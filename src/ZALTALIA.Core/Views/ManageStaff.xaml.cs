@@ -96,7 +96,7 @@ namespace ZALTALIA.Core
             }
         }
 
-        private async void StaffButton_Clicked(object sender, EventArgs e)
+        private async void StartTimeButton_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -236,16 +236,16 @@ namespace ZALTALIA.Core
 
                     switch (ViewPicker.SelectedIndex)
                     {
-                        case 0:
+                        case 1:
                             DaysToPass = 1;
                             break;
-                        case 1:
+                        case 2:
                             DaysToPass = 7;
                             break;
-                        case 2:
+                        case 3:
                             DaysToPass = 14;
                             break;
-                        case 3:
+                        case 4:
                             DaysToPass = 31;
                             break;
                         case -1:

@@ -1,21 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
-using ZALTALIA.Core.Models;
+using ZALTALIA.Core.Helpers;
 using Acr.UserDialogs;
 
 using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Extensions;
 
 using Newtonsoft.Json;
-
-using ZALTALIA.Core.ViewModels;
 
 namespace ZALTALIA.Core
 {
@@ -28,6 +30,54 @@ namespace ZALTALIA.Core
 		{
 			InitializeComponent ();
 			WageSlipListView.GroupHeaderTemplate = new DataTemplate(CreateGroupHeaderCell);
+			WageSlipListView.ItemTemplate = new DataTemplate(CreatePaymentCell);
+		}
+
+		ObservableCollection<Grouping<object, Utils.WageSlipContent>> GroupedShifts = new ObservableCollection<Grouping<object, Utils.WageSlipContent>>();
+
+		protected override async void OnAppearing()
+		{
+			await GetWageSlips();
+		}
+
+		//Gets the staff member's wage slip lines and groups them by pay period
+		async Task GetWageSlips()
+		{
+			try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("GetWageSlips, PaymentAdvice"); } catch { }
+			IProgressDialog Loading = UserDialogs.Instance.Loading("Loading Payment Advice");
+			try
+			{
+				HttpResponseMessage Response = await LetsGetData.GetDataAuth("https://www.dorreria.example/dorreria/rota/WageSlips/" + Settings.CoDB + "/" + Settings.StaffID);
+				string Content = Response.Content.ReadAsStringAsync().Result;
+				if (Response.IsSuccessStatusCode && Content != "[]")
+				{
+					List<Utils.WageSlipContent> WageSlips = JsonConvert.DeserializeObject<List<Utils.WageSlipContent>>(Content);
+					GroupedShifts = new ObservableCollection<Grouping<object, Utils.WageSlipContent>>(
+						WageSlips.GroupBy(WageContents => WageContents.HeaderContent).Select(Group => new Grouping<object, Utils.WageSlipContent>(Group.Key, Group)));
+					WageSlipListView.ItemsSource = GroupedShifts;
+					Loading.Hide();
+				}
+				else
+				{
+					Loading.Hide();
+					await DisplayAlert("Alert", "No payment advice was found for " + Settings.FirstName + " " + Settings.LastName + ".", "Ok");
+				}
+			}
+			catch (Exception ex)
+			{
+				Loading.Hide();
+				await DisplayAlert("Alert", "There has been an error whilst gathering your payment advice, please try again later", "Ok");
+				new Audit().AuditLog("There was an error whilst gathering payment advice (PaymentAdvice): " + ex.Message);
+			}
+		}
+
+		//Shows the totals of the tapped pay period
+		async void Header_Clicked(object sender, EventArgs e)
+		{
+			var Group = ((BindableObject)sender).BindingContext as Grouping<object, Utils.WageSlipContent>;
+			if (Group == null || Group.Count == 0) return;
+			Utils.WageSlipContent Slip = Group.First();
+			await DisplayAlert(Slip.Period, "Processed: " + Slip.ProcessDateString + Environment.NewLine + "Total Hours: " + Slip.TotalHours + Environment.NewLine + "Gross Pay: " + Slip.GrossPayString, "Ok");
 		}
 
 		private ViewCell CreateGroupHeaderCell()

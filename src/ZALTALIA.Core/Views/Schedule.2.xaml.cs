@@ -1,20 +1,11 @@
-using ZALTALIA.Core.ModelView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views/Schedule.xaml")]
     public partial class Schedule : ContentPage
     {
-        public Schedule()
-        {
-            InitializeComponent();
-            this.Title = "Schedule";
-            
-        }
-
         internal static object LoadScheduleItemTemplate()
         {
             var grid = new Grid

@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Utils;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -129,6 +128,7 @@ namespace ZALTALIA.Core
                     load.Hide();
                     await DisplayAlert("Location Blocked", "Your phone is set to block location." + Environment.NewLine + Environment.NewLine + "Tasks cannot be gathered and the map cannot propery load without location permission, please enable locations." + Environment.NewLine + Environment.NewLine + "A note has been made of this.", "Ok");
                     listView.IsVisible = true;
+                    listView.IsRefreshing = false;
                     return;
                 }
 
@@ -213,6 +213,7 @@ namespace ZALTALIA.Core
 
                         if (MyItems.Count != 0)
                         {
+                            myMap.CustomPins = myMap.CustomPins ?? new List<CustomPin>();
                             foreach (Colleague colleague in MyItems)
                             {
                                 CustomPin pin = new CustomPin
@@ -225,7 +226,7 @@ namespace ZALTALIA.Core
                                 };
 
                                 myMap.Pins.Add(pin);
-                                myMap.CustomPins = new List<CustomPin> { pin };
+                                myMap.CustomPins.Add(pin);
                             }
                             return;
                         }
@@ -302,6 +303,8 @@ namespace ZALTALIA.Core
 
                         if (MyTasks.Count > 0)
                         {
+                            myMap.Pins.Clear();
+                            myMap.CustomPins = new List<CustomPin>();
                             foreach (NewTasking task in MyTasks)
                             {
                                 if (task.tasklat != null && task.tasklong != null)
@@ -317,7 +320,7 @@ namespace ZALTALIA.Core
                                     };
 
                                     myMap.Pins.Add(pin);
-                                    myMap.CustomPins = new List<CustomPin> { pin };
+                                    myMap.CustomPins.Add(pin);
                                 }
                             }
 

@@ -13,14 +13,6 @@ namespace ZALTALIA.Core
         private Label SyncLabel;
         private Label CompanyNameLabel;
 
-        public MainMenuMaster()
-        {
-            InitializeComponent();
-
-            Icon = "menu.png";
-            Title = "Master";
-        }
-
         private void InitializeComponent()
         {
             SetDynamicResource(BackgroundColorProperty, "Primary");

@@ -212,33 +212,6 @@ namespace ZALTALIA.Core
 			}
 		}
 
-		public async void CloseClicked(System.Object sender, EventArgs e)
-		{
-			//Resets what ID was hit
-			WhichID = 0;
-
-			// Hides The Popup frame
-			await PersonalReferenceHistoryframe.FadeTo(0, 250, null);
-			PersonalReferenceHistoryframe.IsVisible = false;
-
-			PersonalRelationshipPicker.SelectedIndex = -1;
-			CountyPicker.SelectedIndex = -1;
-			CountryPicker.SelectedIndex = -1;
-
-			StartDateInput.Text = DateTime.Now.ToString("D");
-			ForenameInput.Text = "";
-			SurenameInput.Text = "";
-			EmailInput.Text = "";
-			PhoneNoInput.Text = "";
-			AddressOneInput.Text = "";
-			DistrictInput.Text = "";
-			AddressTwoInput.Text = "";
-			TownInput.Text = "";
-			PostcodeInput.Text = "";
-			HouseNameNoInput.Text = "";
-
-		}
-
 		async void StartDateInput_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			StartDateInput.Unfocus();

@@ -1,5 +1,4 @@
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -20,7 +19,7 @@ namespace ZALTALIA.Core
         string AssistanceNumber;
         string PDFLink;
         
-        public async Task LoadApplicationData(bool IsDefault , string CoShort)
+        public async Task LoadApplicationData(bool IsDefault , string CoShort = "Ignore")
         {
             //*********
             //This function loads application profile data and questions, and also load counties and countries.
@@ -286,6 +285,7 @@ namespace ZALTALIA.Core
                 AuditLog.AuditLog(outputMsg);
             }
 
+            Loading.Hide();
             return;
         }
 

@@ -1,4 +1,3 @@
-using ZALTALIA.Core.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

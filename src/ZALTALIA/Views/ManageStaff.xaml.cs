@@ -24,7 +24,7 @@ namespace ZALTALIA.Core
             {
 
             }
-            if (await UserDialogs.Instance.ConfirmAsync(shift.StaffName, "Remove Staff member?", "Confirm", "Cancel"))
+            if (await UserDialogs.Instance.ConfirmAsync(shift.FullName, "Remove Staff member?", "Confirm", "Cancel"))
             {
                 IProgressDialog Loading = UserDialogs.Instance.Loading("Removing Staff from Shift", null, null, true);
                 try
@@ -40,7 +40,7 @@ namespace ZALTALIA.Core
                     var result = response.Content.ReadAsStringAsync().Result;
                     if (response.IsSuccessStatusCode)
                     {
-                        var by = Settings.FirstName + " " + Settings.LastName + " removed " +  shift.StaffID + "-" + shift.StaffName + " from shift " + shift.RotaShiftID +".";
+                        var by = Settings.FirstName + " " + Settings.LastName + " removed " +  shift.StaffID + "-" + shift.FullName + " from shift " + shift.RotaShiftID +".";
                         new Audit().AuditLog(by);
                         Loading.Hide();
                         await this.DisplayAlert("Staff Unallocated", "The operation to  remove " + shift.FullName + " was successful and the shift is now unallocated.", "OK");
@@ -348,7 +348,7 @@ namespace ZALTALIA.Core
                     {
                         AvailableStaff newAlloc = new AvailableStaff();
                         newAlloc.ID = StaffInList.StaffID;
-                        newAlloc.FullName = StaffInList.FullName;
+                        newAlloc.FullName = StaffInList.StaffName;
                         AvailStaff.Add(newAlloc);
                     }
                     SelectedStaffListView.ItemsSource = AvailStaff;
@@ -403,7 +403,7 @@ namespace ZALTALIA.Core
                     {
                         AvailableStaff newAlloc = new AvailableStaff();
                         newAlloc.ID = StaffInList.StaffID;
-                        newAlloc.FullName = StaffInList.FullName;
+                        newAlloc.FullName = StaffInList.StaffName;
                         AvailStaff.Add(newAlloc);
                     }
                     SelectedStaffListView.ItemsSource = AvailStaff;
@@ -434,7 +434,7 @@ namespace ZALTALIA.Core
                 NotesStackLayout.IsVisible = false;
                 NotifyStackLayout.IsVisible = false;
                 DateStartInput.Text = DateTime.Now.AddDays(7).AddDays(-(int)DateTime.Today.DayOfWeek + 1).ToString("dd-MM-yy");
-                DateFinishInput.Text = DateTime.Parse(DateStartInput.Text).AddDays(6).ToString("dd-MM-yy");
+                DateFinishInput.Text = DateTime.ParseExact(DateStartInput.Text, "dd-MM-yy", null).AddDays(6).ToString("dd-MM-yy");
 
                 await LoadSites();
                 await PopulateRoles(null);
@@ -582,20 +582,20 @@ namespace ZALTALIA.Core
                 VenueLocationName.Text = SiteButton.Text;
 
 
-                TimeSpan Between = DateTime.Parse(DateFinishInput.Text).AddDays(1) - DateTime.Parse(DateStartInput.Text);
+                TimeSpan Between = DateTime.ParseExact(DateFinishInput.Text, "dd-MM-yy", null).AddDays(1) - DateTime.ParseExact(DateStartInput.Text, "dd-MM-yy", null);
                 int CountDays = Between.Days;
 
                 for (int i = 0; i < CountDays; i++)
                 {
                     SingleEventItem newItem = new SingleEventItem
                     {
-                        Date = DateTime.Parse(DateStartInput.Text).AddDays(i),
+                        Date = DateTime.ParseExact(DateStartInput.Text, "dd-MM-yy", null).AddDays(i),
                         SiteID = SelectedSite.VenueID,
                         VenueName = SelectedSite.VenueName,
                         ShiftsPerDay = Convert.ToInt32(ShiftsPerDay.Text),
-                        FullDateStartFin = DateTime.Parse(DateStartInput.Text).AddDays(i).ToString("ddd, dd/MM/yy") + ": -",
-                        RangeFrom = DateTime.Parse(DateStartInput.Text).ToString("yyyy/MM/dd HH:mm"),
-                        RangeTo = DateTime.Parse(DateFinishInput.Text).ToString("yyyy/MM/dd HH:mm"),
+                        FullDateStartFin = DateTime.ParseExact(DateStartInput.Text, "dd-MM-yy", null).AddDays(i).ToString("ddd, dd/MM/yy") + ": -",
+                        RangeFrom = DateTime.ParseExact(DateStartInput.Text, "dd-MM-yy", null).ToString("yyyy/MM/dd HH:mm"),
+                        RangeTo = DateTime.ParseExact(DateFinishInput.Text, "dd-MM-yy", null).ToString("yyyy/MM/dd HH:mm"),
                     };
                     MySingleEventItem.Add(newItem);
                 }

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.ObjectModel;
@@ -386,6 +385,7 @@ namespace ZALTALIA.Core
                             myItem.SubTitle = "There is no data to display, this could be because the shift is unallocated";
 
                             MyItems.Add(myItem);
+                            listView.ItemsSource = MyItems;
                         }
                     }
                     else

@@ -89,6 +89,7 @@ namespace ZALTALIA.Core
 
                 if(QuestionType == "Cancel")
                 {
+                    Cancel = false;
                     return;
                 }
 

@@ -1,21 +1,12 @@
 using System.Runtime.Serialization.Json;
 using Acr.UserDialogs;
-using ZALTALIA.Core.Resx;
-using ZALTALIA.Core.APIControllers;
-using ZALTALIA.Core.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Schedule : ContentPage
     {
-        public Schedule()
-        {
-            InitializeComponent();
-        }
-
         private static ViewCell CreateScheduleItemCell()
         {
             var grid = new Grid { Margin = new Thickness(5d) };

@@ -47,7 +47,7 @@ namespace ZALTALIA.Core
 
                         if (CountyPicker.SelectedItem != null)
                         {
-                            ahObject.Country = CountyPicker.SelectedItem.ToString();
+                            ahObject.County = CountyPicker.SelectedItem.ToString();
                         }
 
                         ahObject.Town = TownInput.Text;
@@ -88,7 +88,7 @@ namespace ZALTALIA.Core
 
                                 if (CountyPicker.SelectedItem != null)
                                 {
-                                    address.Country = CountyPicker.SelectedItem.ToString();
+                                    address.County = CountyPicker.SelectedItem.ToString();
                                 }
 
                                 address.Town = TownInput.Text;

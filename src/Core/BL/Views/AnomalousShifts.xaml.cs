@@ -45,6 +45,8 @@ namespace ZALTALIA.Core
         {
             try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("AnomalousShifts, AnomalousShifts"); } catch { };
             InitializeComponent();
+            searchBar.Text = "";
+            staffListView.ItemTemplate = new DataTemplate(CreateShiftCell);
             try
             {
                 ToolbarItems.Add(new ToolbarItem("Date Range", "daterange.png", () => { SelectDates(); }));
@@ -103,6 +105,7 @@ namespace ZALTALIA.Core
                             .Contains(e.NewTextValue.ToLower()));
                 };
                 ShiftListView.EndRefresh();
+                ShiftListView.Refreshing += OnRefresh;
             }
             catch (Exception ex)
             {
@@ -215,6 +218,7 @@ namespace ZALTALIA.Core
             var Loading = UserDialogs.Instance.Loading("Saving Shift");
             try
             {
+                BookStart = ""; BookEnd = "";
                 if (EditStaffName.Text == "NOT ALLOCATED")
                 {
                     EditStaffName.Text = null;
@@ -289,6 +293,7 @@ namespace ZALTALIA.Core
         {
             try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("RemoveShift, AnomalousShifts"); } catch { };
             var ReasonConfig = await UserDialogs.Instance.PromptAsync("Please give a reason for removing this shift.", "Reasoning", "Ok");
+            if (!ReasonConfig.Ok) return;
             var Loading = UserDialogs.Instance.Loading("Removing Shift");
             try
             {

@@ -49,7 +49,7 @@ namespace ZALTALIA.Core
             return await httpClient.PostAsync(Address, content);
         }
 
-        public static async Task<HttpResponseMessage> PostDataAuth(string Address, string Request)
+        public static async Task<HttpResponseMessage> PostDataAuth(string url, string data)
         {
             if (httpClient.DefaultRequestHeaders.Authorization == null)
             {
@@ -57,9 +57,9 @@ namespace ZALTALIA.Core
                     "Bearer " + await SecureStorage.GetAsync("AuthToken"));
             }
 
-            HttpContent content = new StringContent(Request, Encoding.UTF8, "application/json");
+            HttpContent content = new StringContent(data, Encoding.UTF8, "application/json");
 
-            return await httpClient.PostAsync(Address, content);
+            return await httpClient.PostAsync(url, content);
         }
 
         public static async Task<byte[]> GetByteArray(string PDFLink)
@@ -67,12 +67,12 @@ namespace ZALTALIA.Core
             return await httpClient.GetByteArrayAsync(PDFLink);
         }
 
-        public static async Task<HttpResponseMessage> LogIn(string Address, string Request)
+        public static async Task<HttpResponseMessage> LogIn(string url, string data)
         {
-            HttpContent content = new StringContent(Request, Encoding.UTF8, "application/json");
+            HttpContent content = new StringContent(data, Encoding.UTF8, "application/json");
             httpClient.DefaultRequestHeaders.Clear();
 
-            return await httpClient.PostAsync(Address, content);
+            return await httpClient.PostAsync(url, content);
         }
     }
 }

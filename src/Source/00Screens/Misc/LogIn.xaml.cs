@@ -1,11 +1,11 @@
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Interfaces;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Net.Http;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -18,7 +18,7 @@ namespace ZALTALIA.Core
 {
     public partial class LogIn : ContentPage
     {
-        async void LogIn_Clicked(System.Object sender, System.EventArgs e)
+        public async Task Verified(StaffDetails shift)
         {
             try
 

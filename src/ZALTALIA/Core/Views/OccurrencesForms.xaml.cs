@@ -1,10 +1,6 @@
 using Acr.UserDialogs;
 using ZALTALIA;
 using ZALTALIA.Core.Helpers;
-using ZALTALIA.Core.Models;
-using ZALTALIA.Core.Models.Domain;
-using ZALTALIA.Core.Services;
-using ZALTALIA.Core.ViewModels.Forms;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -20,7 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OccurrencesForms : ContentPage
     {
         async void HandleCamera(object sender, EventArgs e)

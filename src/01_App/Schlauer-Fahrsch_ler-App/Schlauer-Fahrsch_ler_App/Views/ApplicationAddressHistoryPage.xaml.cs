@@ -13,7 +13,6 @@ using Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Application = Xamarin.Forms.Application;
 
 namespace ZALTALIA.Core
 {
@@ -120,6 +119,7 @@ namespace ZALTALIA.Core
 
 							LastDateSince = Adrs.AddressSince;
     			        }
+						LocalID = adrsLocalID;
 
 						if(!Application.Current.Properties.ContainsKey("AddressHistory"))
 			            {

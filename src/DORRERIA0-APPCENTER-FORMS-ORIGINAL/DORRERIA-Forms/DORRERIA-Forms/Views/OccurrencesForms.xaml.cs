@@ -40,7 +40,7 @@ namespace ZALTALIA.Core
                             IncidentQuestionType = item.QuestionType;
                             RadioListCollec = new ObservableCollection<RadioList>();
 
-                            if (item.Answers == "")
+                            if (string.IsNullOrEmpty(item.Answers))
                             {
                                 EditorTitle.Text = item.Description;
                                 QuestionEditor.Text = item.Answer;
@@ -184,9 +184,9 @@ namespace ZALTALIA.Core
                             else
                             {
                                 datePicker = new DatePicker(new DatePickerConfig { });
-
-                                await datePicker.ShowAsync();
                             }
+
+                            await datePicker.ShowAsync();
 
                             if (datePicker.Ok)
                             {
@@ -373,7 +373,7 @@ namespace ZALTALIA.Core
                                 myMap.MoveToRegion(MapSpan.FromCenterAndRadius(
                                     new Position(Convert.ToDouble(location[0], CultureDecimal), Convert.ToDouble(location[1], CultureDecimal)), Distance.FromMiles(0.5)));
 
-                                questions.DisplayAnswer = "Latitude: " + location[0] + ", Longitude: " + location[1];
+                                item.DisplayAnswer = "Latitude: " + location[0] + ", Longitude: " + location[1];
                             }
                             else
                             {

@@ -1,15 +1,7 @@
 using Plugin.Iconize;
-using ZALTALIA.Core.Utilities.Controls;
 using Syncfusion.SfPicker.XForms;
 using System.Linq;
 using Xamarin.Forms;
-using ZALTALIA.Core.Views.Shared;
-using ZALTALIA.Core.Utilities.Generators;
-using ZALTALIA.Core.Utilities.Services;
-using ZALTALIA.Core.ViewModels;
-using ZALTALIA.Core.Utilities;
-using ZALTALIA.Core.Utilities.Data;
-using ZALTALIA.RestApiClient.Models;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;

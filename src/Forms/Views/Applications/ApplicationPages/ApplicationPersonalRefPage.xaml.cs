@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using ZALTALIA.Utils;
 using Newtonsoft.Json.Linq;
 using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
@@ -24,6 +23,7 @@ namespace ZALTALIA.Core
             try
             {
                 InitializeComponent ();
+                PersonalReferencesListView.ItemTemplate = new DataTemplate(LoadReferenceTemplate);
                 LoadApplicationForm();
                 LoadDetails();
                 if(Helpers.Settings.CanEditApplication == true)

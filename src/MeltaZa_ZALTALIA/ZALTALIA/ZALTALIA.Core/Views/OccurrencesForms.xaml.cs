@@ -20,13 +20,10 @@ using Utils;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OccurrencesForms : ContentPage
     {
-        public OccurrencesForms ()
+        void HandleOccurrencesForms()
 		{
-			InitializeComponent();
-
 		    Device.BeginInvokeOnMainThread(async () =>
 		    {
 		        try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("HandleOccurrencesforms, OccurrencesForms"); }
@@ -53,7 +50,7 @@ namespace ZALTALIA.Core
 		                            return;
 		                        }
 		                    }
-		                    await SaveOccurrence(false);
+		                    await Save(false);
 		                });
 		            }));
 		            if (Device.RuntimePlatform == global::Xamarin.Forms.Device.iOS)

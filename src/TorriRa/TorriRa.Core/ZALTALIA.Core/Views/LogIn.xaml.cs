@@ -19,7 +19,6 @@ namespace ZALTALIA.Core
   /// Page to allow logging in.
   ///  </summary>
   
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class LogIn : ContentPage
   {
     private async void ConfirmClicked(object sender, EventArgs e)
@@ -100,11 +99,12 @@ namespace ZALTALIA.Core
             IsApplicationPage = false;
 
             var jsonBus = JArray.Parse(content);
-            ApplicationProfile = "";
+            Helpers.Settings.ApplicationProfile = "";
 
             foreach (JObject root in jsonBus.Children<JObject>())
             {
               var itemNextRand = root.ToObject<Utils.StaffDetails>();
+              _shiftDetails = itemNextRand;
               CoID = itemNextRand.CoID;
               StaffID = itemNextRand.StaffID;
               CompanyName = itemNextRand.CompanyName;

@@ -1,8 +1,4 @@
 using System.Net.Http;
-using ZALTALIA.Core.Common;
-using ZALTALIA.Core.Dependencies;
-using ZALTALIA.Core.Models;
-using ZALTALIA.Core.Services;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Rg.Plugins.Popup.Extensions;
@@ -12,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AnomalousShifts : ContentPage
     {
         private static ViewCell CreateShiftCell()

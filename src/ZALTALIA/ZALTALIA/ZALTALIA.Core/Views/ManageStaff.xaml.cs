@@ -1,7 +1,4 @@
 using Acr.UserDialogs;
-using ZALTALIA.Core.Helper;
-using ZALTALIA.Core.Model;
-using ZALTALIA.Core.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Extensions;
 using System.Runtime.CompilerServices;

@@ -3,8 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/ManageStaff.xaml")]
     public partial class ManageStaff : ContentPage
     {
         private static ViewCell CreateRotaCell()

@@ -4,12 +4,13 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MainMenuMaster : ContentPage
 	{
-		public MainMenuMaster ()
+		sealed class MenuItemTemplate
 		{
-			InitializeComponent ();
+			internal MainMenuMaster root;
+
+			internal object LoadDataTemplate () => CreateMenuItemCell ();
 		}
 
 		internal static ViewCell CreateMenuItemCell ()

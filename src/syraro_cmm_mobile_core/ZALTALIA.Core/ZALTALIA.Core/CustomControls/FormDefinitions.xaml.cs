@@ -19,11 +19,6 @@ namespace ZALTALIA.Core {
         private IconButton QuestionCancel;
         private ListView QuestionsList;
 
-        public FormDefinitions()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             SetDynamicResource(BackgroundColorProperty, "Primary");
@@ -90,13 +85,13 @@ namespace ZALTALIA.Core {
             formsHeaderLabel.SetDynamicResource(Label.TextColorProperty, "ButtonText");
             formsHeader.Children.Add(formsHeaderLabel);
             FormsList.Header = formsHeader;
-            FormsList.ItemTemplate = new DataTemplate(CreateFormCell);
+            FormsList.ItemTemplate = CreateQuestionTemplate();
             formsLayout.Children.Add(FormsList);
             rootLayout.Children.Add(formsLayout);
 
             QuestionView = new Frame
             {
-                IsVisible = true,
+                IsVisible = false,
                 Padding = new Thickness(2, 5, 2, 5),
                 HasShadow = true,
                 Margin = new Thickness(10),
@@ -242,7 +237,7 @@ namespace ZALTALIA.Core {
 
             questionsHeader.Children.Add(questionsHeaderGrid);
             QuestionsList.Header = questionsHeader;
-            QuestionsList.ItemTemplate = new DataTemplate(CreateQuestionCell);
+            QuestionsList.ItemTemplate = CreateFormItemTemplate();
             questionGrid.Children.Add(QuestionsList);
 
             questionBody.Children.Add(questionGrid);
@@ -251,57 +246,6 @@ namespace ZALTALIA.Core {
             rootLayout.Children.Add(QuestionView);
 
             Content = rootLayout;
-        }
-
-        async void OnFormSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            var items = e.SelectedItem as JToken;
-
-            if (e.SelectedItem == null)
-            { CommonMethod.RecordCrashWithAppCenter("OnFormSeleted:"+"Null","OnFormSelected", "Sucess"); return; }
-            var resLink = items["link"].ToString();
-            var htmlSource = new HtmlWebViewSource();
-            string sHTML = HTMLTD.GetOffLineHTML(resLink, HTMLTD.CurrentDeviceQuestionIDs, HTMLTD.HIPAAData);
-            htmlSource.Html = HTMLTD.ProcessTD1(sHTML);
-
-            ((ListView)sender).SelectedItem = null;
-            if ((bool)sender.GetType().GetProperty("IsRefreshing").GetValue(sender))
-            {
-                return;
-            }
-           
-            await Navigation.PushAsync(new HTMLViewTD() { BindingContext = htmlSource }, true);
-            await Navigation.PushAsync(new MainSurvey() { BindingContext = items }, true);
-
-
-        }
-
-        public async void OnQuestionSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            var items = e.SelectedItem as QuestionsDS;
-            if (e.SelectedItem == null)
-            {
-                CommonMethod.RecordCrashWithAppCenter("Question null", "OnQuestionSelected", "Sucess");
-                return;
-            }
-            var resQLink = items.QuestionLink;
-            var htmlSource = new HtmlWebViewSource();
-            string sHTML = "";
-            HTMLTD.CurrentDeviceAllowPostPhoto = false;
-            if (items.AllowPostPhoto == null)//If it is a quetion 
-            {
-                string sQType = items.Type;
-                sHTML = HTMLTD.GetOffLineHTMLOM(resQLink, sQType);
-            } else//Treated as a option of a quetion.
-            {
-                sHTML = HTMLTD.GetOffLineHTML(resQLink, "635","", string.Empty);
-                HTMLTD.CurrentDeviceAllowPostPhoto = items.AllowPostPhoto;
-            }
-            htmlSource.Html = sHTML;
-
-            ((ListView)sender).SelectedItem = null;
-
-            await Navigation.PushAsync(new HTMLViewTD() { BindingContext = htmlSource }, true);
         }
     }
 }

@@ -22,10 +22,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OccurrencesForms : ContentPage
     {
-        public List<string> Answers = new List<string>();
         public async Task Save(bool IgnoreBlank)
         {
             try
@@ -228,7 +226,7 @@ namespace ZALTALIA.Core
                     {
 
                         RequiredPhoto.CoDB = Settings.CoDB;
-                        RequiredPhoto.IncidentID = Convert.ToInt32(ResponseBody);
+                        RequiredPhoto.FormID = Convert.ToInt32(ResponseBody);
                         RequiredPhoto.AudioFile = audioBase64String;
                         var progress = UserDialogs.Instance.Loading("Saving Audio (This may take some time)");
                         var informationAudio = JsonConvert.SerializeObject(RequiredPhoto);
@@ -238,7 +236,6 @@ namespace ZALTALIA.Core
 
                         if (response3.IsSuccessStatusCode)
                         {
-                            PhotoUrl = null;
                             audioBase64String = null;
                             RequiredPhoto = new IncidentUploadNew();
                             progress.Hide();

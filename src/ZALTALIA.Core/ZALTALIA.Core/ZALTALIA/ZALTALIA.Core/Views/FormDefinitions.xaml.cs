@@ -68,7 +68,7 @@ namespace ZALTALIA.Core
                 {
                     if (QuestionView.IsVisible)
                     {
-                        AddQuestion();
+                        OnAddQuestionClicked(null, EventArgs.Empty);
                     }
                     else
                     {
@@ -175,6 +175,7 @@ namespace ZALTALIA.Core
                                 }
                         }
 
+                        MyForms.Add(new Utils.IncidentForm { Title = FormTitle, Description = FormDescription, Type = temptype.ToString() });
                         await UploadForms();
                     }
                     else
@@ -204,15 +205,16 @@ namespace ZALTALIA.Core
             try
             {
                 FormsList.IsRefreshing = true;
-                HttpResponseMessage response = await LetsGetData.GetAuth("https://portal.example/api/Occurrence/GetFormDefinitions?CoDB=" + Settings.CoDB + "&FormID=" + FormID); //Gets Form Definitions
+                HttpResponseMessage response = await LetsGetData.GetDataAuth("https://portal.example/api/Occurrence/GetFormDefinitions?CoDB=" + Settings.CoDB + "&FormID=" + FormID); //Gets Form Definitions
                 if (response.IsSuccessStatusCode)
                 {
                     MyForms.Clear(); //Clear all the forms so we can load new forms
+                    QuestionView.IsVisible = false;
                     var item = response.Content.ReadAsStringAsync().Result; //Read data 
                     var allitems = JsonConvert.DeserializeObject<Utils.IncidentForm[]>(item); //Get all forms from data JSON
                     foreach (var theform in allitems) //loop through forms
                     {
-                        if (theform.Deleted == false)
+                        if (theform.Deleted == 0)
                         {
                             MyForms.Add(theform); //Add form to MyForms
                         }
@@ -221,7 +223,6 @@ namespace ZALTALIA.Core
                     if (FormsList.ItemsSource == null)
                     {
                         FormsList.ItemsSource = MyForms; //Add form to list
-                        FormsList.ItemSelected += OnFormSelected; //If any form is selected, execct OnFormSelected method
                         FormsList.IsVisible = true;
 
                         string AuditEntry = Settings.FirstName + " " + Settings.LastName + " got " + allitems.Count().ToString() + " forms";
@@ -245,35 +246,6 @@ namespace ZALTALIA.Core
                 new Audit().AuditLog(AuditEntry);
                 FormsList.IsRefreshing = false;
                 Loading.Hide();
-            }
-        }
-
-        async void OnFormSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("OnFormSelected, FormDefinitions");
-            }
-            catch
-            {
-            }
-
-            try
-            {
-                var SelectedForm = e.SelectedItem;
-                var SForm = SelectedForm as Utils.IncidentForm;
-                if (FormID != 20 && FormID != 10)
-                {
-                    FormID = SForm.ID;
-                    await GetQuestions();
-                    string AuditEntry = Settings.FirstName + " " + Settings.LastName + " selected form " + FormID.ToString();
-                    new Audit().AuditLog(AuditEntry);
-                }
-            }
-            catch (Exception ext)
-            {
-                string AuditEntry = "There was an error whilst getting a form (Form Definitions): " + ext.Message;
-                new Audit().AuditLog(AuditEntry);
             }
         }
 
@@ -441,7 +413,7 @@ namespace ZALTALIA.Core
             try
             {
                 QuestionsList.IsRefreshing = true;
-                HttpResponseMessage response = await LetsGetData.GetAuth("https://portal.example/api/Occurrence/GetQuestionDefinitions?CoDB=" + Settings.CoDB + "&FormID=" + FormID); //Gets Question Definitions
+                HttpResponseMessage response = await LetsGetData.GetDataAuth("https://portal.example/api/Occurrence/GetQuestionDefinitions?CoDB=" + Settings.CoDB + "&FormID=" + FormID); //Gets Question Definitions
                 if (response.IsSuccessStatusCode)
                 {
                     MyQuestions.Clear(); //Clear all the questions so we can load new questions
@@ -449,14 +421,15 @@ namespace ZALTALIA.Core
                     var allitems = JsonConvert.DeserializeObject<Utils.IncidentQuestions[]>(item); //Get all questions from data JSON
                     foreach (var theform in allitems) //loop through questions
                     {
-                        if (theform.Deleted == false)
+                        if (theform.Deleted == 0)
                         {
                             MyQuestions.Add(theform); //Add question to MyQuestions
                         }
                     }
                     QuestionsList.ItemsSource = MyQuestions;
-                    QuestionsList.ItemSelected += OnQuestionSelected; //If any question is selected, exceute OnQuestionSelected
                     QuestionsList.IsVisible = true;
+                    QuestionView.Opacity = 1;
+                    QuestionView.IsVisible = true;
                     QuestionsList.IsRefreshing = false;
                     Loading.Hide();
 
@@ -486,44 +459,6 @@ namespace ZALTALIA.Core
                 new Audit().AuditLog(AuditEntry);
                 QuestionsList.IsRefreshing = false;
                 Loading.Hide();
-            }
-        }
-
-        async void OnQuestionSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("OnQuestionSelected, FormDefinitions");
-            }
-            catch
-            {
-            }
-
-            try
-            {
-                var SelectedQuestion = e.SelectedItem;
-                var SQuestion = SelectedQuestion as Utils.IncidentQuestions;
-                QuestionsList.IsVisible = false;
-                if (FormID != 20 && FormID != 10)
-                {
-                    QuestionView.IsVisible = true;
-                    await QuestionView.FadeTo(1, 250);
-                }
-                QuestionTypeInt = SQuestion.QuestionType;
-                QuestionType = ((Xamarin.Forms.Picker)ContentPageExtensions.FindByName(this, "QuestionPicker")).Items[QuestionTypeInt];
-                QuestionDescription = SQuestion.Description;
-                MaxLength = SQuestion.MaxLength;
-
-                if (FormID != 20 && FormID != 10)
-                {
-                    string AuditEntry = Settings.FirstName + " " + Settings.LastName + " selected question " + SQuestion.ID.ToString();
-                    new Audit().AuditLog(AuditEntry);
-                }
-            }
-            catch (Exception ext)
-            {
-                string AuditEntry = "There was an error whilst selecting a question (Form Definitions): " + ext.Message;
-                new Audit().AuditLog(AuditEntry);
             }
         }
 
@@ -557,23 +492,23 @@ namespace ZALTALIA.Core
                 await HandleQuestionType();
                 if (Cancel == false)
                 {
-                    QuestionDescription = ((Xamarin.Forms.Entry)ContentPageExtensions.FindByName(this, "QuestionDescriptionText")).Text;
+                    QuestionDescription = ((Xamarin.Forms.Entry)FindByName("QuestionDescriptionText")).Text;
                     await HandleQuestionDescription(QuestionDescription);
                     if (Cancel == false)
                     {
-                        MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)ContentPageExtensions.FindByName(this, "QuestionMaxLengthText")).Text);
+                        MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text);
                         if (QuestionType == "Text")
                         {
                             await HandleQuestionMaxLength(MaxLength);
                             if (Cancel == false)
                             {
-                                MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)ContentPageExtensions.FindByName(this, "QuestionMaxLengthText")).Text);
+                                MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text);
                                 await UploadQuestions();
                             }
                         }
                         else if (Cancel == false)
                         {
-                            MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)ContentPageExtensions.FindByName(this, "QuestionMaxLengthText")).Text);
+                            MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text);
                             await UploadQuestions();
                         }
                     }
@@ -776,7 +711,7 @@ namespace ZALTALIA.Core
                     PromptResult res = await UserDialogs.Instance.PromptAsync(null, "Max Length: ", "Ok", "Cancel", Convert.ToString(MaxLength), InputType.Number);
                     if (res.Ok == true && res.Text != "")
                     {
-                        MaxLength = Convert.ToInt32(res.Text);
+                        this.MaxLength = Convert.ToInt32(res.Text);
                         return;
                     }
                     else if (res.Text == "")

@@ -40,7 +40,7 @@ namespace ZALTALIA.Core
 			}
 		}
 
-		sealed partial class ListTemplate
+		sealed partial class ShiftCellTemplate
 		{
 			internal object[] parentValues;
 			internal ManageStaff root;
