@@ -216,32 +216,15 @@ namespace ZALTALIA.Phone
         {
             var text = new StringBuilder("List" + label + (list.IsRefreshing ? " (refreshing)" : ""));
             int index = 0;
-            foreach (var row in Rows(list))
-                text.Append("\n    [" + index++ + "] " + RowText(list, row));
+            foreach (var row in list.Rows)
+                text.Append(row.IsGroupHeader ? "\n    -- " + CellText(row.Cell) : "\n    [" + index++ + "] " + CellText(row.Cell));
             return text.ToString();
         }
 
-        static List<object> Rows(ListView list)
-        {
-            var rows = new List<object>();
-            if (list.ItemsSource == null) return rows;
-            foreach (var item in list.ItemsSource)
-            {
-                if (list.IsGroupingEnabled && item is IEnumerable group && !(item is string))
-                    foreach (var inner in group) rows.Add(inner);
-                else rows.Add(item);
-            }
-            return rows;
-        }
+        static List<object> Rows(ListView list) => list.ItemRows.Select(r => r.Item).ToList();
 
-        string RowText(ListView list, object item)
+        string CellText(Cell cell)
         {
-            var template = list.ItemTemplate;
-            if (template == null) return item?.ToString();
-            var cell = template.CreateContent() as Cell;
-            if (cell == null) return item?.ToString();
-            cell.Parent = list;
-            cell.BindingContext = item;
             switch (cell)
             {
                 case TextCell t: return (t.Text + " " + t.Detail).Trim();
@@ -249,7 +232,7 @@ namespace ZALTALIA.Phone
                     var parts = Visible(v.View).Select(e => e is Label l ? l.Text : e is Button b ? "[" + b.Text + "]" : e is Entry en ? en.Text : e is Switch s ? (s.IsToggled ? "(on)" : "(off)") : e is Image i && i.Source is FileImageSource f ? f.File : null)
                         .Where(s => !string.IsNullOrEmpty(s));
                     return string.Join(" | ", parts);
-                default: return item?.ToString();
+                default: return cell?.BindingContext?.ToString();
             }
         }
 
@@ -280,11 +263,11 @@ namespace ZALTALIA.Phone
             {
                 case "screen": break;
                 case "tap": Tap(rest); break;
-                case "type": Set<InputView>(first, v => { if (v is Entry en) en.Text = second; else if (v is Editor ed) ed.Text = second; else if (v is SearchBar s) s.Text = second; }); break;
+                case "type": Set<InputView>(first, v => Xamarin.Forms.Headless.Screen.Type(v, second, complete: false)); break;
                 case "pick": Pick(first, second); break;
                 case "toggle": Set<View>(first, v => { if (v is Switch s) s.IsToggled = !s.IsToggled; else if (v is CheckBox c) c.IsChecked = !c.IsChecked; else throw new PhoneException(first + " can't be toggled"); }); break;
-                case "date": PickDate(first, Parse(() => DateTime.ParseExact(second, "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
-                case "time": PickTime(first, Parse(() => TimeSpan.ParseExact(second, @"hh\:mm", CultureInfo.InvariantCulture))); break;
+                case "date": PickDate(Head(rest), Parse(() => DateTime.ParseExact(Last(rest), "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
+                case "time": PickTime(Head(rest), Parse(() => TimeSpan.ParseExact(Last(rest), @"hh\:mm", CultureInfo.InvariantCulture))); break;
                 case "select": Set<ListView>(first, l => SelectRow(l, Parse(() => int.Parse(second)))); break;
                 case "refresh": Set<ListView>(first, l => l.BeginRefresh()); break;
                 case "answer": Answer(rest); break;
@@ -310,6 +293,9 @@ namespace ZALTALIA.Phone
             catch (FormatException e) { throw new PhoneException(e.Message); }
         }
 
+        static string Last(string rest) => rest.Substring(rest.LastIndexOf(' ') + 1);
+        static string Head(string rest) => rest.LastIndexOf(' ') < 0 ? rest : rest.Substring(0, rest.LastIndexOf(' '));
+
         static (string, string) Split(string rest)
         {
             string[] parts = rest.Split(' ', 2);
@@ -331,6 +317,24 @@ namespace ZALTALIA.Phone
                 ?? throw new PhoneException("nothing called \"" + key + "\" on screen");
         }
 
+        // "TEXT ROW": the element called TEXT in that row of a list on screen (when nothing outside the lists is called "TEXT ROW").
+        Element FindInRow(string key)
+        {
+            int space = key.LastIndexOf(' ');
+            if (space < 0 || !int.TryParse(key.Substring(space + 1), out int row)) return null;
+            var all = OnScreen().ToList();
+            if (all.Any(e => NameOf(e) == key || TextOf(e) == key)) return null;
+            string name = key.Substring(0, space);
+            foreach (var list in all.OfType<ListView>())
+            {
+                var rows = list.ItemRows;
+                if (row < 0 || row >= rows.Count || !(rows[row].Cell is ViewCell cell)) continue;
+                var found = Visible(cell.View).FirstOrDefault(e => e.StyleId == name || TextOf(e) == name || e.ClassId == name);
+                if (found != null) return found;
+            }
+            throw new PhoneException("nothing called \"" + name + "\" in row " + row);
+        }
+
         static string TextOf(Element e) => e is Button b ? b.Text : e is Label l ? l.Text : e is Entry en ? en.Placeholder : e is Syncfusion.SfPicker.XForms.SfPicker sf ? sf.HeaderText : null;
 
         void Set<T>(string key, Action<T> act) where T : class
@@ -345,7 +349,7 @@ namespace ZALTALIA.Phone
             var tool = top == null ? null : ToolbarItems(top).FirstOrDefault(t => t.Text == key);
             if (tool != null) { tool.Activate(); return; }
             if (top?.Parent is TabbedPage tabs && tabs.Children.FirstOrDefault(c => c.Title == key) is Page tab) { tabs.CurrentPage = tab; return; }
-            var element = Find(key);
+            var element = FindInRow(key) ?? Find(key);
             switch (element)
             {
                 case Button b:

@@ -1,4 +1,3 @@
-// Helpers/Settings.cs
 // The app's settings, kept by Plugin.Settings (the Plugin.Settings template: one property per setting, keyed by its name).
 using System;
 using Plugin.Settings;
@@ -13,9 +12,6 @@ namespace ZALTALIA.Core.Helpers
         // AES shared secret used by Crypto.EncryptAes for the log-in PIN (the backend uses the same value)
         public const string PassNew = "ZALTALIA-PassNew-2019";
 
-        // not a Plugin.Settings type
-        public static byte[] ProfilePic { get; set; }
-
         #region Session / identity
         public static string CoDB { get => AppSettings.GetValueOrDefault(nameof(CoDB), default(string)); set => AppSettings.AddOrUpdateValue(nameof(CoDB), value); }
         public static int CoID { get => AppSettings.GetValueOrDefault(nameof(CoID), 0); set => AppSettings.AddOrUpdateValue(nameof(CoID), value); }
@@ -25,33 +21,16 @@ namespace ZALTALIA.Core.Helpers
         public static string LastName { get => AppSettings.GetValueOrDefault(nameof(LastName), ""); set => AppSettings.AddOrUpdateValue(nameof(LastName), value); }
         public static string Surname { get => AppSettings.GetValueOrDefault(nameof(Surname), ""); set => AppSettings.AddOrUpdateValue(nameof(Surname), value); }
         public static string Title { get => AppSettings.GetValueOrDefault(nameof(Title), ""); set => AppSettings.AddOrUpdateValue(nameof(Title), value); }
-        public static string StaffNumber { get => AppSettings.GetValueOrDefault(nameof(StaffNumber), ""); set => AppSettings.AddOrUpdateValue(nameof(StaffNumber), value); }
-        public static string LineManagerContact { get => AppSettings.GetValueOrDefault(nameof(LineManagerContact), ""); set => AppSettings.AddOrUpdateValue(nameof(LineManagerContact), value); }
-        public static string LineManagerName { get => AppSettings.GetValueOrDefault(nameof(LineManagerName), ""); set => AppSettings.AddOrUpdateValue(nameof(LineManagerName), value); }
-        public static string TeamLeader { get => AppSettings.GetValueOrDefault(nameof(TeamLeader), ""); set => AppSettings.AddOrUpdateValue(nameof(TeamLeader), value); }
-        public static string HomeTown { get => AppSettings.GetValueOrDefault(nameof(HomeTown), ""); set => AppSettings.AddOrUpdateValue(nameof(HomeTown), value); }
-        public static decimal HomeLatitude { get => AppSettings.GetValueOrDefault(nameof(HomeLatitude), 0m); set => AppSettings.AddOrUpdateValue(nameof(HomeLatitude), value); }
-        public static decimal HomeLongitude { get => AppSettings.GetValueOrDefault(nameof(HomeLongitude), 0m); set => AppSettings.AddOrUpdateValue(nameof(HomeLongitude), value); }
         public static string Postcode { get => AppSettings.GetValueOrDefault(nameof(Postcode), ""); set => AppSettings.AddOrUpdateValue(nameof(Postcode), value); }
-        public static int RegionID { get => AppSettings.GetValueOrDefault(nameof(RegionID), 0); set => AppSettings.AddOrUpdateValue(nameof(RegionID), value); }
-        public static int Rating { get => AppSettings.GetValueOrDefault(nameof(Rating), 0); set => AppSettings.AddOrUpdateValue(nameof(Rating), value); }
-        public static bool ChangePIN { get => AppSettings.GetValueOrDefault(nameof(ChangePIN), false); set => AppSettings.AddOrUpdateValue(nameof(ChangePIN), value); }
-        public static bool ShowProfile { get => AppSettings.GetValueOrDefault(nameof(ShowProfile), false); set => AppSettings.AddOrUpdateValue(nameof(ShowProfile), value); }
-        public static bool ShowReferrals { get => AppSettings.GetValueOrDefault(nameof(ShowReferrals), false); set => AppSettings.AddOrUpdateValue(nameof(ShowReferrals), value); }
         public static bool BankDetails { get => AppSettings.GetValueOrDefault(nameof(BankDetails), false); set => AppSettings.AddOrUpdateValue(nameof(BankDetails), value); }
-        public static bool HideStaffCertificates { get => AppSettings.GetValueOrDefault(nameof(HideStaffCertificates), false); set => AppSettings.AddOrUpdateValue(nameof(HideStaffCertificates), value); }
-        public static bool EntitlementAlerts { get => AppSettings.GetValueOrDefault(nameof(EntitlementAlerts), false); set => AppSettings.AddOrUpdateValue(nameof(EntitlementAlerts), value); }
-        public static int CompletedRightToWorkCheck { get => AppSettings.GetValueOrDefault(nameof(CompletedRightToWorkCheck), 0); set => AppSettings.AddOrUpdateValue(nameof(CompletedRightToWorkCheck), value); }
         public static string CompanyName { get => AppSettings.GetValueOrDefault(nameof(CompanyName), ""); set => AppSettings.AddOrUpdateValue(nameof(CompanyName), value); }
         public static string CompanyLogo { get => AppSettings.GetValueOrDefault(nameof(CompanyLogo), ""); set => AppSettings.AddOrUpdateValue(nameof(CompanyLogo), value); }
         public static string MobNo { get => AppSettings.GetValueOrDefault(nameof(MobNo), ""); set => AppSettings.AddOrUpdateValue(nameof(MobNo), value); }
         public static bool AreaManager { get => AppSettings.GetValueOrDefault(nameof(AreaManager), false); set => AppSettings.AddOrUpdateValue(nameof(AreaManager), value); }
         public static bool SuperAdmin { get => AppSettings.GetValueOrDefault(nameof(SuperAdmin), false); set => AppSettings.AddOrUpdateValue(nameof(SuperAdmin), value); }
-        public static string API { get => AppSettings.GetValueOrDefault(nameof(API), "https://www.portal.example/api/"); set => AppSettings.AddOrUpdateValue(nameof(API), value); }
         public static string AuthToken { get => AppSettings.GetValueOrDefault(nameof(AuthToken), ""); set => AppSettings.AddOrUpdateValue(nameof(AuthToken), value); }
         public static string PrivacyPolicyConfirmed { get => AppSettings.GetValueOrDefault(nameof(PrivacyPolicyConfirmed), default(string)); set => AppSettings.AddOrUpdateValue(nameof(PrivacyPolicyConfirmed), value); }
         public static bool PolicyDocument { get => AppSettings.GetValueOrDefault(nameof(PolicyDocument), false); set => AppSettings.AddOrUpdateValue(nameof(PolicyDocument), value); }
-        public static bool PolicyConfirmed { get => AppSettings.GetValueOrDefault(nameof(PolicyConfirmed), false); set => AppSettings.AddOrUpdateValue(nameof(PolicyConfirmed), value); }
         public static bool RememberMe { get => AppSettings.GetValueOrDefault(nameof(RememberMe), false); set => AppSettings.AddOrUpdateValue(nameof(RememberMe), value); }
         public static DateTime LogInDate { get => AppSettings.GetValueOrDefault(nameof(LogInDate), DateTime.MinValue); set => AppSettings.AddOrUpdateValue(nameof(LogInDate), value); }
         public static bool LogOut { get => AppSettings.GetValueOrDefault(nameof(LogOut), false); set => AppSettings.AddOrUpdateValue(nameof(LogOut), value); }
@@ -152,19 +131,13 @@ namespace ZALTALIA.Core.Helpers
         public static string PDFsString { get => AppSettings.GetValueOrDefault(nameof(PDFsString), ""); set => AppSettings.AddOrUpdateValue(nameof(PDFsString), value); }
         public static bool CompanyPolicy { get => AppSettings.GetValueOrDefault(nameof(CompanyPolicy), false); set => AppSettings.AddOrUpdateValue(nameof(CompanyPolicy), value); }
         public static string EmploymentReferences { get => AppSettings.GetValueOrDefault(nameof(EmploymentReferences), ""); set => AppSettings.AddOrUpdateValue(nameof(EmploymentReferences), value); }
-        public static string ApplicationID { get => AppSettings.GetValueOrDefault(nameof(ApplicationID), ""); set => AppSettings.AddOrUpdateValue(nameof(ApplicationID), value); }
         public static string HouseNameNo { get => AppSettings.GetValueOrDefault(nameof(HouseNameNo), ""); set => AppSettings.AddOrUpdateValue(nameof(HouseNameNo), value); }
-        public static string AddressOne { get => AppSettings.GetValueOrDefault(nameof(AddressOne), ""); set => AppSettings.AddOrUpdateValue(nameof(AddressOne), value); }
-        public static string AddressTwo { get => AppSettings.GetValueOrDefault(nameof(AddressTwo), ""); set => AppSettings.AddOrUpdateValue(nameof(AddressTwo), value); }
         public static string Town { get => AppSettings.GetValueOrDefault(nameof(Town), ""); set => AppSettings.AddOrUpdateValue(nameof(Town), value); }
         public static string District { get => AppSettings.GetValueOrDefault(nameof(District), ""); set => AppSettings.AddOrUpdateValue(nameof(District), value); }
         public static string County { get => AppSettings.GetValueOrDefault(nameof(County), ""); set => AppSettings.AddOrUpdateValue(nameof(County), value); }
         public static string Country { get => AppSettings.GetValueOrDefault(nameof(Country), ""); set => AppSettings.AddOrUpdateValue(nameof(Country), value); }
-        public static string MobilePhone { get => AppSettings.GetValueOrDefault(nameof(MobilePhone), ""); set => AppSettings.AddOrUpdateValue(nameof(MobilePhone), value); }
         public static string EmailAddress { get => AppSettings.GetValueOrDefault(nameof(EmailAddress), ""); set => AppSettings.AddOrUpdateValue(nameof(EmailAddress), value); }
         public static string JobTitle { get => AppSettings.GetValueOrDefault(nameof(JobTitle), ""); set => AppSettings.AddOrUpdateValue(nameof(JobTitle), value); }
-        public static string EmployerContactForename { get => AppSettings.GetValueOrDefault(nameof(EmployerContactForename), ""); set => AppSettings.AddOrUpdateValue(nameof(EmployerContactForename), value); }
-        public static string EmployerContactSurname { get => AppSettings.GetValueOrDefault(nameof(EmployerContactSurname), ""); set => AppSettings.AddOrUpdateValue(nameof(EmployerContactSurname), value); }
         public static string StartDate { get => AppSettings.GetValueOrDefault(nameof(StartDate), default(string)); set => AppSettings.AddOrUpdateValue(nameof(StartDate), value); }
         #endregion
 
@@ -182,16 +155,6 @@ namespace ZALTALIA.Core.Helpers
         public static long TaskID { get => AppSettings.GetValueOrDefault(nameof(TaskID), 0L); set => AppSettings.AddOrUpdateValue(nameof(TaskID), value); }
         public static string Tag { get => AppSettings.GetValueOrDefault(nameof(Tag), ""); set => AppSettings.AddOrUpdateValue(nameof(Tag), value); }
         public static string QuickTag { get => AppSettings.GetValueOrDefault(nameof(QuickTag), ""); set => AppSettings.AddOrUpdateValue(nameof(QuickTag), value); }
-        public static string AvailableTaskings { get => AppSettings.GetValueOrDefault(nameof(AvailableTaskings), ""); set => AppSettings.AddOrUpdateValue(nameof(AvailableTaskings), value); }
-        public static bool InOccurrence { get => AppSettings.GetValueOrDefault(nameof(InOccurrence), false); set => AppSettings.AddOrUpdateValue(nameof(InOccurrence), value); }
-        public static bool RequireAuditConfirm { get => AppSettings.GetValueOrDefault(nameof(RequireAuditConfirm), false); set => AppSettings.AddOrUpdateValue(nameof(RequireAuditConfirm), value); }
-        public static bool DeviceConfirmAudit { get => AppSettings.GetValueOrDefault(nameof(DeviceConfirmAudit), false); set => AppSettings.AddOrUpdateValue(nameof(DeviceConfirmAudit), value); }
-        public static bool GlobalOccurrenceConfirmIsRequired { get => AppSettings.GetValueOrDefault(nameof(GlobalOccurrenceConfirmIsRequired), false); set => AppSettings.AddOrUpdateValue(nameof(GlobalOccurrenceConfirmIsRequired), value); }
-        public static bool MobileScanningRequired { get => AppSettings.GetValueOrDefault(nameof(MobileScanningRequired), false); set => AppSettings.AddOrUpdateValue(nameof(MobileScanningRequired), value); }
-        public static bool UserFirstRun { get => AppSettings.GetValueOrDefault(nameof(UserFirstRun), true); set => AppSettings.AddOrUpdateValue(nameof(UserFirstRun), value); }
-        public static string MySite { get => AppSettings.GetValueOrDefault(nameof(MySite), ""); set => AppSettings.AddOrUpdateValue(nameof(MySite), value); }
-        public static string MyAudit { get => AppSettings.GetValueOrDefault(nameof(MyAudit), ""); set => AppSettings.AddOrUpdateValue(nameof(MyAudit), value); }
-        public static int OccurrenceID { get => AppSettings.GetValueOrDefault(nameof(OccurrenceID), 0); set => AppSettings.AddOrUpdateValue(nameof(OccurrenceID), value); }
         #endregion
 
         #region History / notifications
@@ -200,43 +163,6 @@ namespace ZALTALIA.Core.Helpers
         public static bool IsAShiftOffer { get => AppSettings.GetValueOrDefault(nameof(IsAShiftOffer), false); set => AppSettings.AddOrUpdateValue(nameof(IsAShiftOffer), value); }
         public static long ShiftShareID { get => AppSettings.GetValueOrDefault(nameof(ShiftShareID), 0L); set => AppSettings.AddOrUpdateValue(nameof(ShiftShareID), value); }
         public static int QuestionID { get => AppSettings.GetValueOrDefault(nameof(QuestionID), 0); set => AppSettings.AddOrUpdateValue(nameof(QuestionID), value); }
-        #endregion
-
-        #region Feature flags (GetTheme)
-        public static bool ClockingWIFIOnly { get => AppSettings.GetValueOrDefault(nameof(ClockingWIFIOnly), false); set => AppSettings.AddOrUpdateValue(nameof(ClockingWIFIOnly), value); }
-        public static bool ClockinGeolocation { get => AppSettings.GetValueOrDefault(nameof(ClockinGeolocation), false); set => AppSettings.AddOrUpdateValue(nameof(ClockinGeolocation), value); }
-        public static bool Clocking { get => AppSettings.GetValueOrDefault(nameof(Clocking), false); set => AppSettings.AddOrUpdateValue(nameof(Clocking), value); }
-        public static bool Training { get => AppSettings.GetValueOrDefault(nameof(Training), false); set => AppSettings.AddOrUpdateValue(nameof(Training), value); }
-        public static bool RATING_20Enabled { get => AppSettings.GetValueOrDefault(nameof(RATING_20Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(RATING_20Enabled), value); }
-        public static bool WARN_25Enabled { get => AppSettings.GetValueOrDefault(nameof(WARN_25Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(WARN_25Enabled), value); }
-        public static bool UNSUITABLE_30Enabled { get => AppSettings.GetValueOrDefault(nameof(UNSUITABLE_30Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(UNSUITABLE_30Enabled), value); }
-        public static bool PROBATION_40Enabled { get => AppSettings.GetValueOrDefault(nameof(PROBATION_40Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(PROBATION_40Enabled), value); }
-        public static bool ADDTORED_50Enabled { get => AppSettings.GetValueOrDefault(nameof(ADDTORED_50Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(ADDTORED_50Enabled), value); }
-        public static bool AMENDMENTS_60Enabled { get => AppSettings.GetValueOrDefault(nameof(AMENDMENTS_60Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(AMENDMENTS_60Enabled), value); }
-        public static bool AMENDMENTS_65Enabled { get => AppSettings.GetValueOrDefault(nameof(AMENDMENTS_65Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(AMENDMENTS_65Enabled), value); }
-        public static bool Calling247Active { get => AppSettings.GetValueOrDefault(nameof(Calling247Active), false); set => AppSettings.AddOrUpdateValue(nameof(Calling247Active), value); }
-        public static bool IDCheckNeededViaEntries { get => AppSettings.GetValueOrDefault(nameof(IDCheckNeededViaEntries), false); set => AppSettings.AddOrUpdateValue(nameof(IDCheckNeededViaEntries), value); }
-        public static bool IncreaseProfilePercentageByCertificates { get => AppSettings.GetValueOrDefault(nameof(IncreaseProfilePercentageByCertificates), false); set => AppSettings.AddOrUpdateValue(nameof(IncreaseProfilePercentageByCertificates), value); }
-        public static bool MRLReportingAPI1Enabled { get => AppSettings.GetValueOrDefault(nameof(MRLReportingAPI1Enabled), false); set => AppSettings.AddOrUpdateValue(nameof(MRLReportingAPI1Enabled), value); }
-        public static bool ReferralLinkSent { get => AppSettings.GetValueOrDefault(nameof(ReferralLinkSent), false); set => AppSettings.AddOrUpdateValue(nameof(ReferralLinkSent), value); }
-        public static bool DisableClocking { get => AppSettings.GetValueOrDefault(nameof(DisableClocking), false); set => AppSettings.AddOrUpdateValue(nameof(DisableClocking), value); }
-        public static bool DisableFill { get => AppSettings.GetValueOrDefault(nameof(DisableFill), false); set => AppSettings.AddOrUpdateValue(nameof(DisableFill), value); }
-        public static bool DisableServices { get => AppSettings.GetValueOrDefault(nameof(DisableServices), false); set => AppSettings.AddOrUpdateValue(nameof(DisableServices), value); }
-        public static bool DisableExpenses { get => AppSettings.GetValueOrDefault(nameof(DisableExpenses), false); set => AppSettings.AddOrUpdateValue(nameof(DisableExpenses), value); }
-        public static bool DisableDocuments { get => AppSettings.GetValueOrDefault(nameof(DisableDocuments), false); set => AppSettings.AddOrUpdateValue(nameof(DisableDocuments), value); }
-        public static bool DisableAbsence { get => AppSettings.GetValueOrDefault(nameof(DisableAbsence), false); set => AppSettings.AddOrUpdateValue(nameof(DisableAbsence), value); }
-        public static bool DisableNoticeBoard { get => AppSettings.GetValueOrDefault(nameof(DisableNoticeBoard), false); set => AppSettings.AddOrUpdateValue(nameof(DisableNoticeBoard), value); }
-        public static bool HideOccurredShifts { get => AppSettings.GetValueOrDefault(nameof(HideOccurredShifts), false); set => AppSettings.AddOrUpdateValue(nameof(HideOccurredShifts), value); }
-        public static bool DisableBilling { get => AppSettings.GetValueOrDefault(nameof(DisableBilling), false); set => AppSettings.AddOrUpdateValue(nameof(DisableBilling), value); }
-        public static bool IsNHSW { get => AppSettings.GetValueOrDefault(nameof(IsNHSW), false); set => AppSettings.AddOrUpdateValue(nameof(IsNHSW), value); }
-        public static bool RevealUserLocation { get => AppSettings.GetValueOrDefault(nameof(RevealUserLocation), false); set => AppSettings.AddOrUpdateValue(nameof(RevealUserLocation), value); }
-        public static bool EmergencyStaff { get => AppSettings.GetValueOrDefault(nameof(EmergencyStaff), false); set => AppSettings.AddOrUpdateValue(nameof(EmergencyStaff), value); }
-        public static bool TellaLioComms { get => AppSettings.GetValueOrDefault(nameof(TellaLioComms), false); set => AppSettings.AddOrUpdateValue(nameof(TellaLioComms), value); }
-        public static string Special { get => AppSettings.GetValueOrDefault(nameof(Special), ""); set => AppSettings.AddOrUpdateValue(nameof(Special), value); }
-        public static string ExpenseTypeOneForcedAlt { get => AppSettings.GetValueOrDefault(nameof(ExpenseTypeOneForcedAlt), ""); set => AppSettings.AddOrUpdateValue(nameof(ExpenseTypeOneForcedAlt), value); }
-        public static string ExpenseTypeTwoForcedAlt { get => AppSettings.GetValueOrDefault(nameof(ExpenseTypeTwoForcedAlt), ""); set => AppSettings.AddOrUpdateValue(nameof(ExpenseTypeTwoForcedAlt), value); }
-        public static string ExpenseTypeThreeForcedAlt { get => AppSettings.GetValueOrDefault(nameof(ExpenseTypeThreeForcedAlt), ""); set => AppSettings.AddOrUpdateValue(nameof(ExpenseTypeThreeForcedAlt), value); }
-        public static string Currency { get => AppSettings.GetValueOrDefault(nameof(Currency), ""); set => AppSettings.AddOrUpdateValue(nameof(Currency), value); }
         #endregion
     }
 }
