@@ -288,6 +288,9 @@ namespace ZALTALIA.Core
         {
             RangeEntry.Text = PinRadius.ToString();
             AltitudeEntry.Text = PinAltitude.ToString();
+            //Start at the task's pin, else where the phone is; the user moves the map under the pin
+            var centre = PinLatitude != 0 || PinLongitude != 0 ? new Xamarin.Forms.Maps.Position(PinLatitude, PinLongitude) : new Xamarin.Forms.Maps.Position((double)Settings.Latitude, (double)Settings.Longitude);
+            pinDropMap.MoveToRegion(Xamarin.Forms.Maps.MapSpan.FromCenterAndRadius(centre, Xamarin.Forms.Maps.Distance.FromMeters(250)));
             MapFrame.Opacity = 0;
             MapFrame.IsVisible = true;
             await MapFrame.FadeTo(1, 250);

@@ -462,6 +462,7 @@ namespace ZALTALIA.Core
                         VenueIDs.Add(venue.VenueID);
                     }
                     data.VenueIDs = VenueIDs;
+                    data.ID = Convert.ToInt32(TaskGroupID); //The group being edited (0 when adding)
                     foreach (NFCAll currentTask in MyTasks)
                     {
                         if (currentTask.GroupDescription == groupName.Text)
@@ -483,6 +484,7 @@ namespace ZALTALIA.Core
                         await DisplayAlert("Submitted", "Your task group has been uploaded", "Ok");
 
                         TaskGroupVenuesSelected.Clear();
+                        await GetTaskingData();
 
                         // make the main grid visible
                         ViewTasksGrid.IsVisible = true;

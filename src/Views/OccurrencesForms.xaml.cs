@@ -288,6 +288,8 @@ namespace ZALTALIA.Core
                         indexcount += 1;
                     }
 
+                    if (!FormPicker.IsEnabled && ChildIDAndTitle.Count() > 0) ChildFormPicker.IsVisible = true;
+
                     if (Helpers.Settings.ChildOccurrenceFormID == -2 && ChildIDAndTitle.Count() > 0)
                     {
                         ChildFormPicker.IsVisible = true;

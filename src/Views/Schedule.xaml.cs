@@ -235,6 +235,7 @@ namespace ZALTALIA.Core
                                         break;
                                     case 9:
                                         parsedShift.Option = "SharedShift";
+                                        parsedShift.UnconfirmedVisibility = true;
                                         parsedShift.Unconfirmed = "Shared shift, click to accept!";
                                         break;
                                     case 99:

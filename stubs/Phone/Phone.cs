@@ -17,8 +17,10 @@ namespace ZALTALIA.Phone
     {
         public Exception Crash => MainThread.Crash;
 
+        // The phone's language and region: ZALTALIA_CULTURE, else a UK phone, as the app's users have.
         public Phone(string platform = "Android")
         {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo(Environment.GetEnvironmentVariable("ZALTALIA_CULTURE") ?? "en-GB");
             MainThread.Reset();
             Dialogs.Reset();
             DeviceState.Reset();
@@ -28,6 +30,10 @@ namespace ZALTALIA.Phone
             Xamarin.Essentials.Launcher.Reset();
             Rg.Plugins.Popup.Services.PopupNavigation.Reset();
             Device.RuntimePlatform = platform;
+            // a fresh start of the app's process: its statics as they begin
+            ZALTALIA.Core.MainMenu.OutstandingDocumentsChecked = false;
+            var client = (System.Net.Http.HttpClient)typeof(ZALTALIA.Core.LetsGetData).GetField("httpClient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            client.DefaultRequestHeaders.Clear();
             MainThread.Post(() => new ZALTALIA.Core.App().SendStart());
             Settle();
         }
@@ -65,7 +71,7 @@ namespace ZALTALIA.Phone
                 try { now = Render(); } catch (Exception e) { now = e.Message; }
                 finally { SynchronizationContext.SetSynchronizationContext(previous); }
                 if (now != last) { last = now; stableSince = DateTime.UtcNow; }
-                else if (DateTime.UtcNow - stableSince > TimeSpan.FromMilliseconds(400)) break;
+                else if (DateTime.UtcNow - stableSince > TimeSpan.FromMilliseconds(650)) break;
                 Thread.Sleep(20);
             }
         }
@@ -195,6 +201,7 @@ namespace ZALTALIA.Phone
                 case SignaturePad.Forms.SignaturePadView pad: return "SignaturePad" + label + (pad.IsBlank ? " (blank)" : " (signed)");
                 case Syncfusion.SfPicker.XForms.SfPicker sf: return "Picker" + label + " \"" + sf.HeaderText + "\"";
                 case Image i: return name == null ? null : "Image" + label;
+                case Xamarin.Forms.Maps.Map m: return "Map" + label + " " + m.VisibleRegion + " pins: " + string.Join("; ", m.Pins.Select(p => p.Label));
                 default: return null;
             }
         }
@@ -263,7 +270,7 @@ namespace ZALTALIA.Phone
             {
                 case "screen": break;
                 case "tap": Tap(rest); break;
-                case "type": Set<InputView>(first, v => Xamarin.Forms.Headless.Screen.Type(v, second, complete: false)); break;
+                case "type": Set<InputView>(first, v => Xamarin.Forms.Headless.Screen.Type(v, second)); break;
                 case "pick": Pick(first, second); break;
                 case "toggle": Set<View>(first, v => { if (v is Switch s) s.IsToggled = !s.IsToggled; else if (v is CheckBox c) c.IsChecked = !c.IsChecked; else throw new PhoneException(first + " can't be toggled"); }); break;
                 case "date": PickDate(Head(rest), Parse(() => DateTime.ParseExact(Last(rest), "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
@@ -314,6 +321,7 @@ namespace ZALTALIA.Phone
             return all.FirstOrDefault(e => NameOf(e) == key)
                 ?? all.FirstOrDefault(e => TextOf(e) == key)
                 ?? all.FirstOrDefault(e => string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase))
+                ?? all.OfType<ListView>().SelectMany(l => l.Rows.Where(r => r.IsGroupHeader).Select(r => r.Cell).OfType<ViewCell>()).SelectMany(c => Visible(c.View)).FirstOrDefault(e => TextOf(e) == key) // a group header's button
                 ?? throw new PhoneException("nothing called \"" + key + "\" on screen");
         }
 
@@ -360,7 +368,9 @@ namespace ZALTALIA.Phone
                 case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) g.SendTapped(v);
                     return;
-                default: throw new PhoneException(key + " can't be tapped");
+                default:
+                    if (!Xamarin.Forms.Headless.Screen.Tap(element)) throw new PhoneException(key + " can't be tapped");
+                    return;
             }
         }
 
@@ -380,7 +390,7 @@ namespace ZALTALIA.Phone
         void PickDate(string key, DateTime date)
         {
             var element = Find(key);
-            if (element is Xamarin.Forms.DatePicker d) { d.Date = date; return; }
+            if (element is Xamarin.Forms.DatePicker d) { d.Focus(); d.Date = date; d.Unfocus(); return; } // its dialog opens and closes
             if (element is Syncfusion.SfPicker.XForms.SfPicker sf) { Choose(sf, header => Part(header, date)); return; }
             throw new PhoneException(key + " is not a date picker");
         }
@@ -388,7 +398,7 @@ namespace ZALTALIA.Phone
         void PickTime(string key, TimeSpan time)
         {
             var element = Find(key);
-            if (element is Xamarin.Forms.TimePicker t) { t.Time = time; return; }
+            if (element is Xamarin.Forms.TimePicker t) { t.Focus(); t.Time = time; t.Unfocus(); return; } // its dialog opens and closes
             if (element is Syncfusion.SfPicker.XForms.SfPicker sf) { Choose(sf, header => Part(header, DateTime.Today + time)); return; }
             throw new PhoneException(key + " is not a time picker");
         }
@@ -438,8 +448,12 @@ namespace ZALTALIA.Phone
         void Answer(string text)
         {
             var dialog = Dialogs.Current ?? throw new PhoneException("no dialog is open");
-            dialog.Answer(text);
+            // a choice written over several lines is answered by its words
+            string choice = dialog.Buttons.FirstOrDefault(b => b != text && Words(b) == Words(text));
+            dialog.Answer(choice ?? text);
         }
+
+        static string Words(string text) => string.Join(" ", (text ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
 
         void Menu(string title)
         {

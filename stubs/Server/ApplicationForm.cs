@@ -127,7 +127,7 @@ namespace ZALTALIA.Server
             record["NextofKinContact"] = record["NextOfKinContact"]?.DeepClone();
             record["DOB"] = Long((string)staff["DOB"]);
             record["SIAExpiry"] = DateTime.TryParse((string)staff["SIAExpiry"], CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime sia) ? sia.ToString("dd/MM/yyyy HH:mm:ss") : null;
-            record["AddressSince"] = DateTime.TryParse((string)staff["DateMovedToCurrentAddress"], CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime since) ? since.ToString("dd/MM/yyyy HH:mm:ss") : null;
+            record["AddressSince"] = DateTime.TryParse((string)staff["DateMovedToCurrentAddress"], CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime since) && since > DateTime.MinValue ? since.ToString("dd/MM/yyyy HH:mm:ss") : null;
             record["CanDrive"] = staff["CanDrive"] == null ? null : ((bool)staff["CanDrive"] ? "True" : "False");
             record["RollNo"] = staff["AccountRollNumber"]?.DeepClone();
             record["UserCreated"] = "0";

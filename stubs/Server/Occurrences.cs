@@ -41,7 +41,7 @@ namespace ZALTALIA.Server
             {
                 JsonObject question = (JsonObject)q.DeepClone();
                 question["QuestionID"] = q["ID"].DeepClone();
-                question["Answer"] = "";
+                question["Answer"] = null;
                 return (JsonNode)question;
             }));
         }
@@ -55,12 +55,18 @@ namespace ZALTALIA.Server
             JsonObject staff = c.Data.Staff(coDB, c.Long("StaffID"));
             if (staff == null) return Results.NotFound("No such staff member");
             JsonObject occurrence = c.Long("IncidentID") == 0 ? null : c.Data.Items("Occurrences", coDB).FirstOrDefault(o => Store.L(o["IncidentID"]) == c.Long("IncidentID"));
+            // A sub-occurrence opened again comes under its parent's IncidentID with its own form.
+            JsonObject child = occurrence == null || Store.L(occurrence["FormID"]) == c.Long("FormID") ? null
+                : c.Data.Items("Occurrences", coDB).FirstOrDefault(o => Store.L(o["ParentID"]) == c.Long("IncidentID") && Store.L(o["FormID"]) == c.Long("FormID"));
+            long parentID = child == null ? c.Long("ParentID") : c.Long("IncidentID");
+            occurrence = child ?? occurrence;
             if (occurrence == null)
             {
                 occurrence = new JsonObject { ["CoDB"] = coDB, ["IncidentID"] = c.Data.NextId(), ["Status"] = 0, ["Answers"] = new JsonArray(), ["Photos"] = new JsonArray() };
                 c.Data.List("Occurrences").Add(occurrence);
             }
-            foreach (string field in new[] { "StaffID", "ShiftID", "FormID", "ParentID", "TaskID" }) occurrence[field] = c.Long(field);
+            foreach (string field in new[] { "StaffID", "ShiftID", "FormID", "TaskID" }) occurrence[field] = c.Long(field);
+            occurrence["ParentID"] = parentID;
             occurrence["SiteID"] = c.Long("SiteID") == 0 ? null : c.Long("SiteID");
             occurrence["Latitude"] = c.Dbl("Latitude");
             occurrence["Longitude"] = c.Dbl("Longitude");
@@ -109,12 +115,11 @@ namespace ZALTALIA.Server
         static IResult List(Call c, string coDB, Func<JsonObject, bool> which) =>
             Router.Many(c.Data.Items("Occurrences", coDB).Where(o => (int)Store.L(o["Status"]) != 2 && which(o)).Select(o => (JsonNode)Summary(c.Data, o)));
 
-        // AllOccurencesManager/{CoDB}/{UnixTimestamp}/{DaysToPass}: occurrences from that moment over that many days (back when negative).
+        // AllOccurencesManager/{CoDB}/{UnixTimestamp}/{DaysToPass}: occurrences of the DaysToPass days up to that moment (0 = 31).
         static IResult AllForManager(Call c)
         {
-            DateTime from = c.Num(1) == 0 ? DateTime.Now : DateTimeOffset.FromUnixTimeSeconds(c.Num(1)).LocalDateTime;
-            DateTime to = from.AddDays(c.Num(2) == 0 ? -31 : c.Num(2));
-            if (to < from) (from, to) = (to, from);
+            DateTime to = c.Num(1) == 0 ? DateTime.Now : DateTimeOffset.FromUnixTimeSeconds(c.Num(1)).LocalDateTime;
+            DateTime from = to.AddDays(-(c.Num(2) == 0 ? 31 : Math.Abs(c.Num(2))));
             return List(c, c.Arg(0), o => DateTime.TryParse((string)o["DateOfIncident"], out DateTime d) && d.Date >= from.Date && d.Date <= to.Date);
         }
 
@@ -133,10 +138,18 @@ namespace ZALTALIA.Server
                     foreach (string field in new[] { "ID", "Description", "QuestionType", "MaxLength", "Required", "Answers", "Icon" }) item[field] = q[field]?.DeepClone();
                     item["QuestionID"] = q["ID"].DeepClone();
                     item["QuestionDescription"] = q["Description"]?.DeepClone();
-                    item["Answer"] = ((JsonArray)o["Answers"]).FirstOrDefault(a => Store.L(a["QuestionID"]) == Store.L(q["ID"]))?["Answer"]?.DeepClone() ?? "";
-                    item["DisplayAnswer"] = item["Answer"].DeepClone();
+                    item["Answer"] = ((JsonArray)o["Answers"]).FirstOrDefault(a => Store.L(a["QuestionID"]) == Store.L(q["ID"]))?["Answer"]?.DeepClone();
+                    item["DisplayAnswer"] = item["Answer"]?.DeepClone();
                     item["PhotoFile"] = string.Join("~", ((JsonArray)o["Photos"]).Select(p => p.ToString()));
                     result.Add(item);
+                }
+                // The app's own rows: the notes (-2) and the photos (-1, base64 pictures joined by "~").
+                foreach ((int type, string description, string answer) in new[] { (-2, "Notes", (string)o["Notes"]), (-1, "Occurrence Photo", string.Join("~", ((JsonArray)o["Photos"]).Select(p => p.ToString()))) })
+                {
+                    if (string.IsNullOrEmpty(answer)) continue;
+                    JsonObject row = (JsonObject)summary.DeepClone();
+                    row["ID"] = type; row["QuestionID"] = type; row["QuestionType"] = type; row["Description"] = description; row["Answer"] = answer;
+                    result.Add(row);
                 }
             }
             return Router.Json(new JsonArray(result.ToArray()));

@@ -31,7 +31,7 @@ namespace ZALTALIA.Server
         // port 0 picks a free port; ServerHost.Url(app) gives the address it is bound to.
         public static WebApplication Start(int port, string dataPath = null)
         {
-            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = Array.Empty<string>() });
+            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = new[] { "--hostBuilder:reloadConfigOnChange=false" } });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls("http://127.0.0.1:" + port);
             Store store = new Store(dataPath ?? Store.FindData());

@@ -36,13 +36,14 @@ namespace ZALTALIA.Server
             Router.Add("rota/ConfirmRotaShiftForProcessing", Access.Token, c => Change(c, s => s["SignedOff"] = Store.Now()));
             Router.Add("rota/DeleteShift", Access.Token, c => Change(c, s => c.Data.List("Shifts").Remove(s), "RSID"));
             Router.Add("rota/SplitRotaShiftInNewRow", Access.Token, c => Change(c, s => { s["StaffID"] = c.Long("StaffID"); s["RecStatus"] = 2; }, "RotaRowID"));
-            Router.Add("staff/ReplaceStaff", Access.Token, c => Change(c, s => { s["StaffID"] = c.Long("StaffID"); s["RecStatus"] = c.Long("StaffID") == 0 ? 1 : 2; }));
+            Router.Add("staff/ReplaceStaff", Access.Token, c => Change(c, s => { s["StaffID"] = c.Long("StaffID"); s["RecStatus"] = 1; }));
             Router.Add("rota/ManagementShifts", Access.Token, ManagementShifts);
             Router.Add("rota/BroadcastShift", Access.Token, c => Menu.Record(c, "Broadcasts"));
             Router.Add("Rota/Overview", Access.Token, Overview);
-            Router.Add("rota/NotifyStaff", Access.Token, c => Tell(c, c.Long("RotaShiftID"), "Shift offered", (bool?)c.Body["SMS"] == true));
+            Router.Add("rota/NotifyStaff", Access.Token, c => Tell(c, c.Long("RotaShiftID"), "Shift offered", (bool?)c.Body["SMS"] == true, true));
             Router.Add("rota/ChaseStaff", Access.Token, c => Tell(c, c.Long("RotaShiftID"), "Please confirm your shift", c.Long("Method") == 2));
             Router.Add("rota/AlterShiftTimes", Access.Token, AlterShiftTimes);
+            Router.Add("rota/ResetShift", Access.Token, c => Change(c, s => { s["BookedOn"] = null; s["BookedOff"] = null; s["RecStatus"] = Store.L(s["StaffID"]) == 0 ? 1 : 3; }));
             Router.Add("rota/MoveShift", Access.Token, c => Change(c, s => s["SiteID"] = c.Long("VenueID")));
             Router.Add("rota/EditNotes", Access.Token, c => Change(c, s => { s["Notes"] = c.Str("Notes") ?? ""; s["AccountNotes"] = c.Str("AccountNotes") ?? ""; }));
             Router.Add("rota/SetCheckCallNo", Access.Token, c => Change(c, s => s["CheckCallNo"] = c.Str("MobNo") ?? "0", "RotaShiftID"));
@@ -100,9 +101,9 @@ namespace ZALTALIA.Server
                 ["StartTime"] = Start(s).ToString("HH:mm"), ["FinishTime"] = Finish(s).ToString("HH:mm"), ["Date"] = Start(s).ToString("dd/MM/yyyy"),
                 ["BookedOnDateTime"] = Stamp(s["BookedOn"]), ["BookedOffDateTime"] = Stamp(s["BookedOff"]), ["BookedOnMethod"] = s["BookedOn"] == null ? 0 : 1, ["BookedOffMethod"] = s["BookedOff"] == null ? 0 : 1,
                 ["RecStatus"] = Store.LN(s["ShiftShareID"]) > 0 ? 9 : s["RecStatus"].DeepClone(), ["RecType"] = s["RecType"].DeepClone(), ["ShiftShareID"] = s["ShiftShareID"]?.DeepClone() ?? 0,
-                ["Notes"] = s["Notes"]?.DeepClone() ?? "", ["ShiftNotes"] = s["Notes"]?.DeepClone() ?? "", ["SelfieOnAttend"] = (bool?)s["SelfieOnAttend"] == true ? "1" : "0",
-                ["AllowDeclineBool"] = Store.L(s["RecStatus"]) == 2, ["AssignmentDocAndID"] = doc == null || signed ? "" : doc["ID"] + "¬" + doc["FilePath"],
-                ["AssignmentDocShift"] = doc?["FilePath"]?.DeepClone() ?? "", ["LeaveType"] = "", ["AuthorisedBy"] = "", ["LeaveDates"] = "",
+                ["Notes"] = s["Notes"]?.DeepClone() ?? "", ["ShiftNotes"] = s["Notes"]?.DeepClone() ?? "", ["SelfieOnAttend"] = (bool?)s["SelfieOnAttend"] == true,
+                ["AllowDeclineBool"] = Store.L(s["RecStatus"]) == 2, ["AssignmentDocAndID"] = doc == null || signed ? null : doc["ID"] + "¬" + doc["FilePath"],
+                ["AssignmentDocShift"] = doc?["FilePath"]?.DeepClone(), ["LeaveType"] = "", ["AuthorisedBy"] = "", ["LeaveDates"] = "",
                 ["ManagerContact"] = "07700900103", ["SitePhone"] = "02079460000", ["ControlRoomPhone"] = "02079460001", ["CheckCallNo"] = s["CheckCallNo"]?.DeepClone() ?? "0",
                 ["AvailStatus"] = "available", ["IsAdHocShift"] = (bool?)s["AdHoc"] == true, ["FullName"] = staff == null ? "NOT ALLOCATED" : staff["FirstName"] + " " + staff["LastName"],
                 ["LastLat"] = Store.D(s["BookingLat"]), ["LastLong"] = Store.D(s["BookingLong"]), ["AccountNotes"] = s["AccountNotes"]?.DeepClone() ?? ""
@@ -125,7 +126,7 @@ namespace ZALTALIA.Server
                     ["CoDB"] = c.Arg(0), ["RotaShiftID"] = 0, ["ShiftID"] = 0, ["StaffID"] = c.Num(1), ["RecStatus"] = 99, ["RecType"] = 0, ["VenueName"] = type?["Description"]?.DeepClone(),
                     ["LocationName"] = "", ["RoleName"] = "Approved", ["ShiftStart"] = from.ToString("yyyy-MM-ddTHH:mm:ss"), ["ShiftFinish"] = to.ToString("yyyy-MM-ddTHH:mm:ss"),
                     ["BookedOnDateTime"] = None, ["BookedOffDateTime"] = None, ["LeaveType"] = type?["Description"]?.DeepClone(), ["AuthorisedBy"] = by == null ? "" : by["FirstName"] + " " + by["LastName"],
-                    ["LeaveDates"] = from.ToString("dd/MM/yyyy") + " - " + to.ToString("dd/MM/yyyy"), ["Notes"] = a["AbsenceNotes"]?.DeepClone() ?? "", ["ShiftShareID"] = 0, ["SelfieOnAttend"] = "0",
+                    ["LeaveDates"] = from.ToString("dd/MM/yyyy") + " - " + to.ToString("dd/MM/yyyy"), ["Notes"] = a["AbsenceNotes"]?.DeepClone() ?? "", ["ShiftShareID"] = 0, ["SelfieOnAttend"] = false,
                     ["AssignmentDocAndID"] = "", ["AssignmentDocShift"] = "", ["LocationID"] = "0", ["SiteLat"] = "0", ["SiteLong"] = "0"
                 });
             }
@@ -134,7 +135,7 @@ namespace ZALTALIA.Server
 
         static IResult Answer(int allowed, string text) => Router.Json(new JsonArray(new JsonObject { ["allowed"] = allowed, ["Answer"] = text }));
 
-        // BookingFlag 2 = on, 1 = off (admin: OnOff 2 = on). Answers [{allowed, Answer}]: 1 ok; -1 off within 2 minutes of on; -3/-4 off too
+        // BookingFlag 2 = on, 1 = off (admin, always OnOff 2: on when not yet booked on, else off). Answers [{allowed, Answer}]: 1 ok; -1 off within 2 minutes of on; -3/-4 off too
         // early/late; -5/-6 on too early/late; -7 more than 1 km from the site. On: from 60 minutes before to 30 after the start; off: from
         // 60 minutes before the finish to 3 hours after it. Admin bookings (IgnoreMargin 1) skip the time and place checks.
         static IResult Book(Call c, bool admin)
@@ -142,14 +143,14 @@ namespace ZALTALIA.Server
             JsonObject s = Shift(c.Data, c.Str("CoDB"), c.Long("ShiftID"));
             if (s == null) return Results.NotFound("No such shift");
             if (!admin && (c.Caller == null || Store.LN(c.Caller["StaffID"]) != Store.L(s["StaffID"]))) return Answer(-2, "This shift is not yours.");
-            bool on = admin ? c.Long("OnOff") == 2 || (c.Long("OnOff") == 0 && s["BookedOn"] == null) : c.Long("BookingFlag") == 2;
+            bool on = admin ? s["BookedOn"] == null : c.Long("BookingFlag") == 2;
             DateTime at = DateTime.TryParse(c.Str("PassedTimeIn"), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime t) && t.Year > 2000 ? t : DateTime.Now;
             bool checks = !(admin && c.Long("IgnoreMargin") == 1);
             JsonObject venue = c.Data.Items("Venues", c.Str("CoDB")).FirstOrDefault(v => Store.L(v["SiteID"]) == Store.L(s["SiteID"]));
             if (checks && (venue == null || Documents.Distance(c.Dbl("Latitude"), c.Dbl("Longitude"), venue) > 1.0)) return Answer(-7, "You are not at the site.");
             if (on)
             {
-                if (s["BookedOn"] != null) return Answer(-2, "You are already booked on to this shift.");
+                if (s["BookedOn"] != null && (bool?)s["AdHoc"] != true) return Answer(-2, "You are already booked on to this shift."); // an ad-hoc shift is booked on again from when its assignment terms opened
                 if (Store.L(s["RecStatus"]) == 2) return Answer(-2, "The shift must be confirmed first.");
                 if (checks && at < Start(s).AddMinutes(-60)) return Answer(-5, "Too early to book on.");
                 if (checks && at > Start(s).AddMinutes(30)) return Answer(-6, "Too late to book on.");
@@ -206,7 +207,7 @@ namespace ZALTALIA.Server
                 return (JsonNode)new JsonObject
                 {
                     ["CoDB"] = c.Arg(0), ["RecStatus"] = -1, ["SiteID"] = v["SiteID"].DeepClone(), ["VenueName"] = v["VenueName"].DeepClone(), ["LocationID"] = v["LocationID"].DeepClone(),
-                    ["LocationName"] = v["LocationName"].DeepClone(), ["SelfieOnAttend"] = "0", ["AssignmentDocAndID"] = doc == null ? "" : doc["ID"] + "¬" + doc["FilePath"],
+                    ["LocationName"] = v["LocationName"].DeepClone(), ["SelfieOnAttend"] = false, ["AssignmentDocAndID"] = doc == null ? null : doc["ID"] + "¬" + doc["FilePath"],
                     ["BookedOnDateTime"] = None, ["BookedOffDateTime"] = None, ["ShiftStart"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ["ShiftFinish"] = DateTime.Now.AddHours(8).ToString("yyyy-MM-ddTHH:mm:ss")
                 };
             }));
@@ -226,7 +227,7 @@ namespace ZALTALIA.Server
             {
                 ["CoDB"] = c.Str("CoDB"), ["RotaShiftID"] = id, ["StaffID"] = c.Long("StaffID"), ["SiteID"] = c.Long("SiteID"), ["RoleID"] = 1, ["StartsInHours"] = 0.0, ["Hours"] = 8.0,
                 ["ShiftStart"] = now.ToString("yyyy-MM-dd HH:mm:ss"), ["ShiftFinish"] = now.AddHours(8).ToString("yyyy-MM-dd HH:mm:ss"), ["BookedOn"] = now.ToString("yyyy-MM-dd HH:mm:ss"),
-                ["RecStatus"] = 4, ["RecType"] = 0, ["Notes"] = "Ad-hoc shift", ["PayRate"] = 11.5, ["BillRate"] = 16.0, ["AdHoc"] = true
+                ["RecStatus"] = 4, ["RecType"] = 0, ["Notes"] = "Self allocated AdHoc shift", ["PayRate"] = 11.5, ["BillRate"] = 16.0, ["AdHoc"] = true
             });
             return Router.Json(new JsonArray(new JsonObject { ["Success"] = 1, ["ResponseMessage"] = "You are booked on at " + venue["VenueName"] + ".", ["RotaShiftID"] = id }));
         }
@@ -339,6 +340,7 @@ namespace ZALTALIA.Server
         }
 
         // AnomalousShifts/{CoDB}/{StaffID}/{RangeFrom}/{RangeTo}: finished shifts not signed off with a missing booking (or removed); 0/0 = the last 31 days.
+        // Times (shift and booking) are "HH:mm"; the date is ShiftDate.
         static IResult AnomalousShifts(Call c)
         {
             DateTime from = c.Num(2) == 0 ? DateTime.Today.AddDays(-31) : DateTimeOffset.FromUnixTimeSeconds(c.Num(2)).LocalDateTime;
@@ -350,9 +352,9 @@ namespace ZALTALIA.Server
                     return (JsonNode)new JsonObject
                     {
                         ["CoDB"] = c.Arg(0), ["ShiftID"] = s["RotaShiftID"].DeepClone(), ["RotaRowID"] = s["RotaShiftID"].DeepClone(), ["StaffID"] = s["StaffID"].DeepClone(), ["SiteID"] = s["SiteID"].DeepClone(),
-                        ["RoleID"] = s["RoleID"].DeepClone(), ["ShiftDate"] = Start(s).ToString("yyyy-MM-dd"), ["ShiftStart"] = Start(s).ToString("yyyy-MM-dd HH:mm:ss"), ["ShiftFinish"] = Finish(s).ToString("yyyy-MM-dd HH:mm:ss"),
+                        ["RoleID"] = s["RoleID"].DeepClone(), ["ShiftDate"] = Start(s).ToString("yyyy-MM-dd"), ["ShiftStart"] = Start(s).ToString("HH:mm"), ["ShiftFinish"] = Finish(s).ToString("HH:mm"),
                         ["PayRate"] = s["PayRate"].DeepClone(), ["BillRate"] = s["BillRate"].DeepClone(),
-                        ["BookedOnDateTime"] = s["BookedOn"] == null ? "" : s["BookedOn"].DeepClone(), ["BookedOffDateTime"] = s["BookedOff"] == null ? "" : s["BookedOff"].DeepClone(),
+                        ["BookedOnDateTime"] = s["BookedOn"] == null ? "" : DateTime.Parse((string)s["BookedOn"], CultureInfo.InvariantCulture).ToString("HH:mm"), ["BookedOffDateTime"] = s["BookedOff"] == null ? "" : DateTime.Parse((string)s["BookedOff"], CultureInfo.InvariantCulture).ToString("HH:mm"),
                         ["StaffName"] = item["StaffName"].DeepClone(), ["SiteName"] = item["VenueName"]?.DeepClone() ?? "", ["RoleName"] = item["RoleName"]?.DeepClone() ?? "", ["LocationName"] = item["LocationName"]?.DeepClone() ?? "",
                         ["Notes"] = s["Notes"]?.DeepClone() ?? "", ["Status"] = (bool?)s["Removed"] == true ? "Removed" : s["BookedOn"] == null ? "Not attended" : "Not booked off"
                     };
@@ -398,7 +400,7 @@ namespace ZALTALIA.Server
         }
 
         // Overview/{CoDB}/{StaffID}/{SiteID}/{Date}: SiteID 0 = a row per site for the week to date; a site = a row per day of that week;
-        // a site and a day (Unix seconds) = a row per staff member on that day.
+        // a site and a day (Unix seconds) = a row per staff member on that day. The app makes the titles and display strings itself.
         static IResult Overview(Call c)
         {
             DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
@@ -422,17 +424,14 @@ namespace ZALTALIA.Server
             double required = list.Sum(s => Store.D(s["Hours"])), done = list.Where(s => s["BookedOn"] != null).Sum(s => Store.D(s["Hours"]));
             return new JsonObject
             {
-                ["ID"] = id, ["SiteName"] = site, ["StaffName"] = staff ?? "", ["Title"] = staff ?? site, ["SubTitle"] = day.ToString("dd/MM/yyyy"),
-                ["ShiftsOnRota"] = list.Count, ["ShiftsAttended"] = attended, ["ShiftsAttendedNegative"] = list.Count - attended,
-                ["ShiftsAttendedDisplay"] = attended + "/" + list.Count, ["ShiftsAttendedNegativeDisplay"] = (list.Count - attended) + "/" + list.Count,
-                ["HoursRequired"] = required, ["HoursAttended"] = done, ["HoursNotAttended"] = required - done,
-                ["HoursRequiredString"] = required.ToString("0.##", CultureInfo.InvariantCulture), ["HoursAttendedString"] = done.ToString("0.##", CultureInfo.InvariantCulture),
-                ["HoursNotAttendedString"] = (required - done).ToString("0.##", CultureInfo.InvariantCulture), ["DateOfDay"] = day.ToString("yyyy-MM-dd"), ["WeekdayName"] = day.DayOfWeek.ToString()
+                ["ID"] = id, ["SiteName"] = site, ["StaffName"] = staff ?? "", ["ShiftsOnRota"] = list.Count, ["ShiftsAttended"] = attended,
+                ["HoursRequired"] = required, ["HoursAttended"] = done, ["HoursNotAttended"] = required - done, ["DateOfDay"] = day.ToString("yyyy-MM-dd"), ["WeekdayName"] = day.DayOfWeek.ToString()
             };
         }
 
-        // Notify/chase: a notification for the shift's staff member (and a text message when asked).
-        static IResult Tell(Call c, long shiftID, string title, bool sms)
+        // Notify/chase: a notification for the shift's staff member (and a text message when asked); notifying makes a shift
+        // not yet notified (RecStatus 1) unconfirmed (2).
+        static IResult Tell(Call c, long shiftID, string title, bool sms, bool notify = false)
         {
             JsonObject s = Shift(c.Data, c.Str("CoDB"), shiftID);
             if (s == null) return Results.NotFound("No such shift");
@@ -443,6 +442,7 @@ namespace ZALTALIA.Server
             c.Data.List("Notifications").Add(new JsonObject { ["CoDB"] = c.Str("CoDB"), ["ID"] = c.Data.NextId(), ["StaffID"] = staff["StaffID"].DeepClone(), ["Title"] = title, ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true });
             if (sms) c.Data.List("Messages").Add(new JsonObject { ["To"] = staff["MobileNo"]?.DeepClone(), ["Text"] = text, ["Date"] = Store.Now() });
             s["Notified"] = Store.Now();
+            if (notify && Store.L(s["RecStatus"]) == 1) s["RecStatus"] = 2;
             return Router.Text("1");
         }
 
@@ -501,7 +501,8 @@ namespace ZALTALIA.Server
             return Router.Json(new JsonArray(points.ToArray()));
         }
 
-        // A list of EventItem {VenueID, RoleID, StaffID, Date, StartTime/FinishTime "hh:mm", Notes}: one new shift each (RecStatus 2 when staffed, else 1).
+        // A list of EventItem {VenueID, RoleID, StaffID, Date, StartTime/FinishTime "hh:mm", Notes, ShiftStatusInt}: one new shift each (staffed:
+        // ShiftStatusInt 0 = not notified (RecStatus 1), 1 = notified (2), 2 = confirmed (3); unallocated: 1).
         static IResult AddEventShifts(Call c)
         {
             if (c.Body is not JsonArray items || items.Count == 0) return Results.BadRequest("Event shifts expected");
@@ -519,7 +520,7 @@ namespace ZALTALIA.Server
                 {
                     ["CoDB"] = coDB, ["RotaShiftID"] = id, ["StaffID"] = Store.L(e["StaffID"]), ["SiteID"] = Store.L(e["VenueID"]), ["RoleID"] = Store.L(e["RoleID"]) == 0 ? 1 : Store.L(e["RoleID"]),
                     ["StartsInHours"] = 0.0, ["Hours"] = (finish - start).TotalHours, ["ShiftStart"] = start.ToString("yyyy-MM-dd HH:mm:ss"), ["ShiftFinish"] = finish.ToString("yyyy-MM-dd HH:mm:ss"),
-                    ["RecStatus"] = Store.L(e["StaffID"]) == 0 ? 1 : 2, ["RecType"] = 0, ["Notes"] = (string)e["Notes"] ?? "", ["PayRate"] = 11.5, ["BillRate"] = 16.0
+                    ["RecStatus"] = Store.L(e["StaffID"]) == 0 ? 1 : 1 + Math.Min(2, Store.L(e["ShiftStatusInt"])), ["RecType"] = 0, ["Notes"] = (string)e["Notes"] ?? "", ["PayRate"] = 11.5, ["BillRate"] = 16.0
                 });
             }
             return Router.Text(string.Join(",", ids));

@@ -95,11 +95,11 @@ namespace ZALTALIA.Server
             return Router.Many(TasksAt(c.Data, c.Arg(0), site).Select(t => (JsonNode)ToDo(c.Data, t, c.Num(1))));
         }
 
-        // A tag scan (NFCBackLog {CoDB, StaffID, NewShiftID, Lat, Long, Alt, TagID, UnixTime}): logged, and the task behind the tag returned.
+        // A tag scan (NFCBackLog {CoDB, StaffID, NewShiftID, Lat, Long, Alt, TagID, UnixTime}): logged, and the task behind the tag (its NFCTag or TaskID) returned.
         static IResult CompleteTask(Call c)
         {
             string coDB = c.Str("CoDB");
-            JsonObject task = c.Data.Items("Tasks", coDB).FirstOrDefault(t => Store.Same(t["NFCTag"], c.Str("TagID")));
+            JsonObject task = c.Data.Items("Tasks", coDB).FirstOrDefault(t => Store.Same(t["NFCTag"], c.Str("TagID")) || Store.Same(t["TaskID"], c.Str("TagID")));
             if (task == null) return Results.NotFound("No task for this tag");
             if (c.Data.Staff(coDB, c.Long("StaffID")) == null) return Results.NotFound("No such staff member");
             string when = long.TryParse(c.Str("UnixTime"), out long unix) && unix > 0 ? DateTimeOffset.FromUnixTimeSeconds(unix).LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss") : Store.Now();

@@ -127,11 +127,11 @@ namespace ZALTALIA.Tests
         [Fact]
         public void HelpGuideShowsAndSupportIsCalled()
         {
-            using var s = new Session();
-            s.Run("gps 51.5074 -0.1278", "tap HelpButton");
+            using var s = new Session(gps: "51.5074,-0.1278");
+            s.Run("tap HelpButton");
             Assert.Contains("LoggingIn.png", s.Screen);
             s.Run("tap Call Support");
-            Assert.Contains("opened: tel:", s.Screen);
+            Assert.Contains("opened: tel:0800", s.Screen);
             s.Run("tap HelpCancelButton");
             Assert.Contains("Button LoginButton", s.Screen);
         }

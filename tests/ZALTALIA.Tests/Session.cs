@@ -17,10 +17,12 @@ namespace ZALTALIA.Tests
         public string Screen { get; private set; }
         public Store Data => ServerHost.Data(server);
 
-        public Session(string platform = "Android")
+        // gps: "lat,lon" where the phone is from the start (none: no location fix).
+        public Session(string platform = "Android", string gps = null)
         {
             server = ServerHost.Start(0);
             Environment.SetEnvironmentVariable("ZALTALIA_SERVER", ServerHost.Url(server));
+            Environment.SetEnvironmentVariable("ZALTALIA_GPS", gps);
             Phone = new Phone.Phone(platform);
             Screen = Phone.Screen();
         }
@@ -45,6 +47,6 @@ namespace ZALTALIA.Tests
             return Screen;
         }
 
-        public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
+        public void Dispose() => server.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 }

@@ -399,8 +399,6 @@ namespace ZALTALIA.Core
                             Settings.OpenVettingDoc = true;
                             Settings.PageNavigation = 7;
                             Application.Current.MainPage = new MainMenu();
-
-                            await Navigation.PopAsync();
                         }
                     }
                 }
@@ -479,7 +477,7 @@ namespace ZALTALIA.Core
 
             try
             {
-                HttpResponseMessage Response = await LetsGetData.GetData("https://www.workforce.example/api/Application/GetApplicationQuestionsApp/" + Settings.CoDB + "/" + Settings.StaffID);
+                HttpResponseMessage Response = await LetsGetData.GetData("https://www.workforce.example/api/Application/GetApplicationQuestionsApp/" + Settings.CoDB + "/" + (Settings.InspectStaffID != 0 ? Settings.InspectStaffID : Settings.StaffID));
                 var content = Response.Content.ReadAsStringAsync().Result;
 
                 if (Response.IsSuccessStatusCode)

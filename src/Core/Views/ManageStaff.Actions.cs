@@ -130,7 +130,7 @@ namespace ZALTALIA.Core
                 return;
             }
 
-            await PostShiftChange("https://api.rota.example/api/rota/ReinstateRotaShift/", new ReinstateRotaShift
+            await PostShiftChange("https://api.rota.example/api/rota/ResetShift/", new ReinstateRotaShift
             {
                 CoDB = Settings.CoDB,
                 ShiftID = shift.RotaShiftID,

@@ -259,6 +259,7 @@ namespace ZALTALIA.Core
                     return;
                 case "Task Group":
                     TaskGroupGridTitle.Text = "Add Task Group";
+                    TaskGroupID = 0;
                     TaskGroupGrid.Opacity = 0;
                     TaskGroupGrid.IsVisible = true;
                     await TaskGroupGrid.FadeTo(1, 250);

@@ -110,7 +110,7 @@ namespace ZALTALIA.Core.Helpers
         public static long InspectShiftID { get => AppSettings.GetValueOrDefault(nameof(InspectShiftID), 0L); set => AppSettings.AddOrUpdateValue(nameof(InspectShiftID), value); }
         public static long StaffShiftID { get => AppSettings.GetValueOrDefault(nameof(StaffShiftID), 0L); set => AppSettings.AddOrUpdateValue(nameof(StaffShiftID), value); }
         public static string StaffVenueName { get => AppSettings.GetValueOrDefault(nameof(StaffVenueName), ""); set => AppSettings.AddOrUpdateValue(nameof(StaffVenueName), value); }
-        public static int ManagementSelectedRange { get => AppSettings.GetValueOrDefault(nameof(ManagementSelectedRange), 0); set => AppSettings.AddOrUpdateValue(nameof(ManagementSelectedRange), value); }
+        public static int ManagementSelectedRange { get => AppSettings.GetValueOrDefault(nameof(ManagementSelectedRange), -1); set => AppSettings.AddOrUpdateValue(nameof(ManagementSelectedRange), value); }
         public static bool NavToManagement { get => AppSettings.GetValueOrDefault(nameof(NavToManagement), false); set => AppSettings.AddOrUpdateValue(nameof(NavToManagement), value); }
         public static bool DefaultShowSiteDocs { get => AppSettings.GetValueOrDefault(nameof(DefaultShowSiteDocs), false); set => AppSettings.AddOrUpdateValue(nameof(DefaultShowSiteDocs), value); }
         public static bool ProminentDisclosureDisplayed { get => AppSettings.GetValueOrDefault(nameof(ProminentDisclosureDisplayed), false); set => AppSettings.AddOrUpdateValue(nameof(ProminentDisclosureDisplayed), value); }

@@ -84,7 +84,7 @@ namespace ZALTALIA.Core
 
         public string SaveReturn(string PDFFileName, byte[] PDFByteArray)
         {
-            string path = Path.Combine(Folder, PDFFileName);
+            string path = Path.Combine(Folder, Path.GetFileName(PDFFileName)); // a document's address keeps only its file name
             File.WriteAllBytes(path, PDFByteArray);
             return path;
         }

@@ -318,6 +318,7 @@ namespace Xamarin.Forms
         }
 
         public void Add(string key, object value) { inner.Add(key, value); Changed(); }
+        internal ResourceDictionary Seed(string key, object value) { inner.Add(key, value); return this; }
         public void Add(Style style) => Add(style.TargetType.FullName, style);
         public void Add(ResourceDictionary merged) { MergedDictionaries.Add(merged); Changed(); }
         public bool ContainsKey(string key) => inner.ContainsKey(key) || MergedDictionaries.Any(m => m.ContainsKey(key));

@@ -73,11 +73,9 @@ namespace Xamarin.Forms
             public static readonly Style TitleStyle = Make(24), SubtitleStyle = Make(16), BodyStyle = Make(16), ListItemTextStyle = Make(16),
                 ListItemDetailTextStyle = Make(14), CaptionStyle = Make(12);
             static Style Make(double size) => new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = size } } };
-            internal static readonly ResourceDictionary System = new ResourceDictionary
-            {
-                { TitleStyleKey, TitleStyle }, { SubtitleStyleKey, SubtitleStyle }, { BodyStyleKey, BodyStyle },
-                { ListItemTextStyleKey, ListItemTextStyle }, { ListItemDetailTextStyleKey, ListItemDetailTextStyle }, { CaptionStyleKey, CaptionStyle }
-            };
+            // Seeded without refreshing dynamic resources: a refresh would look here again while this is being built.
+            internal static readonly ResourceDictionary System = new ResourceDictionary().Seed(TitleStyleKey, TitleStyle).Seed(SubtitleStyleKey, SubtitleStyle)
+                .Seed(BodyStyleKey, BodyStyle).Seed(ListItemTextStyleKey, ListItemTextStyle).Seed(ListItemDetailTextStyleKey, ListItemDetailTextStyle).Seed(CaptionStyleKey, CaptionStyle);
         }
     }
 

@@ -226,7 +226,7 @@ namespace ZALTALIA.Core
                     {
 
                         RequiredPhoto.CoDB = Settings.CoDB;
-                        RequiredPhoto.FormID = Convert.ToInt32(ResponseBody);
+                        RequiredPhoto.IncidentID = Convert.ToInt32(ResponseBody);
                         RequiredPhoto.AudioFile = audioBase64String;
                         var progress = UserDialogs.Instance.Loading("Saving Audio (This may take some time)");
                         var informationAudio = JsonConvert.SerializeObject(RequiredPhoto);
