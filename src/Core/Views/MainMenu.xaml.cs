@@ -477,7 +477,7 @@ namespace ZALTALIA.Core
 
             try
             {
-                HttpResponseMessage Response = await LetsGetData.GetData("https://www.workforce.example/api/Application/GetApplicationQuestionsApp/" + Settings.CoDB + "/" + (Settings.InspectStaffID != 0 ? Settings.InspectStaffID : Settings.StaffID));
+                HttpResponseMessage Response = await LetsGetData.GetData("https://www.workforce.example/api/Application/GetApplicationQuestionsApp/" + Settings.CoDB + "/" + Settings.StaffID);
                 var content = Response.Content.ReadAsStringAsync().Result;
 
                 if (Response.IsSuccessStatusCode)
