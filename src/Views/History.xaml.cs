@@ -191,6 +191,7 @@ namespace ZALTALIA.Core
                 string CoDB = Settings.CoDB;
                 int StaffID = Settings.StaffID;
                 long tblID = 0;
+                int QuestionID = Settings.QuestionID;
                 var request = new
                 {
                     Origin = StaffTo,
@@ -234,7 +235,7 @@ namespace ZALTALIA.Core
                     tblID = Settings.QuestionID;
                 }
                 NotificationListView.ItemsSource = Items;
-                Settings.QuestionID = 0;
+                Settings.QuestionID = QuestionID;
             }
             catch (Exception ex)
             {

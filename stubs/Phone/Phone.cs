@@ -290,6 +290,7 @@ namespace ZALTALIA.Phone
                     break;
                 case "nfc": DeviceState.RaiseNfc(rest); break;
                 case "sign": Set<SignaturePad.Forms.SignaturePadView>(first, p => p.AddStroke()); break;
+                case "push": if (!Com.OneSignal.OneSignal.TapNewest()) throw new PhoneException("no notification"); break;
                 default: throw new PhoneException("unknown command: " + verb);
             }
         }

@@ -81,6 +81,7 @@ namespace ZALTALIA.Server
             Rota.Register();
             Staff.Register();
             Tasking.Register();
+            Push.Register();
         }
 
         public static void Add(string controllerAction, Access access, Func<Call, IResult> handler) => Routes[controllerAction] = (access, handler);

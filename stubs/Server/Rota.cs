@@ -439,7 +439,7 @@ namespace ZALTALIA.Server
             if (staff == null) return Results.BadRequest("The shift has no staff member");
             JsonObject item = Item(c.Data, s);
             string text = title + ": " + item["VenueName"] + " " + Start(s).ToString("dd/MM/yyyy HH:mm") + "-" + Finish(s).ToString("HH:mm");
-            c.Data.List("Notifications").Add(new JsonObject { ["CoDB"] = c.Str("CoDB"), ["ID"] = c.Data.NextId(), ["StaffID"] = staff["StaffID"].DeepClone(), ["Title"] = title, ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true });
+            c.Data.List("Notifications").Add(Push.Send(c.Data, new JsonObject { ["CoDB"] = c.Str("CoDB"), ["ID"] = c.Data.NextId(), ["StaffID"] = staff["StaffID"].DeepClone(), ["Title"] = title, ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true }));
             if (sms) c.Data.List("Messages").Add(new JsonObject { ["To"] = staff["MobileNo"]?.DeepClone(), ["Text"] = text, ["Date"] = Store.Now() });
             s["Notified"] = Store.Now();
             if (notify && Store.L(s["RecStatus"]) == 1) s["RecStatus"] = 2;
@@ -522,8 +522,19 @@ namespace ZALTALIA.Server
                     ["StartsInHours"] = 0.0, ["Hours"] = (finish - start).TotalHours, ["ShiftStart"] = start.ToString("yyyy-MM-dd HH:mm:ss"), ["ShiftFinish"] = finish.ToString("yyyy-MM-dd HH:mm:ss"),
                     ["RecStatus"] = Store.L(e["StaffID"]) == 0 ? 1 : 1 + Math.Min(2, Store.L(e["ShiftStatusInt"])), ["RecType"] = 0, ["Notes"] = (string)e["Notes"] ?? "", ["PayRate"] = 11.5, ["BillRate"] = 16.0
                 });
+                if (Store.L(e["StaffID"]) == 0 && Store.L(e["ShiftStatusInt"]) == 1) Offer(c, Shift(c.Data, coDB, id));
             }
             return Router.Text(string.Join(",", ids));
+        }
+
+        // An unallocated event shift shared (ShiftStatusInt 1): a share ID, and the offer, a notice pushed to each of the company's staff
+        // with a registered device but the manager.
+        static void Offer(Call c, JsonObject s)
+        {
+            s["ShiftShareID"] = c.Data.NextId();
+            string text = "Shift available: " + Item(c.Data, s)["VenueName"] + " " + Start(s).ToString("dd/MM/yyyy HH:mm") + "-" + Finish(s).ToString("HH:mm");
+            foreach (JsonObject t in c.Data.Items("PushTokens", (string)s["CoDB"]).Where(t => Store.L(t["StaffID"]) != Store.LN(c.Caller?["StaffID"]) && !string.IsNullOrEmpty((string)t["PushToken"])).ToList())
+                c.Data.List("Notifications").Add(Push.Send(c.Data, new JsonObject { ["CoDB"] = s["CoDB"].DeepClone(), ["ID"] = c.Data.NextId(), ["StaffID"] = t["StaffID"].DeepClone(), ["Title"] = "Shift available", ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true }, Store.L(s["ShiftShareID"])));
         }
 
         // WageSlips/{CoDB}/{StaffID}: completed shifts as pay lines, grouped by week (HeaderContent), paid at the shift's pay rate.
