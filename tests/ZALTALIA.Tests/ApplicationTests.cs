@@ -51,7 +51,7 @@ namespace ZALTALIA.Tests
             LogInTests.LogIn(s, LogInTests.Priya, LogInTests.PriyaPin);
             s.Dismiss();
             s.Run("menu User Details");
-            s.Dismiss();
+            Assert.DoesNotContain("dialog:", s.Screen);
             Assert.Contains("Entry DOBInput = \"02/07/1995\"", s.Screen);
             Assert.Contains("Entry NextOfKinInput = \"Raj Shah\"", s.Screen);
             s.Run("type homeNumberInput 01130000001", "tap Questions");
@@ -68,6 +68,8 @@ namespace ZALTALIA.Tests
             s.Dismiss();
             Assert.Contains("Entry homeNumberInput = \"01130000001\"", s.Screen);
             Assert.Contains("Entry DateSinceInput = \"\"", s.Screen);
+            s.Run("menu");
+            Assert.Contains("Please ensure you have gone to the update tab and saved your changes", s.Screen);
         }
 
         [Fact]

@@ -209,7 +209,7 @@ namespace ZALTALIA.Core
                 DependencyService.Get<ICrashlytics>().UpdateCrashlytics("WarnOfLeavingApplication, MainMenu");
             }
             catch { }
-            if (Settings.IsApplicationPage == true)
+            if (Settings.IsApplicationPage == true && IsPresented)
             {
                 await UserDialogs.Instance.AlertAsync("Please ensure you have gone to the update tab and saved your changes before you navigate away. All of your changes will be lost if you have not saved your changes!", "Alert", "Ok");
                 Settings.IsApplicationPage = false;
