@@ -1,3 +1,4 @@
+using System.Linq;
 using Xamarin.Forms;
 using Plugin.Iconize;
 using iOSSpecific = Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -45,6 +46,7 @@ namespace ZALTALIA.Core
             searchStaff.SetDynamicResource(SearchBar.PlaceholderColorProperty, "PrimaryDark");
             searchStaff.SetDynamicResource(VisualElement.BackgroundColorProperty, "Primary");
             searchStaff.SetDynamicResource(SearchBar.CancelButtonColorProperty, "PrimaryDark");
+            searchStaff.TextChanged += (sender, e) => listView.ItemsSource = MyItems.Where(i => (i.StaffName + i.StaffID + i.MobileNo + i.District).ToLower().Contains(e.NewTextValue.ToLower()));
             staffLayout.Children.Add(searchStaff);
 
             listView = new ListView
@@ -135,6 +137,7 @@ namespace ZALTALIA.Core
             SearchHoliday.SetDynamicResource(SearchBar.PlaceholderColorProperty, "PrimaryDark");
             SearchHoliday.SetDynamicResource(VisualElement.BackgroundColorProperty, "Primary");
             SearchHoliday.SetDynamicResource(SearchBar.CancelButtonColorProperty, "PrimaryDark");
+            SearchHoliday.TextChanged += (sender, e) => HolidayListView.ItemsSource = HolidayRequests.Where(i => (i.StaffName + i.StaffID + MyItems.FirstOrDefault(s => s.StaffID == i.StaffID)?.MobileNo).ToLower().Contains(e.NewTextValue.ToLower()));
             Grid.SetRow(SearchHoliday, 0);
             Grid.SetColumn(SearchHoliday, 0);
             holidayGrid.Children.Add(SearchHoliday);

@@ -31,7 +31,9 @@ namespace ZALTALIA.Tests
         {
             using var s = Open(LogInTests.Dan, LogInTests.DanPin, "HR");
             Assert.Contains("Sam Carter (101) | Mobile No:  | 07700900101 | District:  | Southwark | Missing Docs:  | Passport", s.Screen);
-            s.Run("select listView 1", "answer Regenerate Priya Shah's Pin");
+            s.Run("type searchStaff leeds");
+            Assert.DoesNotContain("Sam Carter", s.Screen);
+            s.Run("select listView 0", "answer Regenerate Priya Shah's Pin");
             Assert.Contains("You have successfully regenerated Priya Shah's pin.", s.Screen);
             Assert.NotEqual(LogInTests.PriyaPin, (string)s.Data.Staff("ZAL042", 102)["Pin"]);
         }
@@ -74,7 +76,9 @@ namespace ZALTALIA.Tests
             s.Run("tap Holiday Requests", "date Start Date " + Day(0), "date End Date " + Day(20));
             Assert.Contains("Sam Carter | Annual Leave | Approved", s.Screen);
             Assert.DoesNotContain("Priya Shah | Annual Leave", s.Screen);
-            s.Run("refresh HolidayListView", "date Start Date " + Day(0), "date End Date " + Day(60), "select HolidayListView 1", "answer Accept", "answer Ok");
+            s.Run("refresh HolidayListView", "date Start Date " + Day(0), "date End Date " + Day(60), "type SearchHoliday 07700900102");
+            Assert.DoesNotContain("Sam Carter | Annual Leave", s.Screen);
+            s.Run("select HolidayListView 0", "answer Accept", "answer Ok");
             Assert.Contains("Priya Shah | Annual Leave | Approved", s.Screen);
             s.Run("select HolidayListView 0", "answer Decline", "answer Ok");
             Assert.Contains("Sam Carter | Annual Leave | Refused", s.Screen);
