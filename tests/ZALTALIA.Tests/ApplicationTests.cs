@@ -97,9 +97,12 @@ namespace ZALTALIA.Tests
             Assert.StartsWith("[ApplicationPage]", s.Screen);
             Assert.Contains("Entry firstNameInput = \"Priya\"", s.Screen);
             Assert.Contains("| Documents | Update", s.Screen);
-            s.Run("type NINoInput QQ123456C", "tap Update", "tap FinishApplicationButton", "answer Ok");
+            s.Run("type NINoInput QQ123456C", "tap Questions");
+            Assert.Contains("SIA licence?* | Yes", s.Screen);
+            s.Run("tap Update", "tap FinishApplicationButton", "answer Ok");
             Assert.StartsWith("[HR]", s.Screen);
             Assert.Equal("QQ123456C", (string)s.Data.Staff("ZAL042", 102)["NINO"]);
+            Assert.Equal("Yes", (string)s.Data.Items("ApplicationAnswers").Single(a => (long)a["StaffID"] == 102)["Answer"]);
         }
 
         [Fact]

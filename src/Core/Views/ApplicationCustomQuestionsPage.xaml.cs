@@ -67,7 +67,11 @@ namespace ZALTALIA.Core
           NavigationPage.SetHasNavigationBar(this, false);
         }
 
-        foreach (JObject QuestionsObject in JArray.Parse(Helpers.Settings.ApplicationQuestions).Children<JObject>())
+        string QuestionsData = Helpers.Settings.ApplicationQuestions;
+        if (Helpers.Settings.InspectStaffID != 0)
+          QuestionsData = await (await LetsGetData.GetData("https://www.workforce.example/api/Application/GetApplicationQuestionsApp/" + Helpers.Settings.CoDB + "/" + Helpers.Settings.InspectStaffID)).Content.ReadAsStringAsync();
+
+        foreach (JObject QuestionsObject in JArray.Parse(QuestionsData).Children<JObject>())
         {
           ApplicationQuestions Questions = QuestionsObject.ToObject<ApplicationQuestions>();
 
