@@ -158,6 +158,13 @@ namespace ZALTALIA.Tests
         }
 
         [Fact]
+        public void NewTaskOffersTheSitesToCharge()
+        {
+            using var s = Dan("menu Manage Tasking", "tap Add", "answer Task Definition", "tap SiteToChargePicker", "select SiteListView 1");
+            Assert.Contains("Entry SiteToChargePicker = \"Riverside Offices\"", s.Screen);
+        }
+
+        [Fact]
         public void WriteToTagPutsTheTaskOnTheTagAndScanningItFindsTheTask()
         {
             using var s = Dan("menu Manage Tasking", "select ViewTasksGrid 1", "answer Write to Tag", "nfc blank tag");

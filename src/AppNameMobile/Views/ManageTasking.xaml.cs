@@ -519,6 +519,8 @@ namespace ZALTALIA.Core
             SiteListView.ItemsSource = null;
 
             SiteToChargePicker.Unfocus();
+            if (MySites.Count == 0)
+                await LoadVenues();
             SiteListView.ItemsSource = MySites;
             IsSiteToCharge = true;
             SiteView.Opacity = 0;
