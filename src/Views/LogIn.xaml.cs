@@ -559,7 +559,7 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
-                    shift = companyList.Find(item => item.IndexString == userChoice);
+                    shift = _shiftDetails = companyList.Find(item => item.IndexString == userChoice);
                 }
             }
             else

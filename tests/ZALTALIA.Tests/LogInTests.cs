@@ -71,6 +71,15 @@ namespace ZALTALIA.Tests
         }
 
         [Fact]
+        public void ForgottenPinOfANumberAtTwoCompaniesNamesThePickedCompany()
+        {
+            using var s = new Session();
+            s.Run("type userNameInput 07700900104", "tap Forgotten PIN", "answer Yes", "answer Zaltalia Security Ltd: 104");
+            Assert.Contains("You have successfully regenerated your pin for Zaltalia Security Ltd", s.Screen);
+            Assert.NotEqual("423456", (string)s.Data.Staff("ZAL042", 104)["Pin"]);
+        }
+
+        [Fact]
         public void ApplicantRegistersAndGetsTheApplication()
         {
             using var s = new Session();
