@@ -289,6 +289,7 @@ namespace ZALTALIA.Core
 
             // Reset the link
             LocalPDFLink = "";
+            DocumentsToSign.Clear();
 
             // Reset
             Settings.PolicyDocument = false;

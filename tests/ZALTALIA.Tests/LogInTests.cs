@@ -123,6 +123,9 @@ namespace ZALTALIA.Tests
             s.Run("answer Ok", "tap Cancel");
             Assert.StartsWith("[LogIn]", s.Screen);
             Assert.Contains("Button LoginButton \"Log In\"", s.Screen);
+            LogIn(s, Sam, SamPin);
+            s.Run("answer Ok", "tap Sign", "sign PadView", "tap Save", "tap Sign", "sign PadView", "tap Save", "answer Ok", "tap Sign", "sign PadView", "tap Save", "answer Ok");
+            Assert.StartsWith("[Schedule]", s.Screen);
         }
 
         [Fact]
