@@ -191,6 +191,10 @@ namespace ZALTALIA.Tests
             s.Run("select FormsList 1", "answer Edit Form Questions", "tap Add", "answer Text", "answer Keys returned?", "answer 50", "select QuestionsList 1", "answer Delete Question",
                 "select QuestionsList 0", "answer Edit Question", "answer Tick Box", "answer All doors locked?", "tap Save");
             Assert.Contains("You have successfully updated these question details", s.Screen);
+            s.Run("answer Ok");
+            Assert.Contains("[0] Incident Report", s.Screen);
+            s.Run("refresh FormsList");
+            Assert.Contains("[0] Incident Report", s.Screen);
             JsonObject added = s.Data.Items("IncidentQuestions").Single(q => (string)q["Description"] == "Keys returned?");
             Assert.Equal((2L, 0L, 50L), (Store.L(added["FormID"]), Store.L(added["QuestionType"]), Store.L(added["MaxLength"])));
             JsonObject[] old = s.Data.Items("IncidentQuestions").Where(q => Store.L(q["ID"]) == 21 || Store.L(q["ID"]) == 22).ToArray();

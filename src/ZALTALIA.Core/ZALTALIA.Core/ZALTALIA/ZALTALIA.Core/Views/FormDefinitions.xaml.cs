@@ -111,6 +111,7 @@ namespace ZALTALIA.Core
                 FormsList.IsVisible = false;
                 FormID = 0;
                 await GetForms();
+                FormsList.IsVisible = true;
 
                 FormsList.IsRefreshing = false;
             }
@@ -558,6 +559,7 @@ namespace ZALTALIA.Core
                     new Audit().AuditLog(AuditEntry);
                     Loading.Hide();
                     await DisplayAlert("Success", "You have successfully updated these question details", "Ok");
+                    FormID = 0;
                     await GetForms();
                 }
                 else
