@@ -289,6 +289,7 @@ namespace ZALTALIA.Core
 
             // Reset the link
             LocalPDFLink = "";
+            DocumentsToSign.Clear();
 
             // Reset
             Settings.PolicyDocument = false;
@@ -559,7 +560,7 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
-                    shift = companyList.Find(item => item.IndexString == userChoice);
+                    shift = _shiftDetails = companyList.Find(item => item.IndexString == userChoice);
                 }
             }
             else

@@ -71,6 +71,15 @@ namespace ZALTALIA.Tests
         }
 
         [Fact]
+        public void ForgottenPinOfANumberAtTwoCompaniesNamesThePickedCompany()
+        {
+            using var s = new Session();
+            s.Run("type userNameInput 07700900104", "tap Forgotten PIN", "answer Yes", "answer Zaltalia Security Ltd: 104");
+            Assert.Contains("You have successfully regenerated your pin for Zaltalia Security Ltd", s.Screen);
+            Assert.NotEqual("423456", (string)s.Data.Staff("ZAL042", 104)["Pin"]);
+        }
+
+        [Fact]
         public void ApplicantRegistersAndGetsTheApplication()
         {
             using var s = new Session();
@@ -114,6 +123,9 @@ namespace ZALTALIA.Tests
             s.Run("answer Ok", "tap Cancel");
             Assert.StartsWith("[LogIn]", s.Screen);
             Assert.Contains("Button LoginButton \"Log In\"", s.Screen);
+            LogIn(s, Sam, SamPin);
+            s.Run("answer Ok", "tap Sign", "sign PadView", "tap Save", "tap Sign", "sign PadView", "tap Save", "answer Ok", "tap Sign", "sign PadView", "tap Save", "answer Ok");
+            Assert.StartsWith("[Schedule]", s.Screen);
         }
 
         [Fact]
