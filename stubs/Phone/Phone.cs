@@ -272,7 +272,7 @@ namespace ZALTALIA.Phone
                 case "tap": Tap(rest); break;
                 case "type": Set<InputView>(first, v => Xamarin.Forms.Headless.Screen.Type(v, second)); break;
                 case "pick": Pick(first, second); break;
-                case "toggle": Set<View>(first, v => { if (v is Switch s) s.IsToggled = !s.IsToggled; else if (v is CheckBox c) c.IsChecked = !c.IsChecked; else throw new PhoneException(first + " can't be toggled"); }); break;
+                case "toggle": { var v = FindInRow(rest) ?? Find(rest); if (v is Switch s) s.IsToggled = !s.IsToggled; else if (v is CheckBox c) c.IsChecked = !c.IsChecked; else throw new PhoneException(rest + " can't be toggled"); } break;
                 case "date": PickDate(Head(rest), Parse(() => DateTime.ParseExact(Last(rest), "yyyy-MM-dd", CultureInfo.InvariantCulture))); break;
                 case "time": PickTime(Head(rest), Parse(() => TimeSpan.ParseExact(Last(rest), @"hh\:mm", CultureInfo.InvariantCulture))); break;
                 case "select": Set<ListView>(first, l => SelectRow(l, Parse(() => int.Parse(second)))); break;
@@ -325,7 +325,7 @@ namespace ZALTALIA.Phone
                 ?? throw new PhoneException("nothing called \"" + key + "\" on screen");
         }
 
-        // "TEXT ROW": the element called TEXT in that row of a list on screen (when nothing outside the lists is called "TEXT ROW").
+        // "TEXT ROW": the element called TEXT in that row of a list on screen (when nothing outside the lists is called "TEXT ROW"); "LIST ROW": that row's switch or check box.
         Element FindInRow(string key)
         {
             int space = key.LastIndexOf(' ');
@@ -337,7 +337,7 @@ namespace ZALTALIA.Phone
             {
                 var rows = list.ItemRows;
                 if (row < 0 || row >= rows.Count || !(rows[row].Cell is ViewCell cell)) continue;
-                var found = Visible(cell.View).FirstOrDefault(e => e.StyleId == name || TextOf(e) == name || e.ClassId == name);
+                var found = Visible(cell.View).FirstOrDefault(e => e.StyleId == name || TextOf(e) == name || e.ClassId == name || NameOf(list) == name && (e is Switch || e is CheckBox));
                 if (found != null) return found;
             }
             throw new PhoneException("nothing called \"" + name + "\" in row " + row);
@@ -473,7 +473,12 @@ namespace ZALTALIA.Phone
             Page top = TopPage(out MasterDetailPage drawer);
             if (top == null) return;
             var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance;
-            if (popups.PopupStack.Count > 0) { if (!top.SendBackButtonPressed()) popups.PopAsync(); return; }
+            if (popups.PopupStack.Count > 0)
+            {
+                if (Visible(top.Content()).OfType<Syncfusion.SfPicker.XForms.SfPicker>().FirstOrDefault() is Syncfusion.SfPicker.XForms.SfPicker picker) picker.ClickCancel(); // a picker's popup: its Cancel
+                else if (!top.SendBackButtonPressed()) popups.PopAsync();
+                return;
+            }
             if (drawer != null && drawer.IsPresented) { drawer.IsPresented = false; return; }
             if (top.SendBackButtonPressed()) return;
             var navigation = top.Navigation;

@@ -71,7 +71,7 @@ namespace ZALTALIA.Tests
         public void HolidayRequestsOfTheChosenDatesAreAcceptedDeclinedAndDeleted()
         {
             using var s = Open(LogInTests.Dan, LogInTests.DanPin, "HR");
-            s.Run("tap Holiday Requests", "date Start Date " + Day(0), "date End Date " + Day(20));
+            s.Run("tap Holiday Requests", "back", "date End Date " + Day(20)); // back on the start date picker: its Cancel, today
             Assert.Contains("Sam Carter | Annual Leave | Approved", s.Screen);
             Assert.DoesNotContain("Priya Shah | Annual Leave", s.Screen);
             s.Run("refresh HolidayListView", "date Start Date " + Day(0), "date End Date " + Day(60), "select HolidayListView 1", "answer Accept", "answer Ok");

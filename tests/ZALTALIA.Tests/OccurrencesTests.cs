@@ -189,12 +189,12 @@ namespace ZALTALIA.Tests
             s.Run("tap QuestionCancel");
             Assert.Contains("List FormsList", s.Screen);
             s.Run("select FormsList 1", "answer Edit Form Questions", "tap Add", "answer Text", "answer Keys returned?", "answer 50", "select QuestionsList 1", "answer Delete Question",
-                "select QuestionsList 0", "answer Edit Question", "answer Tick Box", "answer All doors locked?", "tap Save");
+                "select QuestionsList 0", "answer Edit Question", "answer Tick Box", "answer All doors locked?", "toggle QuestionsList 0", "tap Save");
             Assert.Contains("You have successfully updated these question details", s.Screen);
             JsonObject added = s.Data.Items("IncidentQuestions").Single(q => (string)q["Description"] == "Keys returned?");
             Assert.Equal((2L, 0L, 50L), (Store.L(added["FormID"]), Store.L(added["QuestionType"]), Store.L(added["MaxLength"])));
             JsonObject[] old = s.Data.Items("IncidentQuestions").Where(q => Store.L(q["ID"]) == 21 || Store.L(q["ID"]) == 22).ToArray();
-            Assert.Equal(("All doors locked?", 5L, 1L), ((string)old[0]["Description"], Store.L(old[0]["QuestionType"]), Store.L(old[1]["Deleted"])));
+            Assert.Equal(("All doors locked?", 5L, 0L, 1L), ((string)old[0]["Description"], Store.L(old[0]["QuestionType"]), Store.L(old[0]["Required"]), Store.L(old[1]["Deleted"])));
         }
     }
 }
