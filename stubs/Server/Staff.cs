@@ -106,18 +106,18 @@ namespace ZALTALIA.Server
             return Router.Text("1");
         }
 
-        // AlertType: 1 not booked on in time, 2 not booked off, 3 duress, 4 welfare failed, 0 welfare confirmed.
+        // AlertType as the app's list reads it: 0 duress, 1 welfare failed, 2 not booked on in time, 3 not booked off, -1 a message (welfare confirmed).
         static IResult WelfareNotifications(Call c)
         {
             string coDB = c.Arg(0);
             List<JsonNode> alerts = new List<JsonNode>();
             foreach (JsonObject s in Rota.Shifts(c.Data, coDB).Where(s => Store.L(s["StaffID"]) != 0 && (bool?)s["Removed"] != true))
             {
-                long type = s["BookedOn"] == null && DateTime.Now > Rota.Start(s).AddMinutes(15) && DateTime.Now < Rota.Finish(s) ? 1 : s["BookedOn"] != null && s["BookedOff"] == null && DateTime.Now > Rota.Finish(s).AddMinutes(30) ? 2 : -1;
-                if (type > 0) alerts.Add(Alert(c.Data, coDB, Store.L(s["RotaShiftID"]), s, type, type == 1 ? "Not booked on" : "Not booked off", Store.Now()));
+                long type = s["BookedOn"] == null && DateTime.Now > Rota.Start(s).AddMinutes(15) && DateTime.Now < Rota.Finish(s) ? 2 : s["BookedOn"] != null && s["BookedOff"] == null && DateTime.Now > Rota.Finish(s).AddMinutes(30) ? 3 : 0;
+                if (type > 0) alerts.Add(Alert(c.Data, coDB, Store.L(s["RotaShiftID"]), s, type, type == 2 ? "Not booked on" : "Not booked off", Store.Now()));
             }
-            foreach (JsonObject d in c.Data.Items("DuressCalls", coDB)) alerts.Add(Alert(c.Data, coDB, (long)c.Data.List("DuressCalls").IndexOf(d) + 1, Rota.Shift(c.Data, coDB, Store.LN(d["ShiftID"]) ?? 0), 3, "Duress raised by " + Name(c.Data.Staff(coDB, Store.L(d["StaffID"]))), (string)d["Received"]));
-            foreach (JsonObject w in c.Data.Items("WelfareChecks", coDB)) alerts.Add(Alert(c.Data, coDB, 1000 + c.Data.List("WelfareChecks").IndexOf(w), null, (bool)w["Confirmed"] ? 0 : 4, ((bool)w["Confirmed"] ? "Welfare confirmed by " : "Welfare failed for ") + Name(c.Data.Staff(coDB, Store.L(w["StaffID"]))), (string)w["Date"]));
+            foreach (JsonObject d in c.Data.Items("DuressCalls", coDB)) alerts.Add(Alert(c.Data, coDB, (long)c.Data.List("DuressCalls").IndexOf(d) + 1, Rota.Shift(c.Data, coDB, Store.LN(d["ShiftID"]) ?? 0), 0, "Duress raised by " + Name(c.Data.Staff(coDB, Store.L(d["StaffID"]))), (string)d["Received"]));
+            foreach (JsonObject w in c.Data.Items("WelfareChecks", coDB)) alerts.Add(Alert(c.Data, coDB, 1000 + c.Data.List("WelfareChecks").IndexOf(w), null, (bool)w["Confirmed"] ? -1 : 1, ((bool)w["Confirmed"] ? "Welfare confirmed by " : "Welfare failed for ") + Name(c.Data.Staff(coDB, Store.L(w["StaffID"]))), (string)w["Date"]));
             return Router.Json(new JsonArray(alerts.ToArray()));
         }
 

@@ -220,7 +220,7 @@ namespace ZALTALIA.Tests
         {
             using var s = Open(d => d.List("DuressCalls").Add(new JsonObject { ["CoDB"] = "ZAL042", ["StaffID"] = 101, ["ShiftID"] = 7001, ["Received"] = Store.Now() }));
             s.Run("tap Welfare (1)");
-            Assert.Contains("Duress raised by Sam Carter", s.Screen);
+            Assert.Contains("Duress Alert | md-block | Duress raised by Sam Carter", s.Screen);
             s.Run("select WelfareListView 0");
             Assert.Contains("There are no notifications.", s.Screen);
             Assert.Contains("toolbar: Welfare |", s.Screen);
