@@ -163,12 +163,14 @@ namespace ZALTALIA.Server
             }));
         }
 
-        // GetTaskDefinitions/{CoDB}: every task as NFCAll, with its group's description.
+        // GetTaskDefinitions/{CoDB}: every task as NFCAll, with its group's description and type (ShiftTask: the group's Shifttask is 1).
         static IResult GetTaskDefinitions(Call c) =>
             Router.Many(c.Data.Items("Tasks", c.Arg(0)).Select(t =>
             {
                 JsonObject task = (JsonObject)t.DeepClone();
-                task["GroupDescription"] = c.Data.Items("TaskGroups", c.Arg(0)).FirstOrDefault(g => Store.L(g["ID"]) == Store.L(t["TaskGroupID"]))?["Description"]?.DeepClone();
+                JsonObject group = c.Data.Items("TaskGroups", c.Arg(0)).FirstOrDefault(g => Store.L(g["ID"]) == Store.L(t["TaskGroupID"]));
+                task["GroupDescription"] = group?["Description"]?.DeepClone();
+                task["ShiftTask"] = Store.L(group?["Shifttask"]) == 1;
                 return (JsonNode)task;
             }));
 

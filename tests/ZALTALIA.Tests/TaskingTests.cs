@@ -155,6 +155,8 @@ namespace ZALTALIA.Tests
             Assert.Equal(Store.L(group["ID"]), Store.L(task["TaskGroupID"]));
             Assert.Equal(9, Store.L(task["RecurranceType"]));
             Assert.False((bool)task["Suspended"]);
+            s.Run("tap Riverside Checks");
+            Assert.Contains("Picker groupType = \"Shift tasks\"", s.Screen);
         }
 
         [Fact]
