@@ -34,9 +34,9 @@ namespace ZALTALIA.Server
             Router.Add("rota/RemoveShift", Access.Token, c => Change(c, s => { s["Removed"] = true; s["RemovedReason"] = c.Str("Reason"); }));
             Router.Add("rota/ReinstateRotaShift", Access.Token, c => Change(c, s => s["Removed"] = false));
             Router.Add("rota/ConfirmRotaShiftForProcessing", Access.Token, c => Change(c, s => s["SignedOff"] = Store.Now()));
-            Router.Add("rota/DeleteShift", Access.Token, c => Change(c, s => c.Data.List("Shifts").Remove(s), "RSID"));
+            Router.Add("rota/DeleteShift", Access.Token, c => Change(c, s => { if (c.Long("Notify") == 1) Tell(c, c.Long("RSID"), "Shift cancelled", false); c.Data.List("Shifts").Remove(s); }, "RSID"));
             Router.Add("rota/SplitRotaShiftInNewRow", Access.Token, c => Change(c, s => { s["StaffID"] = c.Long("StaffID"); s["RecStatus"] = 2; }, "RotaRowID"));
-            Router.Add("staff/ReplaceStaff", Access.Token, c => Change(c, s => { s["StaffID"] = c.Long("StaffID"); s["RecStatus"] = 1; }));
+            Router.Add("staff/ReplaceStaff", Access.Token, c => Change(c, s => { s["StaffID"] = c.Long("StaffID"); s["RecStatus"] = 1; if (c.Data.Items("Roles", c.Str("CoDB")).FirstOrDefault(r => Store.Same(r["RoleName"], c.Str("Role"))) is JsonObject role) s["RoleID"] = role["ID"].DeepClone(); }));
             Router.Add("rota/ManagementShifts", Access.Token, ManagementShifts);
             Router.Add("rota/BroadcastShift", Access.Token, c => Menu.Record(c, "Broadcasts"));
             Router.Add("Rota/Overview", Access.Token, Overview);
@@ -95,7 +95,7 @@ namespace ZALTALIA.Server
                 ["StaffID"] = s["StaffID"].DeepClone(), ["SiteID"] = s["SiteID"].DeepClone(), ["FirstName"] = staff?["FirstName"]?.DeepClone(), ["LastName"] = staff?["LastName"]?.DeepClone(),
                 ["StaffName"] = staff == null ? "NOT ALLOCATED" : staff["FirstName"] + " " + staff["LastName"], ["MobileNo"] = staff?["MobileNo"]?.DeepClone(),
                 ["Unallocated"] = staff == null ? "1" : "0", ["Workbase"] = staff?["District"]?.DeepClone(),
-                ["VenueName"] = venue?["VenueName"]?.DeepClone(), ["LocationName"] = venue?["LocationName"]?.DeepClone(), ["LocationID"] = venue?["LocationID"]?.DeepClone(),
+                ["VenueName"] = venue?["VenueName"]?.DeepClone(), ["LocationName"] = s["LocationName"]?.DeepClone() ?? venue?["LocationName"]?.DeepClone(), ["LocationID"] = venue?["LocationID"]?.DeepClone(),
                 ["SiteLat"] = venue?["SiteLat"]?.DeepClone(), ["SiteLong"] = venue?["SiteLong"]?.DeepClone(), ["SiteAddress"] = venue?["SiteAddress"]?.DeepClone(),
                 ["RoleName"] = role?["RoleName"]?.DeepClone(), ["ShiftStart"] = Start(s).ToString("yyyy-MM-ddTHH:mm:ss"), ["ShiftFinish"] = Finish(s).ToString("yyyy-MM-ddTHH:mm:ss"),
                 ["StartTime"] = Start(s).ToString("HH:mm"), ["FinishTime"] = Finish(s).ToString("HH:mm"), ["Date"] = Start(s).ToString("dd/MM/yyyy"),
@@ -292,14 +292,14 @@ namespace ZALTALIA.Server
             return Router.Many(c.Data.Items("Absences", c.Arg(0)).Where(a => Store.L(a["StaffID"]) == c.Num(1)).Select(a => (JsonNode)Absence(c.Data, a)));
         }
 
-        // RangeFrom/RangeTo in Unix seconds. "1" submitted; "-1" clashes with a shift of the staff member; "-2" less than 2 days' notice.
+        // RangeFrom/RangeTo: the picked local date and time counted in seconds from 1970-01-01 (the app takes no time zone off). "1" submitted; "-1" clashes with a shift of the staff member; "-2" less than 2 days' notice.
         static IResult LeaveRequest(Call c)
         {
             string coDB = c.Str("CoDB");
             long staffID = c.Long("StaffID");
             if (c.Data.Staff(coDB, staffID) == null) return Results.NotFound("No such staff member");
             if (!c.Data.Items("LeaveTypes", coDB).Any(t => Store.L(t["ID"]) == c.Long("LeaveRequestType"))) return Router.Text("0");
-            DateTime from = DateTimeOffset.FromUnixTimeSeconds(c.Long("RangeFrom")).LocalDateTime, to = DateTimeOffset.FromUnixTimeSeconds(c.Long("RangeTo")).LocalDateTime;
+            DateTime from = DateTimeOffset.FromUnixTimeSeconds(c.Long("RangeFrom")).UtcDateTime, to = DateTimeOffset.FromUnixTimeSeconds(c.Long("RangeTo")).UtcDateTime;
             if (to < from) return Router.Text("0");
             if (from.Date < DateTime.Today.AddDays(2)) return Router.Text("-2");
             if (Shifts(c.Data, coDB).Any(s => Store.L(s["StaffID"]) == staffID && Start(s).Date <= to.Date && Finish(s).Date >= from.Date)) return Router.Text("-1");
@@ -339,13 +339,14 @@ namespace ZALTALIA.Server
             return Router.Text("1");
         }
 
-        // AnomalousShifts/{CoDB}/{StaffID}/{RangeFrom}/{RangeTo}: finished shifts not signed off with a missing booking (or removed); 0/0 = the last 31 days.
+        // AnomalousShifts/{CoDB}/{StaffID}/{RangeFrom}/{RangeTo}: finished shifts not signed off with a missing booking (or removed) from the day of RangeFrom to the
+        // end of the day of RangeTo (each sent at 00:00:00); 0/0 = the last 31 days.
         // Times (shift and booking) are "HH:mm"; the date is ShiftDate.
         static IResult AnomalousShifts(Call c)
         {
             DateTime from = c.Num(2) == 0 ? DateTime.Today.AddDays(-31) : DateTimeOffset.FromUnixTimeSeconds(c.Num(2)).LocalDateTime;
-            DateTime to = c.Num(3) == 0 ? DateTime.Now : DateTimeOffset.FromUnixTimeSeconds(c.Num(3)).LocalDateTime;
-            return Router.Many(Shifts(c.Data, c.Arg(0)).Where(s => Finish(s) < DateTime.Now && Start(s) >= from && Start(s) <= to && s["SignedOff"] == null && (s["BookedOn"] == null || s["BookedOff"] == null || (bool?)s["Removed"] == true))
+            DateTime to = c.Num(3) == 0 ? DateTime.Now : DateTimeOffset.FromUnixTimeSeconds(c.Num(3)).LocalDateTime.Date.AddDays(1);
+            return Router.Many(Shifts(c.Data, c.Arg(0)).Where(s => Finish(s) < DateTime.Now && Start(s) >= from && Start(s) < to && s["SignedOff"] == null && (s["BookedOn"] == null || s["BookedOff"] == null || (bool?)s["Removed"] == true))
                 .OrderBy(Start).Select(s =>
                 {
                     JsonObject item = Item(c.Data, s);
@@ -378,6 +379,7 @@ namespace ZALTALIA.Server
             s["PayRate"] = c.Dbl("PayRate");
             s["BillRate"] = c.Dbl("BillRate");
             s["Notes"] = c.Str("Notes") ?? "";
+            s["LocationName"] = c.Str("LocationName");
             if (s["BookedOn"] != null && s["BookedOff"] != null) s["RecStatus"] = 5;
             return Router.Text("1");
         }
@@ -518,7 +520,7 @@ namespace ZALTALIA.Server
                 ids.Add(id);
                 c.Data.List("Shifts").Add(new JsonObject
                 {
-                    ["CoDB"] = coDB, ["RotaShiftID"] = id, ["StaffID"] = Store.L(e["StaffID"]), ["SiteID"] = Store.L(e["VenueID"]), ["RoleID"] = Store.L(e["RoleID"]) == 0 ? 1 : Store.L(e["RoleID"]),
+                    ["CoDB"] = coDB, ["RotaShiftID"] = id, ["StaffID"] = Store.L(e["StaffID"]), ["SiteID"] = Store.L(e["VenueID"]), ["LocationName"] = string.IsNullOrEmpty((string)e["LocationName"]) ? null : (string)e["LocationName"], ["RoleID"] = Store.L(e["RoleID"]) == 0 ? 1 : Store.L(e["RoleID"]),
                     ["StartsInHours"] = 0.0, ["Hours"] = (finish - start).TotalHours, ["ShiftStart"] = start.ToString("yyyy-MM-dd HH:mm:ss"), ["ShiftFinish"] = finish.ToString("yyyy-MM-dd HH:mm:ss"),
                     ["RecStatus"] = Store.L(e["StaffID"]) == 0 ? 1 : 1 + Math.Min(2, Store.L(e["ShiftStatusInt"])), ["RecType"] = 0, ["Notes"] = (string)e["Notes"] ?? "", ["PayRate"] = 11.5, ["BillRate"] = 16.0
                 });

@@ -29,11 +29,11 @@ namespace ZALTALIA.Server
 
         static string Name(JsonObject s) => s["FirstName"] + " " + s["LastName"];
 
-        // GatherStaff/{CoDB}/{ShiftID}: the company's active staff, nearest the shift's site first (Distance in km from their district's site, else 0).
+        // GatherStaff/{CoDB}/{ShiftID}: the company's active staff, nearest the shift's site first (Distance in whole miles from their home, else 0).
         static IResult GatherStaff(Call c)
         {
             JsonObject shift = Rota.Shift(c.Data, c.Arg(0), c.Num(1));
-            return Router.Many(c.Data.Items("Staff", c.Arg(0)).Where(s => (bool?)s["Hide"] != true && (bool?)s["Applicant"] != true).Select(s =>
+            return Router.Many(c.Data.Items("Staff", c.Arg(0)).Where(s => (bool?)s["Hide"] != true && (bool?)s["Applicant"] != true).OrderBy(s => Miles(c.Data, s, shift)).Select(s =>
             {
                 bool busy = shift != null && Rota.Shifts(c.Data, c.Arg(0)).Any(o => o != shift && Store.L(o["StaffID"]) == Store.L(s["StaffID"]) && Rota.Start(o) < Rota.Finish(shift) && Rota.Finish(o) > Rota.Start(shift));
                 bool onLeave = shift != null && c.Data.Items("Absences", c.Arg(0)).Any(a => Store.L(a["StaffID"]) == Store.L(s["StaffID"]) && Store.L(a["AuthStatus"]) == 2
@@ -42,7 +42,7 @@ namespace ZALTALIA.Server
                 {
                     ["CoDB"] = c.Arg(0), ["StaffID"] = s["StaffID"].DeepClone(), ["FirstName"] = s["FirstName"].DeepClone(), ["LastName"] = s["LastName"].DeepClone(), ["StaffName"] = Name(s),
                     ["MobileNo"] = s["MobileNo"].DeepClone(), ["StaffContact"] = s["MobileNo"].DeepClone(), ["Workbase"] = s["District"]?.DeepClone() ?? "", ["Department"] = s["District"]?.DeepClone() ?? "",
-                    ["NextOfKin"] = s["NextOfKin"]?.DeepClone() ?? "", ["NextOfKinContact"] = s["NextOfKinContact"]?.DeepClone() ?? "", ["Distance"] = 0, ["RemoveStaff"] = "",
+                    ["NextOfKin"] = s["NextOfKin"]?.DeepClone() ?? "", ["NextOfKinContact"] = s["NextOfKinContact"]?.DeepClone() ?? "", ["Distance"] = (long)Math.Round(Miles(c.Data, s, shift)), ["RemoveStaff"] = "",
                     ["AvailStatus"] = onLeave ? "on leave" : busy ? "working" : "available"
                 };
             }));
@@ -60,7 +60,7 @@ namespace ZALTALIA.Server
                 {
                     ["StaffID"] = s["StaffID"].DeepClone(), ["StaffName"] = Name(s), ["NameAndID"] = Name(s) + " (" + s["StaffID"] + ")", ["FirstName"] = s["FirstName"].DeepClone(), ["LastName"] = s["LastName"].DeepClone(),
                     ["MobileNo"] = s["MobileNo"].DeepClone(), ["Email"] = s["Email"]?.DeepClone(), ["District"] = s["District"]?.DeepClone() ?? "", ["Postcode"] = s["Postcode"]?.DeepClone(),
-                    ["NextOfKin"] = s["NextOfKin"]?.DeepClone() ?? "", ["NextOfKinContact"] = s["NextOfKinContact"]?.DeepClone() ?? "", ["AreaManagerContact"] = manager?["MobileNo"]?.DeepClone() ?? "",
+                    ["NextOfKin"] = s["NextOfKin"]?.DeepClone() ?? "", ["NextOfKinContact"] = s["NextofKinContact"]?.DeepClone() ?? s["NextOfKinContact"]?.DeepClone() ?? "", ["AreaManagerContact"] = manager?["MobileNo"]?.DeepClone() ?? "",
                     ["AreaManager"] = (bool?)s["AreaManager"] == true ? "1" : "0", ["OutStandingDocs"] = string.Join(", ", outstanding), ["DocsOutstanding"] = outstanding.Count.ToString(),
                     ["PinNo"] = "", ["Active"] = "1", ["ApplicationDate"] = s["ApplicationDate"]?.DeepClone()
                 };
@@ -68,14 +68,23 @@ namespace ZALTALIA.Server
             }));
         }
 
-        // GetAvailableStaffForShift/{CoDB}/{ShiftID}/{Range}/{SIA}: staff free at the shift's time.
+        // Miles from the staff member's home (HomeLat/HomeLong) to the shift's site; 0 without a shift.
+        static double Miles(Store data, JsonObject s, JsonObject shift)
+        {
+            JsonObject venue = shift == null ? null : data.Items("Venues", (string)shift["CoDB"]).FirstOrDefault(v => Store.L(v["SiteID"]) == Store.L(shift["SiteID"]));
+            return venue == null ? 0 : Documents.Distance(Store.D(s["HomeLat"]), Store.D(s["HomeLong"]), venue) / 1.609344;
+        }
+
+        // GetAvailableStaffForShift/{CoDB}/{ShiftID}/{Range}/{SIA}: staff free at the shift's time living within Range miles of its site (SIA "True": holding
+        // an SIA licence, received as a vetting document).
         static IResult AvailableStaff(Call c)
         {
             JsonObject shift = Rota.Shift(c.Data, c.Arg(0), c.Num(1));
             if (shift == null) return Results.NotFound("No such shift");
             JsonObject venue = c.Data.Items("Venues", c.Arg(0)).FirstOrDefault(v => Store.L(v["SiteID"]) == Store.L(shift["SiteID"]));
             return Router.Many(c.Data.Items("Staff", c.Arg(0)).Where(s => (bool?)s["Hide"] != true && (bool?)s["Applicant"] != true && Store.L(s["StaffID"]) != Store.L(shift["StaffID"])
-                && !Rota.Shifts(c.Data, c.Arg(0)).Any(o => Store.L(o["StaffID"]) == Store.L(s["StaffID"]) && Rota.Start(o) < Rota.Finish(shift) && Rota.Finish(o) > Rota.Start(shift)))
+                && !Rota.Shifts(c.Data, c.Arg(0)).Any(o => Store.L(o["StaffID"]) == Store.L(s["StaffID"]) && Rota.Start(o) < Rota.Finish(shift) && Rota.Finish(o) > Rota.Start(shift))
+                && Miles(c.Data, s, shift) <= c.Num(2) && (c.Arg(3) != "True" || c.Data.Items("VettingDocs", c.Arg(0)).Any(d => Store.L(d["StaffID"]) == Store.L(s["StaffID"]) && (string)d["DocumentName"] == "SIA Licence" && d["DateReceived"] != null)))
                 .Select(s => (JsonNode)new JsonObject
                 {
                     ["ID"] = s["StaffID"].DeepClone(), ["FullName"] = Name(s),

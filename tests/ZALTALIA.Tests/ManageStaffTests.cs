@@ -80,10 +80,12 @@ namespace ZALTALIA.Tests
         public void StaffMemberIsAllocatedThenRemoved()
         {
             using var s = Open();
-            OnRow(s, "md-group", Unallocated, "select StaffListView 1");
+            OnRow(s, "md-group", Unallocated, "pick RolePicker Door Supervisor");
+            Assert.Contains("[1] Staff Name:  | Lee Morgan | Department:  | Guildford | Distance:  | 27", s.Screen); // nearest the site first, in miles
+            s.Run("select StaffListView 3");
             Assert.Contains("Allocate staff member?\" Priya Shah", s.Screen);
             s.Run("answer Confirm", "answer Ok");
-            Assert.Equal(102, L(s, 7004, "StaffID"));
+            Assert.Equal((102L, 2L), (L(s, 7004, "StaffID"), L(s, 7004, "RoleID")));
             OnRow(s, "md-edit", "Staff Not Notified | Priya Shah", "answer Remove Staff Member", "answer Confirm", "answer OK");
             Assert.Equal(0, L(s, 7004, "StaffID"));
             Assert.Contains("Staff Not Notified | Unallocated", s.Screen);
@@ -103,8 +105,9 @@ namespace ZALTALIA.Tests
         public void ShiftsAreDeletedResetAndMoved()
         {
             using var s = Open(d => { Rota.Shift(d, "ZAL042", 7001)["BookedOn"] = Store.Now(); Rota.Shift(d, "ZAL042", 7001)["RecStatus"] = 4; });
-            OnRow(s, "md-edit", EveningCover, "answer Permanently Delete Shift", "answer Delete shift without notifying staff member", "answer Ok");
+            OnRow(s, "md-edit", EveningCover, "answer Permanently Delete Shift", "answer Delete shift and notify staff member", "answer Ok");
             Assert.Null(Shift(s, 7002));
+            Assert.Contains(s.Data.Items("Notifications"), n => Store.L(n["StaffID"]) == 101 && ((string)n["AlertDescription"]).StartsWith("Shift cancelled: Riverside Offices"));
             Assert.DoesNotContain(EveningCover, s.Screen);
             OnRow(s, "md-edit", SamNorthGate, "answer Reset Shift", "answer Confirm", "answer Ok");
             Assert.Null(Shift(s, 7001)["BookedOn"]);
@@ -193,12 +196,14 @@ namespace ZALTALIA.Tests
             using var s = Open();
             OnRow(s, "md-edit", Unallocated, "answer Broadcast To Available Staff");
             Assert.Contains("MessageInput = \"Shift available at Riverside Offices", s.Screen);
-            s.Run("tap CDM", "tap Broadcast");
+            s.Run("type RangeEntry 30");
+            Assert.Contains("[1] Lee Morgan | [md-delete]", s.Screen);
+            s.Run("tap SIAButton", "tap CDM", "tap Broadcast");
             Assert.Contains("Your shift has been broadcast as per your options.", s.Screen);
             JsonObject sent = s.Data.Items("Broadcasts").Single();
             Assert.Equal(7004, Store.L(sent["ShiftID"]));
             Assert.True((bool)sent["CDM"]);
-            Assert.Contains("101,", (string)sent["StaffIDs"]);
+            Assert.Equal("101,", (string)sent["StaffIDs"]); // within 30 miles and holding an SIA licence
         }
 
         [Fact]
@@ -206,12 +211,12 @@ namespace ZALTALIA.Tests
         {
             using var s = Open();
             int before = s.Data.Items("Shifts").Count();
-            s.Run("tap Add Shifts", "tap SiteButton", "select SiteListView 0", "type ShiftsPerDay 1", "tap AddSiteToEventButton", "pick EventRolePicker Supervisor",
+            s.Run("tap Add Shifts", "tap SiteButton", "select SiteListView 0", "type ShiftsPerDay 1", "tap AddSiteToEventButton", "type EventLocationEntry Loading Bay", "pick EventRolePicker Supervisor",
                 "time EventAllStart 08:00", "time EventAllFin 16:00", "tap Apply", "tap Staff 0", "select StaffListView 1", "tap Unallocated 0", "answer Confirm", "tap Confirm");
             Assert.Contains("7 shifts have been added.", s.Screen);
             var added = s.Data.Items("Shifts").Skip(before).ToList();
             Assert.Equal(7, added.Count);
-            Assert.All(added, a => Assert.Equal((301L, 3L, 8, 8.0), (Store.L(a["SiteID"]), Store.L(a["RoleID"]), Rota.Start(a).Hour, Store.D(a["Hours"]))));
+            Assert.All(added, a => Assert.Equal((301L, "Loading Bay", 3L, 8, 8.0), (Store.L(a["SiteID"]), (string)Rota.Item(s.Data, a)["LocationName"], Store.L(a["RoleID"]), Rota.Start(a).Hour, Store.D(a["Hours"]))));
             Assert.Equal(3, Store.L(added.Single(a => Store.L(a["StaffID"]) == 102)["RecStatus"]));
         }
 

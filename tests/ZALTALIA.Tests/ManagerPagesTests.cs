@@ -10,9 +10,11 @@ namespace ZALTALIA.Tests
     // The manager's HR and Anomalous Shifts pages and the staff's Expenses page, opened from the side menu after logging in.
     public class ManagerPagesTests
     {
-        static Session Open(string mobile, string pin, string page)
+        // seed first adds to the backend's data.
+        static Session Open(string mobile, string pin, string page, Action<Store> seed = null)
         {
             var s = new Session();
+            seed?.Invoke(s.Data);
             LogInTests.LogIn(s, mobile, pin);
             s.Dismiss();
             s.Run("menu " + page);
@@ -29,8 +31,11 @@ namespace ZALTALIA.Tests
         [Fact]
         public void HrListsTheStaffAndRegeneratesAPin()
         {
-            using var s = Open(LogInTests.Dan, LogInTests.DanPin, "HR");
+            // an applicant as registration stores them (the app's NextofKinContact)
+            using var s = Open(LogInTests.Dan, LogInTests.DanPin, "HR", d => d.List("Staff").Add(new JsonObject { ["CoDB"] = "ZAL042", ["StaffID"] = 105, ["FirstName"] = "Ann", ["LastName"] = "Lee",
+                ["MobileNo"] = "07700900555", ["Applicant"] = true, ["Hide"] = false, ["NextOfKin"] = "Bo Lee", ["NextofKinContact"] = "07700900905" }));
             Assert.Contains("Sam Carter (101) | Mobile No:  | 07700900101 | District:  | Southwark | Missing Docs:  | Passport", s.Screen);
+            Assert.Contains("Ann Lee (105) | Mobile No:  | 07700900555 | District:  | Missing Docs:  | Next Of Kin:  | Bo Lee | Next Of Kin Contact:  | 07700900905", s.Screen);
             s.Run("select listView 1", "answer Regenerate Priya Shah's Pin");
             Assert.Contains("You have successfully regenerated Priya Shah's pin.", s.Screen);
             Assert.NotEqual(LogInTests.PriyaPin, (string)s.Data.Staff("ZAL042", 102)["Pin"]);
@@ -92,7 +97,7 @@ namespace ZALTALIA.Tests
             Assert.Contains("Status:  | Not attended", s.Screen);
             s.Run("tap Date Range", "date Start Date " + Day(-1), "date End Date " + Day(0));
             Assert.Contains("No anomalous shift data was found", s.Screen);
-            s.Run("answer Ok", "tap Date Range", "date Start Date " + Day(-5), "date End Date " + Day(0));
+            s.Run("answer Ok", "tap Date Range", "date Start Date " + Day(-5), "date End Date " + Rota.Start(Missed(s)).ToString("yyyy-MM-dd")); // the end day is included
             Assert.Contains("Priya Shah | Riverside Offices | " + when, s.Screen);
         }
 
@@ -103,11 +108,12 @@ namespace ZALTALIA.Tests
             DateTime start = Rota.Start(Missed(s)), moved = start.AddMinutes(30);
             s.Run("select ShiftListView 0", "answer Edit Shift Details");
             Assert.Contains("Entry EditStart = \"" + start.ToString("HH:mm") + "\"", s.Screen);
-            s.Run("tap EditStart", "time Select a Time " + moved.ToString("HH:mm"), "tap EditBookOn", "time Select a Time " + moved.ToString("HH:mm"), "tap Save");
+            s.Run("tap EditStart", "time Select a Time " + moved.ToString("HH:mm"), "tap EditBookOn", "time Select a Time " + moved.ToString("HH:mm"), "type EditLocationName Side Door", "tap Save");
             Assert.Contains("You have successfully edited shift 6991.", s.Screen);
             Assert.Equal(start.ToString("yyyy-MM-dd ") + moved.ToString("HH:mm:00"), (string)Missed(s)["ShiftStart"]);
             Assert.Equal(start.ToString("yyyy-MM-dd ") + moved.ToString("HH:mm:00"), (string)Missed(s)["BookedOn"]);
             s.Run("answer Ok");
+            Assert.Contains("Location:  | Side Door", s.Screen);
             Assert.Contains("Status:  | Not booked off", s.Screen);
         }
 
@@ -115,7 +121,7 @@ namespace ZALTALIA.Tests
         public void AnomalousShiftIsAllocatedToAnotherStaffMember()
         {
             using var s = Open(LogInTests.Dan, LogInTests.DanPin, "Anomalous Shifts");
-            s.Run("select ShiftListView 0", "answer Allocate Staff", "select staffListView 3");
+            s.Run("select ShiftListView 0", "answer Allocate Staff", "select staffListView 1");
             Assert.Contains("You have successfully allocated shift 6991 to Lee Morgan.", s.Screen);
             Assert.Equal(104, Store.L(Missed(s)["StaffID"]));
             s.Run("answer Ok");

@@ -173,9 +173,18 @@ namespace ZALTALIA.Tests
             Assert.Contains("\"Notes\" Not attended", s.Screen);
         }
 
+        // The phone and the backend west of UTC (New York) until disposed.
+        sealed class WestOfUtc : IDisposable
+        {
+            readonly string zone = Environment.GetEnvironmentVariable("TZ");
+            public WestOfUtc() { Environment.SetEnvironmentVariable("TZ", "America/New_York"); TimeZoneInfo.ClearCachedData(); }
+            public void Dispose() { Environment.SetEnvironmentVariable("TZ", zone); TimeZoneInfo.ClearCachedData(); }
+        }
+
         [Fact]
         public void LeaveIsRequestedWithTheDatePickersAndListedAsPending()
         {
+            using var west = new WestOfUtc(); // the days picked are the days kept
             using var s = new Session();
             LogIn(s);
             string from = DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"), to = DateTime.Today.AddDays(12).ToString("yyyy-MM-dd");
