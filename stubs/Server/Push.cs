@@ -11,17 +11,18 @@ namespace ZALTALIA.Server
             Router.Add("push/Open", Access.Open, Open);
         }
 
-        // The notice (and the share ID of an offered shift) as a push to the staff member's device; the notice is returned.
-        public static JsonObject Send(Store data, JsonObject notice, long shiftShareID = 0)
+        // A notice for the staff member, recorded and kept as a push (with the share ID of an offered shift) to the device they registered.
+        public static void Send(Store data, string coDB, long staffID, string title, string text, long shiftShareID = 0)
         {
-            JsonObject token = data.Items("PushTokens", (string)notice["CoDB"]).FirstOrDefault(t => Store.L(t["StaffID"]) == Store.L(notice["StaffID"]) && !string.IsNullOrEmpty((string)t["PushToken"]));
+            JsonObject notice = new JsonObject { ["CoDB"] = coDB, ["ID"] = data.NextId(), ["StaffID"] = staffID, ["Title"] = title, ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true };
+            data.List("Notifications").Add(notice);
+            JsonObject token = data.Items("PushTokens", coDB).FirstOrDefault(t => Store.L(t["StaffID"]) == staffID && !string.IsNullOrEmpty((string)t["PushToken"]));
             if (token != null)
                 data.List("Pushes").Add(new JsonObject
                 {
-                    ["PushToken"] = token["PushToken"].DeepClone(), ["Title"] = notice["Title"].DeepClone(), ["Body"] = notice["AlertDescription"].DeepClone(),
+                    ["PushToken"] = token["PushToken"].DeepClone(), ["Title"] = title, ["Body"] = text,
                     ["Data"] = new JsonObject { ["ID"] = notice["ID"].DeepClone(), ["ShiftShareID"] = shiftShareID }, ["Sent"] = Store.Now()
                 });
-            return notice;
         }
 
         // {PlayerID}: the newest push to that device not yet opened, now opened.

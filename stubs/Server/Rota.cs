@@ -441,7 +441,7 @@ namespace ZALTALIA.Server
             if (staff == null) return Results.BadRequest("The shift has no staff member");
             JsonObject item = Item(c.Data, s);
             string text = title + ": " + item["VenueName"] + " " + Start(s).ToString("dd/MM/yyyy HH:mm") + "-" + Finish(s).ToString("HH:mm");
-            c.Data.List("Notifications").Add(Push.Send(c.Data, new JsonObject { ["CoDB"] = c.Str("CoDB"), ["ID"] = c.Data.NextId(), ["StaffID"] = staff["StaffID"].DeepClone(), ["Title"] = title, ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true }));
+            Push.Send(c.Data, c.Str("CoDB"), Store.L(staff["StaffID"]), title, text);
             if (sms) c.Data.List("Messages").Add(new JsonObject { ["To"] = staff["MobileNo"]?.DeepClone(), ["Text"] = text, ["Date"] = Store.Now() });
             s["Notified"] = Store.Now();
             if (notify && Store.L(s["RecStatus"]) == 1) s["RecStatus"] = 2;
@@ -536,7 +536,7 @@ namespace ZALTALIA.Server
             s["ShiftShareID"] = c.Data.NextId();
             string text = "Shift available: " + Item(c.Data, s)["VenueName"] + " " + Start(s).ToString("dd/MM/yyyy HH:mm") + "-" + Finish(s).ToString("HH:mm");
             foreach (JsonObject t in c.Data.Items("PushTokens", (string)s["CoDB"]).Where(t => Store.L(t["StaffID"]) != Store.LN(c.Caller?["StaffID"]) && !string.IsNullOrEmpty((string)t["PushToken"])).ToList())
-                c.Data.List("Notifications").Add(Push.Send(c.Data, new JsonObject { ["CoDB"] = s["CoDB"].DeepClone(), ["ID"] = c.Data.NextId(), ["StaffID"] = t["StaffID"].DeepClone(), ["Title"] = "Shift available", ["AlertDescription"] = text, ["DateTimeToPost"] = Store.Now(), ["Highlight"] = true }, Store.L(s["ShiftShareID"])));
+                Push.Send(c.Data, (string)s["CoDB"], Store.L(t["StaffID"]), "Shift available", text, Store.L(s["ShiftShareID"]));
         }
 
         // WageSlips/{CoDB}/{StaffID}: completed shifts as pay lines, grouped by week (HeaderContent), paid at the shift's pay rate.
