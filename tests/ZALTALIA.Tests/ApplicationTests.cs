@@ -54,7 +54,7 @@ namespace ZALTALIA.Tests
             Assert.DoesNotContain("dialog:", s.Screen);
             Assert.Contains("Entry DOBInput = \"02/07/1995\"", s.Screen);
             Assert.Contains("Entry NextOfKinInput = \"Raj Shah\"", s.Screen);
-            s.Run("type homeNumberInput 01130000001", "tap Questions");
+            s.Run("type homeNumberInput 01130000001", "type NextOfKinNoInput 07700900999", "tap Questions");
             Assert.Contains("SIA licence?* | Yes", s.Screen);
             s.Run("tap Update", "tap FinishApplicationButton");
             Assert.Contains("Your details have been updated [Ok]", s.Screen);
@@ -67,6 +67,7 @@ namespace ZALTALIA.Tests
             s.Run("menu User Details");
             s.Dismiss();
             Assert.Contains("Entry homeNumberInput = \"01130000001\"", s.Screen);
+            Assert.Contains("Entry NextOfKinNoInput = \"07700900999\"", s.Screen);
             Assert.Contains("Entry DateSinceInput = \"\"", s.Screen);
             s.Run("menu");
             Assert.Contains("Please ensure you have gone to the update tab and saved your changes", s.Screen);
