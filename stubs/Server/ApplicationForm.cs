@@ -123,7 +123,7 @@ namespace ZALTALIA.Server
             record["FirstName"] = staff["FirstName"]?.DeepClone();
             record["LastName"] = staff["LastName"]?.DeepClone();
             record["MiddleName"] = staff["Middlename"]?.DeepClone();
-            record["NextOfKinContact"] = staff["NextofKinContact"]?.DeepClone() ?? staff["NextOfKinContact"]?.DeepClone();
+            record["NextOfKinContact"] = Staff.NextOfKinContact(staff);
             record["NextofKinContact"] = record["NextOfKinContact"]?.DeepClone();
             record["DOB"] = Long((string)staff["DOB"]);
             record["SIAExpiry"] = DateTime.TryParse((string)staff["SIAExpiry"], CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime sia) ? sia.ToString("dd/MM/yyyy HH:mm:ss") : null;

@@ -29,6 +29,9 @@ namespace ZALTALIA.Server
 
         static string Name(JsonObject s) => s["FirstName"] + " " + s["LastName"];
 
+        // The next of kin's number: the one the app saved (NextofKinContact, as Registration stores it) over the one the staff member was seeded with.
+        internal static JsonNode NextOfKinContact(JsonObject s) => (s["NextofKinContact"] ?? s["NextOfKinContact"])?.DeepClone();
+
         // GatherStaff/{CoDB}/{ShiftID}: the company's active staff, nearest the shift's site first (Distance in whole miles from their home, else 0).
         static IResult GatherStaff(Call c)
         {
@@ -60,7 +63,7 @@ namespace ZALTALIA.Server
                 {
                     ["StaffID"] = s["StaffID"].DeepClone(), ["StaffName"] = Name(s), ["NameAndID"] = Name(s) + " (" + s["StaffID"] + ")", ["FirstName"] = s["FirstName"].DeepClone(), ["LastName"] = s["LastName"].DeepClone(),
                     ["MobileNo"] = s["MobileNo"].DeepClone(), ["Email"] = s["Email"]?.DeepClone(), ["District"] = s["District"]?.DeepClone() ?? "", ["Postcode"] = s["Postcode"]?.DeepClone(),
-                    ["NextOfKin"] = s["NextOfKin"]?.DeepClone() ?? "", ["NextOfKinContact"] = s["NextofKinContact"]?.DeepClone() ?? s["NextOfKinContact"]?.DeepClone() ?? "", ["AreaManagerContact"] = manager?["MobileNo"]?.DeepClone() ?? "",
+                    ["NextOfKin"] = s["NextOfKin"]?.DeepClone() ?? "", ["NextOfKinContact"] = NextOfKinContact(s) ?? "", ["AreaManagerContact"] = manager?["MobileNo"]?.DeepClone() ?? "",
                     ["AreaManager"] = (bool?)s["AreaManager"] == true ? "1" : "0", ["OutStandingDocs"] = string.Join(", ", outstanding), ["DocsOutstanding"] = outstanding.Count.ToString(),
                     ["PinNo"] = "", ["Active"] = "1", ["ApplicationDate"] = s["ApplicationDate"]?.DeepClone()
                 };
