@@ -31,7 +31,7 @@ namespace ZALTALIA.Core
 
 			try
 			{
-				while(Settings.Counties == "")
+				while(Settings.Countries == "")
 				{
 					await Task.Delay(250);
 				}
