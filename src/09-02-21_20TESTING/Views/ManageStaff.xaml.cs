@@ -389,7 +389,7 @@ namespace ZALTALIA.Core
                         // Staff search
                         searchStaff.TextChanged += (sender, e) =>
                             // Search allocated staff list transaction items
-                            StaffListView.ItemsSource = MyStaffToAllocate.Where(i => e.NewTextValue.ToLower() != null && (i.StaffName.ToLower() + i.Department.ToLower()).Contains(e.NewTextValue.ToLower()));
+                            StaffListView.ItemsSource = MyStaffToAllocate.Where(i => e.NewTextValue != null && (i.StaffName.ToLower() + i.Department.ToLower()).Contains(e.NewTextValue.ToLower()));
                         #endregion
                     } else {
                         // There is no staff data
