@@ -21,7 +21,7 @@ namespace ZALTALIA.Core
             {
                 foreach (var items in groupedShifts)
                 {
-                    if (e.NewTextValue.ToLower() != null && (items.VenueName.ToLower() + items.Period).Contains(e.NewTextValue.ToLower()))
+                    if (e.NewTextValue != null && (items.VenueName.ToLower() + items.Period).Contains(e.NewTextValue.ToLower()))
                     {
                         FilteredList.Add(items);
                     }
