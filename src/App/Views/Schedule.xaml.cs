@@ -350,6 +350,7 @@ namespace ZALTALIA.Core
                 // Work OUT whether the request to Book ON/OFF is allowed
                 if (AreYouSure)
                 {
+                    load.Hide();
                     load = UserDialogs.Instance.Loading("Getting Location");
                     load.Show();
 
