@@ -541,12 +541,14 @@ namespace ZALTALIA.Core
 
             }
 
+            IProgressDialog load = null;
+
             try
             {
                 SearchPickableItems.Text = "";
                 MyItems.Clear();
 
-                var load = UserDialogs.Instance.Loading("Getting Staff", null, null, true, null);
+                load = UserDialogs.Instance.Loading("Getting Staff", null, null, true, null);
 
                 if (MyStaff.Count == 0)
                 {
@@ -570,7 +572,7 @@ namespace ZALTALIA.Core
             }
             catch
             {
-
+                load?.Hide();
             }
         }
     }
