@@ -74,6 +74,10 @@ namespace ZALTALIA.Core
                     EndDateInput.Text = DateTime.Now.ToString("D");
                     EndDateInput.IsEnabled = false;
                 }
+                else
+                {
+                    ResetCurrentlyEmployedTick();
+                }
                 
                 if(Settings.AreaManager || (string.IsNullOrEmpty(item.DateContacted) || item.DateContacted == "(null)"))
                 {
@@ -317,6 +321,8 @@ namespace ZALTALIA.Core
                         JobTitleInput.Text = "";
                         FinalWageInput.Text = "";
                         QuestionEditor.Text = "";
+                        HouseNameNoInput.Text = "";
+                        ResetCurrentlyEmployedTick();
 
                         //Do not clear the Start and End date inputs
 
@@ -384,6 +390,13 @@ namespace ZALTALIA.Core
 
                 await DisplayAlert("Alert", "There was an error whilst changing your selection.", "Ok");
             }
+        }
+
+        private void ResetCurrentlyEmployedTick()
+        {
+            this.TickBoxButton.Text = Device.RuntimePlatform == "iOS" ? "No" : "md-check-box-outline-blank";
+            CurrentlyEmployedHere = false;
+            EndDateInput.IsEnabled = true;
         }
 
         protected override bool OnBackButtonPressed()
