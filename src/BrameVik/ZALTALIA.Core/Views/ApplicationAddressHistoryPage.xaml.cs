@@ -145,6 +145,7 @@ namespace ZALTALIA.Core
                     "There was an error whilst save click (Application Address History Page): " + ex.Message;
                 var audit = new Audit();
                 audit.AuditLog(message);
+                await DisplayAlert("Error", "The address could not be saved. Please check the dates entered and try again.", "OK");
             }
         }
 
