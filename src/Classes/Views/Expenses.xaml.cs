@@ -159,6 +159,7 @@ namespace ZALTALIA.Core
                     await SigFrame.FadeTo(0, 250);
                     SigFrame.IsVisible = false;
                     SelectedExpense = new Utils.Expenses();
+                    dataUri = "";
                     PadView.Clear();
                     Saving.Hide();
                     await UserDialogs.Instance.AlertAsync("Your expense claim has been submitted!", "Success!", "Ok");
@@ -271,12 +272,22 @@ namespace ZALTALIA.Core
             if (Device.RuntimePlatform == "Android")
             {
                 var signature = await PadView.GetImageStreamAsync(SignatureImageFormat.Png) as MemoryStream;
+                if (signature == null)
+                {
+                    await DisplayAlert("Alert", "Please sign before continuing.", "Ok");
+                    return;
+                }
                 string base64 = Convert.ToBase64String(signature.ToArray());
                 SignatureUri = "data:image/png;base64," + base64;
             }
             else
             {
                 var signature = await PadView.GetImageStreamAsync(SignatureImageFormat.Png);
+                if (signature == null)
+                {
+                    await DisplayAlert("Alert", "Please sign before continuing.", "Ok");
+                    return;
+                }
                 MemoryStream ms = new MemoryStream();
                 signature.CopyTo(ms);
                 string base64 = Convert.ToBase64String(ms.ToArray());
@@ -451,6 +462,7 @@ namespace ZALTALIA.Core
                 }
                 //Continue as Normal
                 SelectedExpense = Selectivity;
+                dataUri = "";
                 ExpensePicker.SelectedItem = Selectivity.ExpenseTitle;
                 ExpensePicker.IsEnabled = false;
                 ExpenseDate.Text = Selectivity.DateOfReceipt;
