@@ -229,7 +229,7 @@ namespace ZALTALIA.Core
                 }
                 if (EditBookOff.Text != "-")
                 {
-                    if ((Convert.ToDateTime(EditBookOn.Text)) >= (Convert.ToDateTime(EditBookOff.Text)))
+                    if (EditBookOn.Text != "-" && (Convert.ToDateTime(EditBookOn.Text)) >= (Convert.ToDateTime(EditBookOff.Text)))
                     {
                         BookEnd = (Convert.ToDateTime(BookStart).AddDays(+1)).ToString("dd-MM-yyyy ");
                     }
