@@ -179,9 +179,9 @@ namespace ZALTALIA.Core
                 {
                   Questions.YesNoPickerIndex = 0;
                 }
-                else if(Questions.Answer != null)
+                else if(Questions.Answer != null && int.TryParse(Questions.Answer, out int YesNoIndex))
                 {
-                  Questions.YesNoPickerIndex = Convert.ToInt32(Questions.Answer);
+                  Questions.YesNoPickerIndex = YesNoIndex;
                 }
               }
               break;
