@@ -22,7 +22,7 @@ namespace ZALTALIA.Core
             try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("LoadDetails, ApplicationEmploymentRefPage"); } catch { }
             List<string> CountyList = new List<string>();
             List<string> CountryList = new List<string>();
-            while (Settings.Counties == "")
+            while (Settings.Countries == "")
                 await Task.Delay(250);
             try
             {
