@@ -228,7 +228,16 @@ namespace ZALTALIA.Core
             if(OutstandingDocumentsChecked == false)
             {
                 OutstandingDocumentsChecked = true;
-                await CheckForOutstandingDocs();
+                try
+                {
+                    await CheckForOutstandingDocs();
+                }
+                catch (Exception ex)
+                {
+                    string err = "There was en error whilst checking outstanding documents (Main Menu): " + ex.Message + ".";
+                    Audit Auditing = new Audit();
+                    Auditing.AuditLog(err);
+                }
             }
         }
 
