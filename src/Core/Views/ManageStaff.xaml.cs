@@ -49,7 +49,7 @@ namespace ZALTALIA.Core
             try { DependencyService.Get<ICrashlytics>().UpdateCrashlytics("OccurrenceSearch_OnTextChanged, ManageStaff"); } catch { }
             try
             {
-                HistoricalOccurrencesListView.ItemsSource = HistoricalOccurrences.Where(i => e.NewTextValue.ToLower() != null && (i.StaffName.ToLower() + i.VenueName.ToLower() + i.FormDescription.ToLower() + i.FormTitle.ToLower()).Contains(e.NewTextValue.ToLower()));
+                HistoricalOccurrencesListView.ItemsSource = HistoricalOccurrences.Where(i => e.NewTextValue != null && (i.StaffName + i.VenueName + i.FormDescription + i.FormTitle).ToLower().Contains(e.NewTextValue.ToLower())).ToList();
             }
             catch { }
 
