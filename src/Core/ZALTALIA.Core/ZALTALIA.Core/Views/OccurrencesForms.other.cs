@@ -429,7 +429,6 @@ namespace ZALTALIA.Core
                     MessagingCenter.Send(SelectedUserID.ToString(), "PostOccurrenceUserID");
                     MessagingCenter.Send(Constants.UserSitesSenderID.ToString(), "PostOccurrenceSubSiteID");
                 }
-                await Navigation.PopAsync();
             }
             catch (Exception ex)
             {
