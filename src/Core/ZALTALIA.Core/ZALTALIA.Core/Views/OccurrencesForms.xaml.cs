@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -188,7 +189,7 @@ namespace ZALTALIA.Core
                             if (sd.ID == IncidentQuestionID)
                             {
                                 FormOptionList.ItemsSource = null;
-                                sd.Answer = latitude.ToString() + " , " + longitude.ToString() + " , " + 0.ToString();
+                                sd.Answer = latitude.ToString(CultureInfo.InvariantCulture) + " , " + longitude.ToString(CultureInfo.InvariantCulture) + " , " + 0.ToString();
                                 var loc = sd.Answer.Split(',');
                                 sd.DisplayAnswer = "Latitude: " + loc[0] + ", Longitude: " + loc[1];
 
