@@ -120,6 +120,12 @@ namespace ZALTALIA.Core
 
                 await HandleFormDescription();
 
+                if (Cancel)
+                {
+                    Cancel = false;
+                    return;
+                }
+
                 Utils.IncidentForm myForm = new Utils.IncidentForm
                 {
                     Type = FormType,
