@@ -487,7 +487,7 @@ namespace ZALTALIA.Core
                         case (int)QuestionType.Photos:
 
                             PhotoSelection.Clear();
-                            string[] strArray = item.Answer.Replace(".jpg", "")
+                            string[] strArray = (item.Answer ?? "").Replace(".jpg", "")
                                                     .Split(new char[] { '~' });
                             foreach (string Base64String in strArray)
                             {
