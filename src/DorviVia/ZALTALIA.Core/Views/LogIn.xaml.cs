@@ -67,7 +67,8 @@ namespace ZALTALIA.Core
                         }
                         catch (Exception)
                         {
-
+                            loadingText.Hide();
+                            await DisplayAlert("Failure", "There has been an unknown error during the regeneration process and your pin has failed to regenerate. Please try again later or contact DORRERIA for support", "Ok");
                         }
                     }
                     else
@@ -350,7 +351,7 @@ namespace ZALTALIA.Core
                         {
                             JArray arr = JArray.Parse(cResponse);
 
-                            if (arr != null)
+                            if (arr != null && arr.Count > 0)
                             {
                                 foreach (JObject jsonObject in arr.Children<JObject>())
                                 {
