@@ -189,6 +189,7 @@ namespace ZALTALIA.Core
                     await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
                     var Text = ("There was a server error whilst gathering an occurrence: " + ShiftResponse.Content.ReadAsStringAsync().Result).ToString();
                     new Audit().AuditLog(Text);
+                    return;
                 }
                 load.Hide();
             }
@@ -198,6 +199,7 @@ namespace ZALTALIA.Core
                 await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
                 var Text = ("There was a critical error whilst gathering occurrence data (Schedule): " + ex.Message).ToString();
                 new Audit().AuditLog(Text);
+                return;
             }
             ZALTALIA.Core.Helpers.Settings.PageNavigation = 5;
             Application.Current.MainPage = new MainMenu();
