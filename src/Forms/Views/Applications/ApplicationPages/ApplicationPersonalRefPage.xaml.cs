@@ -345,7 +345,7 @@ namespace ZALTALIA.Core
                 PersonalRelationshipPicker.SelectedIndex = SelectedReferenceItem.PersonalRelationshipIndex;
                 CountyPicker.SelectedIndex = SelectedReferenceItem.CountyIndex;
                 CountryPicker.SelectedIndex = SelectedReferenceItem.CountryIndex;
-                if (SelectedReferenceItem.KnownSince != null && SelectedReferenceItem.KnownSince != DateTime.MinValue) StartDateInput.Text = SelectedReferenceItem.KnownSince?.ToString("D");
+                if (SelectedReferenceItem.KnownSince != null && SelectedReferenceItem.KnownSince != DateTime.MinValue) StartDateInput.Text = SelectedReferenceItem.KnownSince?.ToString("D"); else StartDateInput.Text = "";
                 ForenameInput.Text = SelectedReferenceItem.ReferenceForename;
                 SurenameInput.Text = SelectedReferenceItem.ReferenceSurname;
                 EmailInput.Text = SelectedReferenceItem.EmailAddress;
