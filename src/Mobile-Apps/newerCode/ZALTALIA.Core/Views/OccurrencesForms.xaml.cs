@@ -133,13 +133,20 @@ namespace ZALTALIA.Core
                         });
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    try
+                    {
+                        MetaData xMetaData = new MetaData { MetaDataID = 15, Keycol = "OccurrenceForms.xaml.cs", Name = "B1 - OccurrenceForms.xaml.cs: " + ex.ToString(), Description = "" };
+                        CloudAccessPortal.MetaDataAdd(xMetaData);
+                    }
+                    catch { }
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         try
                         {
                             Saving.Hide();
+                            await App.Current.MainPage.DisplayAlert("ERROR:", ex.ToString(), "RETRY");
                             Application.Current.MainPage = new MainMenu();
                         }
                         catch { }
