@@ -96,7 +96,19 @@ namespace ZALTALIA.Core
 				var data = new StringContent(workOrders);
 
 				// Connection over HTTP.
-				var response = await client.PostAsync(Constants.GetParsedWorkOrdersApi + "?PostalCode=" + postalCode, data);
+				HttpResponseMessage response;
+				try
+				{
+					response = await client.PostAsync(Constants.GetParsedWorkOrdersApi + "?PostalCode=" + postalCode, data);
+				}
+				catch
+				{
+					//If the request failed, still hide dialog, display error, and stop refresh
+					loadingDialog.Hide();
+					WorkListView.IsRefreshing = false;
+					await DisplayAlert("Error Fetching Work", "Please try again", "Ok");
+					return;
+				}
 
 
 				//If return is success, update local worksites and local OnHold Worksites
@@ -222,6 +234,7 @@ namespace ZALTALIA.Core
 		/// </summary>
 		private async void OnNotificationRefresh(object sender, EventArgs e)
 		{
+		    IProgressDialog loadingDialog = null;
 		    try
 		    {
 		        // Check to ensure we can access API
@@ -240,7 +253,7 @@ namespace ZALTALIA.Core
 		        }
 
 		        // Display the loading Dialog
-		        var loadingDialog = StaticVariables.GetLoadingDialog("");
+		        loadingDialog = StaticVariables.GetLoadingDialog("");
 
                 loadingDialog.Show();
 
@@ -269,7 +282,10 @@ namespace ZALTALIA.Core
             }
 		    catch
 		    {
-		        // Nothing
+		        // Hide dialog, stop the refresh spinner and display error
+		        loadingDialog?.Hide();
+		        NotificationListView.IsRefreshing = false;
+		        await DisplayAlert("Error Fetching Notifications", "Please try again", "Ok");
 		    }
 		}
 
@@ -692,6 +708,9 @@ namespace ZALTALIA.Core
 					{
 						TextColor = (Color)Application.Current.Resources["Accent"]
 					};
+
+					//Setup notification text
+					label.SetBinding(Label.TextProperty, "Display");
 
 					//Cell to add to labels into to fit all the information in one page
 					var cell3 = new ViewCell
