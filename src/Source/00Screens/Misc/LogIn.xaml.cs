@@ -347,6 +347,7 @@ namespace ZALTALIA.Core
 
                     if (docsFailed == 1)
                     {
+                        _loadingDialog.Hide();
 
                         await DisplayAlert("Error", "There was an error whilst loading your required documents. Please ensure you have reviewed your companies documentation before continuing.", "Ok");
                         Application.Current.MainPage = new MainMenu();
