@@ -194,9 +194,9 @@ namespace ZALTALIA.Core
                 {
                     photoUrl = null;
                     await TakePhoto();
-                    while (photoUrl == null)
+                    if (photoUrl == null)
                     {
-                        await Task.Delay(25);
+                        return;
                     }
                     byte[] imageAsBytes = Convert.FromBase64String(photoUrl);
                     UserPhoto.Source = ImageSource.FromStream(() => new MemoryStream(imageAsBytes));
@@ -336,6 +336,10 @@ namespace ZALTALIA.Core
                 if (Device.RuntimePlatform == "Android")
                 {
                     var imageStream = await PadView.GetImageStreamAsync(SignatureImageFormat.Png) as MemoryStream;
+                    if (imageStream == null)
+                    {
+                        return;
+                    }
                     var imgBytes = imageStream.ToArray();
                     string imgB64string = System.Convert.ToBase64String(imgBytes);
                     dataUrl = "data:image/png;base64," + imgB64string;
@@ -343,6 +347,10 @@ namespace ZALTALIA.Core
                 else
                 {
                     Stream imgStream = await PadView.GetImageStreamAsync(SignatureImageFormat.Png);
+                    if (imgStream == null)
+                    {
+                        return;
+                    }
                     MemoryStream stream = new MemoryStream();
                     imgStream.CopyTo(stream);
                     string imgB64string = System.Convert.ToBase64String(stream.ToArray());
@@ -388,7 +396,7 @@ namespace ZALTALIA.Core
 
             try
             {
-                Device.BeginInvokeOnMainThread(async () =>
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     await Plugin.Media.CrossMedia.Current.Initialize();
                     if (!Plugin.Media.CrossMedia.Current.IsCameraAvailable || !Plugin.Media.CrossMedia.Current.IsTakePhotoSupported)
