@@ -767,7 +767,7 @@ namespace ZALTALIA.Core
                     ApplicationDetails.AddressLineTwo = AddressTwoInput.Text;
                     if (DateSinceInput.Text != null)
                     {
-                        ApplicationDetails.AddressSince = DateTime.Parse(DateSinceInput.Text);
+                        ApplicationDetails.AddressSince = DateTime.ParseExact(DateSinceInput.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                     }
                     ApplicationDetails.AddressTo = DateTime.Now;
                     ApplicationDetails.BankName = BankNameInput.Text;
@@ -786,7 +786,7 @@ namespace ZALTALIA.Core
                     {
                         if (DOBInput.Text != null)
                         {
-                            if (DateTime.TryParse(DOBInput.Text, out DateTime DOBTemp))
+                            if (DateTime.TryParseExact(DOBInput.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime DOBTemp))
                             {
                                 ApplicationDetails.DOB = DOBTemp;
                             }
