@@ -435,7 +435,13 @@ namespace ZALTALIA.Core
 						{
 							Strings = action.Split('¬');
 
+							PhotoUrl = null;
 							await TakePhoto();
+							if (string.IsNullOrEmpty(PhotoUrl))
+							{
+								load.Hide();
+								return;
+							}
 							try
 							{
 								string MyData = JsonConvert.SerializeObject(new Utils.Documents()
