@@ -2,6 +2,7 @@
 using System;
 using System.Net.Http;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -52,14 +53,14 @@ namespace ZALTALIA.Core
 
                     if(responseItems.Logs[i].DateStaffEndTime=="")
                     {
-                        double hours = (DateTime.Now - Convert.ToDateTime(responseItems.Logs[i].DateStaffTime)).TotalHours;
+                        double hours = (DateTime.Now - Convert.ToDateTime(responseItems.Logs[i].DateStaffTime, new CultureInfo("en-GB"))).TotalHours;
                         string[] num = Convert.ToString(Math.Round(hours, 2)).Split('.');
                         if (num.Count() == 1)
                             num = Convert.ToString(Math.Round(hours, 2) + ".00").Split('.');
                         else if (num[1].Length == 1)
                             num[1] = num[1] + "0";
                         double minutes = Convert.ToDouble(num[1]);
-                        double minHours = minutes / 60;
+                        double minHours = minutes * 60 / 10000;
                         hours = Math.Truncate(Convert.ToDouble(num[0])) + minHours;
                         num = Convert.ToString(Math.Round(hours, 2)).Split('.');
                         if (num.Count() == 1)
@@ -70,14 +71,14 @@ namespace ZALTALIA.Core
                     }
                     else
                     {
-                        double hours = (Convert.ToDateTime(responseItems.Logs[i].DateStaffEndTime)-Convert.ToDateTime(responseItems.Logs[i].DateStaffTime)).TotalHours;
+                        double hours = (Convert.ToDateTime(responseItems.Logs[i].DateStaffEndTime)-Convert.ToDateTime(responseItems.Logs[i].DateStaffTime, new CultureInfo("en-GB"))).TotalHours;
                         string[] num = Convert.ToString(Math.Round(hours, 2)).Split('.');
                         if (num.Count() == 1)
                             num = Convert.ToString(Math.Round(hours, 2) + ".00").Split('.');
                         else if (num[1].Length == 1)
                             num[1] = num[1] + "0";
                         double minutes = Convert.ToDouble(num[1]);
-                        double minHours = minutes / 60;
+                        double minHours = minutes * 60 / 10000;
                         hours = Math.Truncate(Convert.ToDouble(num[0])) + minHours;
                         num = Convert.ToString(Math.Round(hours, 2)).Split('.');
                         if (num.Count() == 1)
@@ -90,7 +91,7 @@ namespace ZALTALIA.Core
                 }
 
                 var items = (from it in responseItems.Logs
-                            orderby it.DateStaffTime descending
+                            orderby it.DateUpdated descending
                             select it).ToList();
              
                 ObservableCollection<ListItems> Items = new ObservableCollection<ListItems> { };
