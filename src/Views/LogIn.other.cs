@@ -212,6 +212,15 @@ namespace ZALTALIA.Core
                         Settings.EntitlementAlerts = false;
                         //go ahead and let them in then
                         Settings.CompletedRightToWorkCheck = 2;
+                        var mainPage = (Application.Current.MainPage as MasterDetailPage);
+                        if (Settings.ShowProfile)
+                        {
+                            mainPage.Detail = new NavigationPage(new StaffProfile(true));
+                        }
+                        else
+                        {
+                            mainPage.Detail = new NavigationPage(new Shifts());
+                        }
                     }
                     else if (Settings.CompletedRightToWorkCheck == 0)
                     {
@@ -275,7 +284,7 @@ namespace ZALTALIA.Core
                     foreach (var item in parsedReasons.Children<JObject>())
                     {
                         MasterSettings ReceivedData = item.ToObject<MasterSettings>();
-                        if (ReceivedData.ParameterName == "DoNotAllowAbsenceByStaff" && ReceivedData.ParameterValue == "Yes")
+                        if (ReceivedData.ParameterName == "DoNotAllowAbsenceByStaff")
                         {
                             switch (ReceivedData.ParameterValue)
                             {
