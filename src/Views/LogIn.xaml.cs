@@ -194,6 +194,7 @@ namespace ZALTALIA.Core
                                     _loginAttempts++;
                                     userName = (userNameInput).Text;
                                     pword = (password).Text;
+                                    _loadingDialog.Hide();
                                     Verify(userName, pword);
                                 }
                                 else
@@ -201,6 +202,7 @@ namespace ZALTALIA.Core
                                     _loginAttempts = 0;
                                     string msg = $"There was an error with the sign-in process. StaffID is set to {shift.StaffID}.";
                                     new Audit().DOHLog(password.Text, msg);
+                                    _loadingDialog.Hide();
 
                                     await DisplayAlert("Alert", "There was an error signing you in, please try again.", "Ok");
                                 }
@@ -532,7 +534,7 @@ namespace ZALTALIA.Core
             if (companyList.Count == 1)
             {
                 //If only one staffID is active then go to the staff set up
-                shift = _shiftDetails;
+                shift = _shiftDetails = companyList[0];
             }
             else if (companyList.Count > 1)
             {
@@ -554,7 +556,7 @@ namespace ZALTALIA.Core
                     await Launcher.OpenAsync(new System.Uri(String.Format("tel:{0}", AssistanceNumericOnly)));
                     loadingText.Hide();
                 }
-                else if (userChoice == "Cancel")
+                else if (userChoice == null || userChoice == "Cancel")
                 {
                     loadingText.Hide();
                 }
