@@ -465,7 +465,7 @@ namespace ZALTALIA.Core
                     data.ID = Convert.ToInt32(TaskGroupID); //The group being edited (0 when adding)
                     foreach (NFCAll currentTask in MyTasks)
                     {
-                        if (currentTask.GroupDescription == groupName.Text)
+                        if (data.ID == 0 && currentTask.GroupDescription == groupName.Text)
                         {
                             //This taskgroup already exists
                             data.ID = Convert.ToInt32(currentTask.TaskGroupID);
