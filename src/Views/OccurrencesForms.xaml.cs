@@ -115,6 +115,9 @@ namespace ZALTALIA.Core
                 Helpers.Settings.OccurrenceVenueID = 0;
             }
 
+            MyForms.Clear();
+            FormPicker.Items.Clear();
+            ChildFormPicker.Items.Clear();
             await GetForms();
             position = await Geolocator.Geolocate();
             if(position == null)
