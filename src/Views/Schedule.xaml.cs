@@ -78,8 +78,11 @@ namespace ZALTALIA.Core
                                 else if (parsedShift.BookedOnDateTime != "01/01/0001 00:00:00" && parsedShift.BookedOffDateTime != "01/01/0001 00:00:00" && parsedShift.RecStatus != _absenceCode)
                                 {
                                     // Booked On and Off OK
-                                    Settings.BookedOn = false;
-                                    Settings.CurrentShiftID = 0;
+                                    if (!bookedOnOffCheck.Contains(true))
+                                    {
+                                        Settings.BookedOn = false;
+                                        Settings.CurrentShiftID = 0;
+                                    }
                                     bookedOnOffCheck.Add(false);
                                 }
 
