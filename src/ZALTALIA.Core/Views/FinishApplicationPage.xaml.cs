@@ -146,10 +146,10 @@ namespace ZALTALIA.Core
                 applicationFormData.LastName = applicationDetails.Surname;
                 applicationFormData.Middlename = applicationDetails.Middlename;
                 applicationFormData.Postcode = applicationDetails.Postcode;
-                if (applicationDetails.DOB.ToString() != "01/01/0001 00:00:00")
+                if (applicationDetails.DOB != default(DateTime))
                     applicationFormData.DOB = applicationDetails.DOB.ToString("yyyy-MM-dd HH:mm:ss");
                 applicationFormData.SIANO = applicationDetails.SIANo;
-                if (applicationDetails.SIAExpiry.ToString() != "01/01/0001 00:00:00")
+                if (applicationDetails.SIAExpiry != default(DateTime))
                     applicationFormData.SIAExpiry = applicationDetails.SIAExpiry.ToString("yyyy-MM-dd HH:mm:ss");
                 applicationFormData.NINO = applicationDetails.NINo;
                 applicationFormData.CanDrive = applicationDetails.LegallyEntitleToDrive;
@@ -224,19 +224,12 @@ namespace ZALTALIA.Core
                 if (CompanySignUpResponse.IsSuccessStatusCode)
                 {
 
-                    applicationDetails.BankName = null;
-                    applicationDetails.AccountHoldersName = null;
-                    applicationDetails.SortCode = null;
-                    applicationDetails.AccountNo = null;
-                    Application.Current.Properties["ApplicationDetails"] = applicationDetails;
-                    await Application.Current.SavePropertiesAsync();
-
                     var ResponseString = "";
                     JArray appJson = JArray.Parse(json);
                     foreach (JObject profobj in appJson.Children<JObject>())
                     {
                         ApplicationResponse profile = profobj.ToObject<ApplicationResponse>();
-                        if (Helpers.Settings.InspectStaffID == 0 || Helpers.Settings.StaffID == 0)
+                        if (Helpers.Settings.InspectStaffID == 0 && Helpers.Settings.StaffID == 0)
                         {
                             StaffID = Convert.ToInt64(profile.staffID);
                         }
@@ -249,6 +242,13 @@ namespace ZALTALIA.Core
                         await DisplayAlert("Application Failed", ResponseString, "Ok");
                         return;
                     }
+
+                    applicationDetails.BankName = null;
+                    applicationDetails.AccountHoldersName = null;
+                    applicationDetails.SortCode = null;
+                    applicationDetails.AccountNo = null;
+                    Application.Current.Properties["ApplicationDetails"] = applicationDetails;
+                    await Application.Current.SavePropertiesAsync();
 
 
                     string DataDump = "";
@@ -295,6 +295,7 @@ namespace ZALTALIA.Core
                     }
                     catch (Exception ex)
                     {
+                        AddressHistSuccess = false;
                         string auditMessage = "There was an error whilst uploading an Address for StaffID " + StaffID + " (FinishApplictionPage): " + DataDump + ", Error: " + ex;
                         new Audit().AuditLog(auditMessage);
                     }
@@ -358,6 +359,7 @@ namespace ZALTALIA.Core
                     }
                     catch (Exception ex)
                     {
+                        EmploymentHistSuccess = false;
                         string auditMessage = "There was an error whilst uploading a work reference for StaffID " + StaffID+ " (FinishApplictionPage): " + DataDump + ", Error: " + ex;
                         new Audit().AuditLog(auditMessage);
                     }
@@ -412,6 +414,7 @@ namespace ZALTALIA.Core
                     {
                         string auditMessage = "There was an error whilst uploading a personal reference for StaffID " + StaffID + " (FinishApplictionPage): " + DataDump + ", Error: " + ex;
                         new Audit().AuditLog(auditMessage);
+                        PersonalRefSuccess = false;
                     }
 
                     try
@@ -445,6 +448,7 @@ namespace ZALTALIA.Core
                     }
                     catch (Exception ex)
                     {
+                        QuestionsSuccess = false;
                         string auditMessage = "There was an error whilst uploading a personal reference for StaffID " + StaffID + " (FinishApplictionPage): " + DataDump + ", Error: " + ex;
                         new Audit().AuditLog(auditMessage);
                     }
