@@ -231,7 +231,7 @@ namespace ZALTALIA.Core
                         await DisplayAlert("Location Blocked", "Your phone is set to block location." + Environment.NewLine + Environment.NewLine + "Location needs to be permitted to retrieve site documentation." + Environment.NewLine + Environment.NewLine + "A note has been made of this.", "Ok");
                         return;
                     }
-                    url = "https://www.dorreria.example/dorreria/Document/SiteDocsNew/" + ZALTALIA.Core.Helpers.Settings.CoDB + "/" + Convert.ToDouble(Math.Round(location.Latitude, 6), CultureDecimal).ToString() + "/" + Convert.ToDouble(Math.Round(location.Longitude, 6), CultureDecimal).ToString() + "/" + ZALTALIA.Core.Helpers.Settings.CoID.ToString() + "/" + ZALTALIA.Core.Helpers.Settings.CurrentShiftID.ToString();
+                    url = "https://www.dorreria.example/dorreria/Document/SiteDocsNew/" + ZALTALIA.Core.Helpers.Settings.CoDB + "/" + Convert.ToDouble(Math.Round(location.Latitude, 6), CultureDecimal).ToString(CultureDecimal) + "/" + Convert.ToDouble(Math.Round(location.Longitude, 6), CultureDecimal).ToString(CultureDecimal) + "/" + ZALTALIA.Core.Helpers.Settings.CoID.ToString() + "/" + ZALTALIA.Core.Helpers.Settings.CurrentShiftID.ToString();
                 }
                 else if (PolicyDocsListView.IsVisible == true)
                 {
