@@ -291,12 +291,16 @@ namespace ZALTALIA.Core
                 var json = JsonConvert.SerializeObject(duressCall);
                 var response = await LetsGetData.PostDataAuth("https://www.staffcloud.example/dorreria/staff/Duress", json);
                 var result = response.Content.ReadAsStringAsync().Result;
-                Vibration.Vibrate(TimeSpan.FromSeconds(1));
+                if (response.IsSuccessStatusCode)
+                    Vibration.Vibrate(TimeSpan.FromSeconds(1));
+                else
+                    await DisplayAlert("Duress Failed", "Your duress alert could not be sent. Please use the phone line to raise the alarm.", "Ok");
             }
             catch (Exception ex)
             {
                 string message = "There was an error whilst updating duress (Main Menu): " + ex.Message;
                 new Audit().AuditLog(message);
+                await DisplayAlert("Duress Failed", "Your duress alert could not be sent. Please use the phone line to raise the alarm.", "Ok");
             }
         }
 
@@ -310,6 +314,7 @@ namespace ZALTALIA.Core
           {
              
           }
+            PhotoUrl = null;
             if (await DisplayAlert("Optional Welfare Photo", "Would you like to take a selfie whilst confirming welfare?", "Yes", "No"))
             {
                 await CrossMedia.Current.Initialize();
