@@ -54,7 +54,7 @@ namespace ZALTALIA.Core
                 lblStaffName.FontSize = 14;
                 lblStaffName.Margin = new Thickness(2, 0, 0, 0);
                 lblStaffName.SetValue(Grid.ColumnSpanProperty, 2);
-                root.Children.Add(lblStaffName, 0, 1); // COL 0, ROW 1, Span 2
+                root.Children.Add(lblStaffName, 0, 2, 1, 2); // COL 0, ROW 1, Span 2
 
 
                 Button btnAction = new Button
@@ -93,7 +93,7 @@ namespace ZALTALIA.Core
                 lblFormTitle.FontSize = 18;
                 lblFormTitle.FontAttributes = FontAttributes.Bold;
                 lblFormTitle.SetValue(Grid.ColumnSpanProperty, 2);
-                root.Children.Add(lblFormTitle, 0, 2); // COL 0, ROW 2, Span 2
+                root.Children.Add(lblFormTitle, 0, 2, 2, 3); // COL 0, ROW 2, Span 2
 
 
                 Label lblDate = new Label();
@@ -111,7 +111,7 @@ namespace ZALTALIA.Core
                 lblDescription.HorizontalTextAlignment = TextAlignment.Center;
                 lblDescription.FontSize = 16;
                 lblDescription.SetValue(Grid.ColumnSpanProperty, 2);
-                root.Children.Add(lblDescription, 0, 3);  // COL 0, ROW 3, Span 2
+                root.Children.Add(lblDescription, 0, 2, 3, 4);  // COL 0, ROW 3, Span 2
 
                 wrapper.Children.Add(root);
 
