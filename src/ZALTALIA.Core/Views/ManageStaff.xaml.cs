@@ -86,6 +86,11 @@ namespace ZALTALIA.Core
                     GroupedEvent = new System.Collections.ObjectModel.ObservableCollection<Grouping<string, EventItem>>(QueriedResult);
                     EventListView.ItemsSource = GroupedEvent;
                 }
+                else
+                {
+                    EventData.Highlighted = false;
+                    EventData.HighlightColour = Color.FromHex(Settings.Primary);
+                }
             }
             catch (Exception a)
             {
@@ -140,6 +145,11 @@ namespace ZALTALIA.Core
 
                     t = null;
                 }
+                else
+                {
+                    EventData.Highlighted = false;
+                    EventData.HighlightColour = Color.FromHex(Settings.Primary);
+                }
             }
             catch (Exception a)
             {
@@ -193,6 +203,11 @@ namespace ZALTALIA.Core
                     EventListView.ItemsSource = GroupedEvent;
 
                     t = null;
+                }
+                else
+                {
+                    EventData.Highlighted = false;
+                    EventData.HighlightColour = Color.FromHex(Settings.Primary);
                 }
             }
             catch (Exception a)
@@ -359,6 +374,9 @@ namespace ZALTALIA.Core
                 DependencyService.Get<ICrashlytics>().UpdateCrashlytics("HistoricalOccurrencesListView_ItemTapped, ManageStaff");
             }
             catch { }
+
+            if (e.SelectedItem == null)
+                return;
 
             //This is made null to deal with a bug that causes two items in the listview to be highlighted (One from original tap and one from push)
             HistoricalOccurrencesListView.SelectedItem = null;
