@@ -72,6 +72,7 @@ namespace ZALTALIA.Core
             AgendaView.HeightRequest = 0.0;
             AgendaView.IsVisible = false;
             DayView.IsVisible = true;
+            NoAgendaView.IsVisible = false;
             Device.InvokeOnMainThreadAsync(AnimateMyDay);
         }
 
@@ -83,8 +84,9 @@ namespace ZALTALIA.Core
             AgendaView.IsVisible = false;
             DayView.IsVisible = false;
 
+            NoAgendaView.IsVisible = false;
             var check = Settings.AvailableTaskings;
-            if (check.Length == 10 && bool.Parse(Settings.AvailableTaskings))
+            if (bool.TryParse(check, out bool available) && available)
             {
                 GetAgendaDays();
                 AgendaView.IsVisible = true;
@@ -104,6 +106,7 @@ namespace ZALTALIA.Core
             AgendaView.HeightRequest = 0.0;
             AgendaView.IsVisible = false;
             DayView.IsVisible = false;
+            NoAgendaView.IsVisible = false;
             Device.InvokeOnMainThreadAsync(AnimateMyAgenda);
         }
 
@@ -112,6 +115,8 @@ namespace ZALTALIA.Core
             AgendaView.HeightRequest = 0.0;
             AgendaView.IsVisible = false;
             DayView.IsVisible = false;
+            NoAgendaView.IsVisible = false;
+            PreviousRatesView.HeightRequest = -1;
             PreviousRatesView.IsVisible = true;
             Device.InvokeOnMainThreadAsync(AnimateMyRates);
         }
@@ -453,27 +458,27 @@ namespace ZALTALIA.Core
 
         protected void MinuteRateEntry_Unfocused(object sender, FocusEventArgs e)
         {
-            if (this.MinuteRateEntry.Text.Length > 0)
+            if (!string.IsNullOrEmpty(this.MinuteRateEntry.Text))
                 this.MinuteRateEntry.Text = String.Format("???????0.00"); ;
         }
         protected void SetupRateEntry_Unfocused(object sender, FocusEventArgs e)
         {
-            if (this.SetupRateEntry.Text.Length > 0)
+            if (!string.IsNullOrEmpty(this.SetupRateEntry.Text))
                 this.SetupRateEntry.Text = String.Format("???????0.00"); ;
         }
         protected void AfterGraduationRateEntry_Unfocused(object sender, FocusEventArgs e)
         {
-            if (this.AfterGraduationRateEntry.Text.Length > 0)
+            if (!string.IsNullOrEmpty(this.AfterGraduationRateEntry.Text))
                 this.AfterGraduationRateEntry.Text = String.Format("???????0.00");
         }
         protected void BeforeBreakdownRateEntry_Unfocused(object sender, FocusEventArgs e)
         {
-            if (this.BeforeBreakdownRateEntry.Text.Length > 0)
+            if (!string.IsNullOrEmpty(this.BeforeBreakdownRateEntry.Text))
                 this.BeforeBreakdownRateEntry.Text = String.Format("???????0.00"); ;
         }
         protected void AfterBreakdownRateEntry_Unfocused(object sender, FocusEventArgs e)
         {
-            if (this.AfterBreakdownRateEntry.Text.Length > 0)
+            if (!string.IsNullOrEmpty(this.AfterBreakdownRateEntry.Text))
                 this.AfterBreakdownRateEntry.Text = String.Format("???????0.00"); ;
         }
         void ClearAfterJobRates()
