@@ -267,8 +267,8 @@ namespace ZALTALIA.Core
                 {
                     HttpResponseMessage DataGot;
 
-                    string latitude = Convert.ToDouble(Math.Round(position.Latitude, 6), CultureDecimal).ToString();
-                    string longitude = Convert.ToDouble(Math.Round(position.Longitude, 6), CultureDecimal).ToString();
+                    string latitude = Convert.ToDouble(Math.Round(position.Latitude, 6), CultureDecimal).ToString(CultureDecimal);
+                    string longitude = Convert.ToDouble(Math.Round(position.Longitude, 6), CultureDecimal).ToString(CultureDecimal);
 
                     if (Settings.InspectShiftID != 0)
                     {
@@ -338,7 +338,9 @@ namespace ZALTALIA.Core
                     }
                     else
                     {
+                        listView.IsVisible = true;
                         load.Hide();
+                        await DisplayAlert("Alert", "There was an error whilst loading task data.", "Ok");
                     }
                 }
                 else
