@@ -80,12 +80,12 @@ namespace ZALTALIA.Core
 
                 SearchForms.TextChanged += (object sender, TextChangedEventArgs e) =>
                 {
-                    FormsList.ItemsSource = MyForms.Where(i => e.NewTextValue.ToLower() != null && i.Description.ToLower().Contains(e.NewTextValue.ToLower())); //'i' is used as an iterator. This is food for the search.
+                    FormsList.ItemsSource = MyForms.Where(i => e.NewTextValue != null && i.Description.ToLower().Contains(e.NewTextValue.ToLower())); //'i' is used as an iterator. This is food for the search.
                 };
 
                 SearchQuestions.TextChanged += (object sender, TextChangedEventArgs e) =>
                 {
-                    QuestionsList.ItemsSource = MyQuestions.Where(i => e.NewTextValue.ToLower() != null && i.Description.ToLower().Contains(e.NewTextValue.ToLower())); //'i' is used as an iterator. This is food for the search.
+                    QuestionsList.ItemsSource = MyQuestions.Where(i => e.NewTextValue != null && i.Description.ToLower().Contains(e.NewTextValue.ToLower())); //'i' is used as an iterator. This is food for the search.
                 };
 
             }
@@ -168,6 +168,11 @@ namespace ZALTALIA.Core
                                 {
                                     temptype = 3;
                                     break;
+                                }
+                            case "Cancel":
+                                {
+                                    await DisplayAlert("Alert", "You have cancelled your form changes.", "Ok");
+                                    return;
                                 }
                             default:
                                 {
@@ -503,7 +508,7 @@ namespace ZALTALIA.Core
                             await HandleQuestionMaxLength(MaxLength);
                             if (Cancel == false)
                             {
-                                MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text);
+                                ((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text = MaxLength.ToString();
                                 await UploadQuestions();
                             }
                         }
@@ -750,6 +755,7 @@ namespace ZALTALIA.Core
             {
                 QuestionsList.IsVisible = false;
                 await GetQuestions();
+                QuestionsList.IsVisible = true;
                 QuestionsList.IsRefreshing = false;
             }
             catch (Exception exc)
