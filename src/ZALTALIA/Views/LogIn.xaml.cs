@@ -44,8 +44,8 @@ namespace ZALTALIA.Core
                 
                 if (ApplicationProfileApp2020.IsSuccessStatusCode == true)
                 {
-                    Settings.ApplicationProfile = Result;
                     JArray ProfileArray = JArray.Parse(Result);
+                    Settings.ApplicationProfile = Result;
                     
                     //Loop through profiles gathered
                     foreach (JObject Profile in ProfileArray.Children<JObject>())
@@ -95,8 +95,12 @@ namespace ZALTALIA.Core
                                 {
                                     //get byte[] data - and save locally
 
-                                    byte[] ApplicationDataByteArray = await LetsGetData.GetByteArray(AProfile.GDPRRaw); //app2020gdpr
-                                    DependencyService.Get<ISaveAndLoad>().Save("ApplicationGDPRStatement", ApplicationDataByteArray);
+                                    try
+                                    {
+                                        byte[] ApplicationDataByteArray = await LetsGetData.GetByteArray(AProfile.GDPRRaw); //app2020gdpr
+                                        DependencyService.Get<ISaveAndLoad>().Save("ApplicationGDPRStatement", ApplicationDataByteArray);
+                                    }
+                                    catch { }
 
                                 }
                             }
@@ -129,7 +133,7 @@ namespace ZALTALIA.Core
                     }
                     
                     //have select the correct profile if many profiles to choose from
-                    if (ProfileNames.Count > 1)
+                    if (ProfileNames.Count > 1 && IsDefault == false)
                     {
                         Loading.Hide();
 
@@ -138,6 +142,7 @@ namespace ZALTALIA.Core
 
                         if(ProfileSelected == "Cancel")
                         {
+                            Loading.Hide();
                             StopApplication = true;
                             return;
                         }
