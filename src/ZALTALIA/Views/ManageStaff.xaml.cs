@@ -312,8 +312,11 @@ namespace ZALTALIA.Core
                 Loading.Hide();
             }
             Loading.Hide();
-            AdditionalStaff.Clear();
-            BroadcastShiftID = 0;
+            if (!BroadcastGrid.IsVisible)
+            {
+                AdditionalStaff.Clear();
+                BroadcastShiftID = 0;
+            }
         }
 
         private async void CancelButton_Clicked(object sender, EventArgs e)
