@@ -268,6 +268,7 @@ namespace ZALTALIA.Core
             catch (Exception ex)
             {
                 new Audit().AuditLog("There was an error whilst completing a task (HandleTaskNFC): " + ex.Message);
+                await UserDialogs.Instance.AlertAsync("The task could not be completed. Please try again.", "Failure", "Ok");
             }
         }
     }
