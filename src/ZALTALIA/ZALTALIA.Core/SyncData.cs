@@ -67,6 +67,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception e)
             {
+                Helpers.Settings.OccurrenceBackLog = JsonConvert.SerializeObject(OccurrenceBackLog); //Keep only the occurrences not yet uploaded
                 var temp = "There was en error whilst uploading a occurrence (Main Menu): " + e.Message + ".";
                 var result = new Audit(); //Add to audit file
                 result.AuditLog(temp);
@@ -125,6 +126,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception e)
             {
+                Helpers.Settings.TagBackLog = JsonConvert.SerializeObject(TagBackLog); //Keep only the tags not yet uploaded
                 var temp = "There was en error whilst uploading a tag (Main Menu): " + e.Message + ".";
                 var result = new Audit(); //Add to audit file
                 result.AuditLog(temp);
