@@ -91,7 +91,7 @@ namespace ZALTALIA.Core
                     }
                 }, ToolbarItemOrder.Default, 0));
 
-                searchSite.TextChanged += (sender, e) => { listView.ItemsSource = MyItems.Where(i => e.NewTextValue.ToLower() != null && i.SiteName.ToLower().Contains(e.NewTextValue.ToLower())); };
+                searchSite.TextChanged += (sender, e) => { listView.ItemsSource = MyItems.Where(i => e.NewTextValue != null && i.SiteName != null && i.SiteName.ToLower().Contains(e.NewTextValue.ToLower())); };
 
                 await GetAllData();
             }            
@@ -320,7 +320,7 @@ namespace ZALTALIA.Core
                                     MyItems.Add(myItem);
                                 }
 
-                                searchDay.TextChanged += (sender, e) => { listView.ItemsSource = MyItems.Where(i => e.NewTextValue.ToLower() != null && i.WeekdayName.ToLower().Contains(e.NewTextValue.ToLower())); };
+                                searchDay.TextChanged += (sender, e) => { listView.ItemsSource = MyItems.Where(i => e.NewTextValue != null && i.WeekdayName.ToLower().Contains(e.NewTextValue.ToLower())); };
 
                                 listView.ItemsSource = MyItems;
                             }
@@ -369,7 +369,7 @@ namespace ZALTALIA.Core
                                     MyItems.Add(myItem);
                                 }
 
-                                searchStaff.TextChanged += (sender, e) => { listView.ItemsSource = MyItems.Where(i => e.NewTextValue.ToLower() != null && i.StaffName.ToLower().Contains(e.NewTextValue.ToLower())); };
+                                searchStaff.TextChanged += (sender, e) => { listView.ItemsSource = MyItems.Where(i => e.NewTextValue != null && i.StaffName.ToLower().Contains(e.NewTextValue.ToLower())); };
 
                                 listView.ItemsSource = MyItems;
                             }
