@@ -253,6 +253,7 @@ namespace ZALTALIA.Core
                     PDFView.IsVisible = true;
                     PadView.IsVisible = false;
                     SaveSignButton.Text = "Sign";
+                    SeperatedIDAndDoc.Remove(SeperatedIDAndDoc.Keys.FirstOrDefault());
                 }
             }
             catch
@@ -267,6 +268,7 @@ namespace ZALTALIA.Core
                 PDFView.IsVisible = true;
                 PadView.IsVisible = false;
                 SaveSignButton.Text = "Sign";
+                SeperatedIDAndDoc.Remove(SeperatedIDAndDoc.Keys.FirstOrDefault());
             }
 
             UseDocumentDateTime = true;
@@ -350,6 +352,10 @@ namespace ZALTALIA.Core
 
                                 load.Hide();
                             }
+                            else
+                            {
+                                return;
+                            }
                         }
 
                         await PDFFrame.FadeTo(0, 250);
@@ -402,7 +408,7 @@ namespace ZALTALIA.Core
                     }
 
                     //Send user position to server for adhoc sites to be checked.
-                    HttpResponseMessage status = await LetsGetData.GetDataAuth("https://www.dorreria.example/dorreria/rota/GetAdHocShifts/" + Settings.CoDB + "/" + Settings.StaffID.ToString() + "/" + Convert.ToDouble(Math.Round(position.Latitude, 6), CultureDecimal) + "/" + Convert.ToDouble(Math.Round(position.Longitude, 6), CultureDecimal));
+                    HttpResponseMessage status = await LetsGetData.GetDataAuth("https://www.dorreria.example/dorreria/rota/GetAdHocShifts/" + Settings.CoDB + "/" + Settings.StaffID.ToString() + "/" + Convert.ToDouble(Math.Round(position.Latitude, 6), CultureDecimal).ToString(System.Globalization.CultureInfo.InvariantCulture) + "/" + Convert.ToDouble(Math.Round(position.Longitude, 6), CultureDecimal).ToString(System.Globalization.CultureInfo.InvariantCulture));
                     string content = status.Content.ReadAsStringAsync().Result;
                     if (status.IsSuccessStatusCode)
                     {
