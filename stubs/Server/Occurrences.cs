@@ -16,7 +16,7 @@ namespace ZALTALIA.Server
             Router.Add("Occurrence/OccurrenceReturnID", Access.Token, Submit);
             Router.Add("Occurrence/BackLogOccurrenceReturnID", Access.Token, Submit);
             Router.Add("Occurrence/OccurrenceAudio", Access.Token, c => Attach(c, c.Long("IncidentID"), "AudioFile"));
-            Router.Add("Occurrence/OccurrencePhoto", Access.Token, c => Attach(c, c.Long("FormID"), "PhotoFile"));
+            Router.Add("Occurrence/OccurrencePhoto", Access.Token, c => Attach(c, c.Long("IncidentID"), "PhotoFile"));
             Router.Add("Occurrence/ExistingOccurrence", Access.Token, Existing);
             Router.Add("Occurrence/RelevantOccurences", Access.Token, c => List(c, c.Arg(0), o => Store.L(o["StaffID"]) == c.Num(1) && (c.Num(2) == 0 || Store.L(o["ShiftID"]) == c.Num(2))));
             Router.Add("Occurrence/RelevantOccurencesManager", Access.Token, c => List(c, c.Arg(0), o => Store.L(o["ShiftID"]) == c.Num(1)));

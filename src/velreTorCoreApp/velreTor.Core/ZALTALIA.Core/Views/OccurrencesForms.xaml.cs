@@ -253,7 +253,7 @@ namespace ZALTALIA.Core
                     if (PhotoUrl != null)
                     {
                         RequiredPhoto.CoDB = Settings.CoDB;
-                        RequiredPhoto.FormID = Convert.ToInt32(ResponseBody);
+                        RequiredPhoto.IncidentID = Convert.ToInt32(ResponseBody);
                         RequiredPhoto.PhotoFile = PhotoUrl;
                         var progress = UserDialogs.Instance.Loading("Saving Photos (This may take some time)");
                         var informationPhoto = JsonConvert.SerializeObject(RequiredPhoto);
@@ -289,6 +289,13 @@ namespace ZALTALIA.Core
                             var arrs = "There was an error whilst saving details (Save) (Occurrences): " + ex.Message;
                             new Audit().AuditLog(arrs);
                         }
+                        Saving.Hide();
+                        await UserDialogs.Instance.AlertAsync("Your report has been submitted under occurrence ID: " + ResponseBody + ".", "Submitted", "Ok");
+                        HistoricalIncidentID = 0;
+                        FormQuestions.Clear();
+                        Required = new IncidentUploadNew();
+                        PhotoUrl = null;
+                        Settings.OccurrenceShiftID = 0;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             Navigation.PopAsync();
