@@ -84,7 +84,7 @@ namespace ZALTALIA.Core
 
                 SearchSiteItems.TextChanged += (sender, e) =>
                 {
-                    SiteListView.ItemsSource = MySites.Where(i => e.NewTextValue.ToLower() != null && (i.VenueName.ToLower() + i.Department.ToLower() + i.AreaManager.ToLower() + i.VenueID.ToString()).Contains(e.NewTextValue.ToLower()));
+                    SiteListView.ItemsSource = MySites.Where(i => e.NewTextValue != null && (i.VenueName.ToLower() + i.Department.ToLower() + i.AreaManager.ToLower() + i.VenueID.ToString()).Contains(e.NewTextValue.ToLower()));
                 };
             }
             catch (Exception err)
