@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace ZALTALIA.Tests
@@ -14,8 +15,14 @@ namespace ZALTALIA.Tests
         public void StaffLogInOpensTheScheduleAndTheStaffMenu()
         {
             using var s = new Session();
+            // an earlier, hidden record of the same number and PIN
+            var hidden = (JsonObject)s.Data.Staff("ZAL042", 102).DeepClone();
+            hidden["StaffID"] = 199;
+            hidden["Hide"] = true;
+            s.Data.List("Staff").Add(hidden);
             LogIn(s, Priya, PriyaPin);
             Assert.StartsWith("[Schedule]", s.Screen);
+            Assert.Contains("North Gate Retail Park", s.Screen);
             s.Dismiss();
             s.Run("menu");
             Assert.Contains("Payment Advice", s.Screen);
