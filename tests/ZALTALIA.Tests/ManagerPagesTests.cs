@@ -122,6 +122,16 @@ namespace ZALTALIA.Tests
         }
 
         [Fact]
+        public void AnomalousShiftIsSavedWithOnlyItsBookOff()
+        {
+            using var s = Open(LogInTests.Dan, LogInTests.DanPin, "Anomalous Shifts");
+            DateTime finish = Rota.Finish(Missed(s));
+            s.Run("select ShiftListView 0", "answer Edit Shift Details", "tap EditBookOff", "time Select a Time " + finish.ToString("HH:mm"), "tap Save");
+            Assert.Contains("You have successfully edited shift 6991.", s.Screen);
+            Assert.Equal(finish.ToString("yyyy-MM-dd HH:mm:00"), (string)Missed(s)["BookedOff"]);
+        }
+
+        [Fact]
         public void AnomalousShiftIsAllocatedToAnotherStaffMember()
         {
             using var s = Open(LogInTests.Dan, LogInTests.DanPin, "Anomalous Shifts");
@@ -150,7 +160,9 @@ namespace ZALTALIA.Tests
             Assert.Contains("Mileage | Claim Date: | 2026-11-28 00:00:00 | Claim Status: | Unsigned", s.Screen);
             s.Run("select ExpenseList 0");
             Assert.Contains("This expense claim has not been signed off by you!", s.Screen);
-            s.Run("tap Save", "sign PadView", "tap Continue", "answer Ok");
+            s.Run("tap Save", "tap Continue");
+            Assert.Contains("Please sign before continuing.", s.Screen);
+            s.Run("answer Ok", "sign PadView", "tap Continue", "answer Ok");
             Assert.Contains("Mileage | Claim Date: | 2026-11-28 00:00:00 | Claim Status: | Accepted", s.Screen);
             Assert.NotNull(Item(s, "Expenses", "ExpenseID", 901)["SignatureDate"]);
         }
