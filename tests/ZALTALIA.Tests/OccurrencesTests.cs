@@ -166,7 +166,10 @@ namespace ZALTALIA.Tests
         public void ManagerSearchesAddsEditsAndDeletesForms()
         {
             using var s = Manager();
-            s.Run("tap Add", "answer Lost Property", "answer Items handed in", "answer Site Report");
+            s.Run("tap Add", "answer Lost Property", "answer Items handed in", "answer Cancel");
+            Assert.Contains("You have cancelled your form changes.", s.Screen);
+            Assert.DoesNotContain(s.Data.Items("IncidentForms"), f => (string)f["Title"] == "Lost Property");
+            s.Run("answer Ok", "tap Add", "answer Lost Property", "answer Items handed in", "answer Site Report");
             Assert.Contains("You have successfully updated these forms details", s.Screen);
             Assert.Equal("Items handed in", (string)Form(s, "Lost Property")["Description"]);
             s.Run("answer Ok", "select FormsList 1", "answer Edit Form Description/Type", "answer Patrol Log", "answer Two-hourly patrol",
