@@ -212,7 +212,7 @@ namespace ZALTALIA.Tests
             using var s = Open();
             int before = s.Data.Items("Shifts").Count();
             s.Run("tap Add Shifts", "tap SiteButton", "select SiteListView 0", "type ShiftsPerDay 1", "tap AddSiteToEventButton", "type EventLocationEntry Loading Bay", "pick EventRolePicker Supervisor",
-                "time EventAllStart 08:00", "time EventAllFin 16:00", "tap Apply", "tap Staff 0", "select StaffListView 1", "tap Unallocated 0", "answer Confirm", "tap Confirm");
+                "time EventAllStart 08:00", "time EventAllFin 16:00", "tap Apply", "tap Unallocated 1", "answer Cancel", "tap Staff 0", "select StaffListView 1", "tap Unallocated 0", "answer Confirm", "tap Confirm");
             Assert.Contains("7 shifts have been added.", s.Screen);
             var added = s.Data.Items("Shifts").Skip(before).ToList();
             Assert.Equal(7, added.Count);
