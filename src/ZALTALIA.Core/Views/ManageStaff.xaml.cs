@@ -1,398 +1,145 @@
 using System;
-using System.Linq;
 using System.Net.Http;
-using System.Threading.Tasks;
+using System.Linq;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Acr.UserDialogs;
-using ZALTALIA.Core.Helpers;
 using Utils;
-using Xamarin.Essentials;
-using Xamarin.Forms.Maps;
-using Plugin.AudioRecorder;
-using Newtonsoft.Json;
-using Xamarin.Forms.PlatformConfiguration;
 using Plugin.Media;
-using Plugin.Media.Abstractions;
-using ZALTALIA.Core.Controls;
-using Rg.Plugins.Popup.Services;
-using Newtonsoft.Json.Linq;
+using Xamarin.Essentials;
+using ModernHttpClient;
+using Plugin.AudioRecorder;
 using Plugin.Geolocator;
-using TimePicker = ZALTALIA.Core.Controls.TimePicker;
+using Plugin.Media.Abstractions;
+using Syncfusion.SfPicker.XForms;
+using System.ComponentModel;
+using Plugin.Settings.Abstractions;
+using Plugin.Settings;
+using SignaturePad.Forms;
+using Plugin.NFC;
+using Plugin.Iconize;
+using ZXing.Net.Mobile.Forms;
+using Acr.UserDialogs;
+using Rg.Plugins.Popup.Services;
+using Microsoft.AppCenter.Crashes;
+using Button = Xamarin.Forms.Button;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
-        private async void StatusButton_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("StatusButton_Clicked, ManageStaff");
-            }
-            catch { }
+        public ManageStaff() {
+            InitializeComponent();
 
-            try
-            {
-                var EventData = (sender as Button).CommandParameter as EventItem;
-
-                EventData.HighlightColour = Color.FromHex(Settings.Accent);
-                EventData.Highlighted = true;
-
-                string answer = await UserDialogs.Instance.ActionSheetAsync("Shift Status: (Unallocated shifts can only be shared).", "Cancel", null, null, "Unallocate", "Notify/Share", "Confirm");
-
-                if (answer != "Cancel")
-                {
-                    EventListView.ItemsSource = null;
-                    foreach (EventItem events in MyEventItems)
-                    {
-                        if (events.Highlighted == true)
-                        {
-                            events.Highlighted = false;
-                            events.HighlightColour = Color.FromHex(Settings.Primary);
-
-                            if (answer == "Unallocate")
-                            {
-                                events.ShiftStatus = "Unallocated";
-                                events.ShiftStatusInt = 0;
-                                events.StaffID = 0;
-                                events.StaffName = "Staff";
-                            }
-                            else if (answer == "Notify/Share")
-                            {
-                                if (events.StaffID != 0)
-                                {
-                                    events.ShiftStatus = "Notify";
-                                }
-                                else
-                                {
-                                    events.ShiftStatus = "Share";
-                                }
-                                events.ShiftStatusInt = 1;
-                            }
-                            else if (answer == "Confirm" && events.StaffID != 0)
-                            {
-                                events.ShiftStatus = "Confirm";
-                                events.ShiftStatusInt = 2;
-                            }
-                        }
-                    }
-
-                    var QueriedResult = from EventContents in MyEventItems
-                                        group EventContents by (EventContents.VenueName + ": " + EventContents.LocationName + " - " + EventContents.RoleName) into GroupedEvent
-                                        select new Grouping<string, EventItem>(GroupedEvent.Key, GroupedEvent);
-
-                    GroupedEvent = new System.Collections.ObjectModel.ObservableCollection<Grouping<string, EventItem>>(QueriedResult);
-                    EventListView.ItemsSource = GroupedEvent;
-                }
-                else
-                {
-                    EventData.Highlighted = false;
-                    EventData.HighlightColour = Color.FromHex(Settings.Primary);
-                }
-            }
-            catch (Exception a)
-            {
-                string body = "There was en error whilst clicking a status button in the event view (Add Shifts): " + a.Message + ".";
-
-                Audit a1 = new Audit();
-                a1.AuditLog(body);
-            }
+            listView.GroupHeaderTemplate = new DataTemplate(() => new ButtonCellTemplate().LoadDataTemplate());
+            EventListView.ItemTemplate = new DataTemplate(() => new ShiftCellTemplate { root = this }.LoadDataTemplate());
+            EventListView.GroupHeaderTemplate = CreateKeyItemTemplate();
+            SingleEventListView.ItemTemplate = new DataTemplate(CreateShiftsPerDayCell);
+            SiteListView.ItemTemplate = demoTemplate;
+            VenueListView.ItemTemplate = new DataTemplate(CreateRotaCell);
+            LoadDataTemplate();
+            SelectedStaffListView.ItemTemplate = SelectedStaffTemplate;
+            TasksToDoListView.ItemTemplate = new DataTemplate(() => new ms().LoadDataTemplate());
+            HistoricalOccurrencesListView.ItemTemplate = CreateStaffItemTemplate();
+            WelfareListView.ItemTemplate = new DataTemplate(CreateNotificationCell);
+            StaffWelfareListView.ItemTemplate = new DataTemplate(() => new NotificationTemplate().LoadDataTemplate());
         }
 
-        private async void StartTimeButton_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("StaffButton_Clicked, ManageStaff");
-            }
-            catch { }
-
-            try
-            {
-                var EventData = (sender as Button).CommandParameter as EventItem;
-
-                EventData.HighlightColour = Color.FromHex(Settings.Accent);
-                EventData.Highlighted = true;
-
-                TimePickerConfig c = new TimePickerConfig();
-                c.SelectedTime = TimeSpan.Parse(EventData.StartTime);
-                c.HeaderText = "Start Time";
-
-                TimePicker t = new TimePicker(c);
-                await t.ShowAsync();
-
-                if (t.Ok)
-                {
-                    EventListView.ItemsSource = null;
-                    foreach (EventItem events in MyEventItems)
-                    {
-                        if (events.Highlighted == true)
-                        {
-                            events.StartTime = t.SelectedTime.ToString(@"hh\:mm");
-                            events.Highlighted = false;
-                            events.HighlightColour = Color.FromHex(Settings.Primary);
-                        }
-                    }
-
-                    var QueriedResult = from EventContents in MyEventItems
-                                        group EventContents by (EventContents.VenueName + ": " + EventContents.LocationName + " - " + EventContents.RoleName) into GroupedEvent
-                                        select new Grouping<string, EventItem>(GroupedEvent.Key, GroupedEvent);
-
-                    GroupedEvent = new System.Collections.ObjectModel.ObservableCollection<Grouping<string, EventItem>>(QueriedResult);
-                    EventListView.ItemsSource = GroupedEvent;
-
-                    t = null;
-                }
-                else
-                {
-                    EventData.Highlighted = false;
-                    EventData.HighlightColour = Color.FromHex(Settings.Primary);
-                }
-            }
-            catch (Exception a)
-            {
-                string body = "There was en error whilst clicking a staff button in the event view (Add Shifts): " + a.Message + ".";
-
-                Audit a1 = new Audit();
-                a1.AuditLog(body);
-            }
+        private void btd(object sender, TextChangedEventArgs e) {
+            var items = MyStaffToAllocate.
+            Where(i => e.NewTextValue != null && $"{i.StaffName.ToLower()}{i.Department.ToLower()}".Contains(e.NewTextValue.ToLower()));
+            StaffListView.ItemsSource = items;
         }
 
-        private async void FinishButton_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("StaffButton_Clicked, ManageStaff");
-            }
-            catch { }
-
-            try
-            {
-                var EventData = (sender as Button).CommandParameter as EventItem;
-
-                EventData.HighlightColour = Color.FromHex(Settings.Accent);
-                EventData.Highlighted = true;
-
-                TimePickerConfig c = new TimePickerConfig();
-                c.SelectedTime = TimeSpan.Parse(EventData.FinishTime);
-                c.HeaderText = "Finish Time";
-
-                TimePicker t = new TimePicker(c);
-                await t.ShowAsync();
-
-                if (t.Ok)
-                {
-                    foreach (EventItem events in MyEventItems)
-                    {
-                        if (events.Highlighted == true)
-                        {
-                            events.FinishTime = t.SelectedTime.ToString(@"hh\:mm");
-                            events.Highlighted = false;
-                            events.HighlightColour = Color.FromHex(Settings.Primary);
-                        }
-                    }
-
-                    var QueriedResult = from EventContents in MyEventItems
-                                        group EventContents by (EventContents.VenueName + ": " + EventContents.LocationName + " - " + EventContents.RoleName) into GroupedEvent
-                                        select new Grouping<string, EventItem>(GroupedEvent.Key, GroupedEvent);
-
-                    GroupedEvent = new System.Collections.ObjectModel.ObservableCollection<Grouping<string, EventItem>>(QueriedResult);
-                    EventListView.ItemsSource = null;
-                    EventListView.ItemsSource = GroupedEvent;
-
-                    t = null;
-                }
-                else
-                {
-                    EventData.Highlighted = false;
-                    EventData.HighlightColour = Color.FromHex(Settings.Primary);
-                }
-            }
-            catch (Exception a)
-            {
-                string body = "There was en error whilst clicking a staff button in the event view (Add Shifts): " + a.Message + ".";
-
-                Audit a1 = new Audit();
-                a1.AuditLog(body);
-            }
-        }
-
-        private async Task ViewOccurrence(ListItems shift)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("ViewOccurrence, ManageStaff");
-            }
-            catch { }
-
-            //***This is new to fix a row text selection bug
-            HistoricalOccurrences.Clear();
-            ChildOccurrences.Clear();
-
-            //Store the shift info
-            CurrentShift = shift;
-
-            //***This is new to fix a row text selection bug
-            HistoricalOccurrencesListView.ItemsSource = null;
-
-            //Display loading dialog
-            IProgressDialog loading = Acr.UserDialogs.UserDialogs.Instance.Loading("Loading Historic Occurrences", null, null, true, null);
-
-            try
-            {
-                HttpResponseMessage GetRelevantOccurrences = null;
-
-                //All occurrence history has been requested
-                if (shift == null)
-                {
-                    int DaysToPass = 7;
-
-                    switch (ViewPicker.SelectedIndex)
-                    {
-                        case 1:
-                            DaysToPass = 1;
-                            break;
-                        case 2:
-                            DaysToPass = 7;
-                            break;
-                        case 3:
-                            DaysToPass = 14;
-                            break;
-                        case 4:
-                            DaysToPass = 31;
-                            break;
-                        case -1:
-                            DaysToPass = 7;
-                            break;
-                        default:
-                            DaysToPass = 7;
-                            break;
-                    }
-
-                    OccurrenceTitleText.Text = "All Occurrences";
-
-                    GetRelevantOccurrences = await LetsGetData.GetDataAuth("https://portal.example/api/Occurrence/AllOccurencesManager/" + Settings.CoDB + "/" + UnixTimestamp + "/" + DaysToPass);
-                }
-                else
-                {
-                    Settings.OccurrenceShiftID = Convert.ToInt32(shift.RotaShiftID);
-                    OccurrenceTitleText.Text = "Shift Occurrences";
-
-                    GetRelevantOccurrences = await LetsGetData.GetDataAuth("https://portal.example/api/Occurrence/RelevantOccurencesManager/" + Settings.CoDB + "/" + shift.RotaShiftID);
-                }
-
-                string Result = GetRelevantOccurrences.Content.ReadAsStringAsync().Result;
-
-                //Check that the response was successful
-                if (GetRelevantOccurrences.IsSuccessStatusCode && GetRelevantOccurrences.Content.ReadAsStringAsync().Result != "[]")
-                {
-                    HistoricalOccurencesRaw = Result;
-
-                    //Convert the result into an object usable by the list view
-                    var Incidents = JArray.Parse(Result).Children<JObject>();
-                    foreach (var Incident in Incidents)
-                    {
-                        var Inc = Incident.ToObject<IncidentQuestions>();
-
-                        //This will display all parents
-                        if (Inc.ParentID == 0)
-                        {
-                            HistoricalOccurrences.Add(Inc);
-                        }
-
-                        switch (Inc.Status)
-                        {
-                            case 0:
-                                Inc.StatusText = "Open";
-                                Inc.StatusColour = Color.FromHex("#00ff00");
-                                break;
-                            case 1:
-                                Inc.StatusText = "Closed";
-                                Inc.StatusColour = Color.FromHex("#990000");
-                                break;
-                            default:
-                                Inc.StatusText = "Unknown";
-                                Inc.StatusColour = Color.FromHex(Settings.ButtonText);
-                                break;
-                        }
-                    }
-
-                    OccurrenceFrame.Opacity = 0;
-                    OccurrenceFrame.IsVisible = true;
-                    await OccurrenceFrame.FadeTo(1, 250);
-
-                    HistoricalOccurrencesListView.ItemsSource = HistoricalOccurrences;
-                }
-                else if (GetRelevantOccurrences.IsSuccessStatusCode && GetRelevantOccurrences.Content.ReadAsStringAsync().Result == "[]")
-                {
-                    loading.Hide();
-
-                    OccurrenceFrame.Opacity = 0;
-                    OccurrenceFrame.IsVisible = true;
-                    await OccurrenceFrame.FadeTo(1, 250);
-
-                    HistoricalOccurrencesListView.ItemsSource = HistoricalOccurrences;
-
-                    await DisplayAlert("Alert", "No occurrence data was found, you are able to log an occurrence using the plus button.", "Ok");
-                }
-                else
-                {
-                    loading.Hide();
-
-                    await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
-
-                    string t = "There was a server error whilst gathering occurrences: " + GetRelevantOccurrences.Content.ReadAsStringAsync().Result;
-
-                    Audit a = new Audit();
-                    a.AuditLog(t);
-                }
-
-                loading.Hide();
-                GetRelevantOccurrences = null;
-            }
-            catch (Exception a)
-            {
-                loading.Hide();
-
-                await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
-
-                string t = "There was a critical error whilst gathering occurrence (Schedule): " + a.Message;
-
-                Audit a1 = new Audit();
-                a1.AuditLog(t);
-            }
-
-            return;
-        }
-
-        private async void HistoricalOccurrencesListView_ItemTapped(object sender, SelectedItemChangedEventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("HistoricalOccurrencesListView_ItemTapped, ManageStaff");
-            }
-            catch { }
-
-            if (e.SelectedItem == null)
-                return;
-
-            //This is made null to deal with a bug that causes two items in the listview to be highlighted (One from original tap and one from push)
-            HistoricalOccurrencesListView.SelectedItem = null;
-
-            var Occurrence = e.SelectedItem as IncidentQuestions;
-
-            await Navigation.PushAsync(new ViewOccurrences(Occurrence));
-        }
-
-        private void HistoricalOccurrence_InfoButton_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                DependencyService.Get<ICrashlytics>().UpdateCrashlytics("HistoricalOccurrence_InfoButton_Clicked, ManageStaff");
-            }
-            catch { }
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1822:MarkMembersAsStatic", Justification="Generated code.")]
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "16.2.0.27015")]
+        private void __InitComponentRuntime() {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ManageStaff));
+            ManagmentView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "ManagmentView");
+            search = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "search");
+            ViewPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "ViewPicker");
+            listView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "listView");
+            BroadcastGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "BroadcastGrid");
+            BroadcastTitle = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "BroadcastTitle");
+            MessageInput = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Editor>(this, "MessageInput");
+            RangeEntry = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "RangeEntry");
+            SIAButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "SIAButton");
+            AddBroadcastStaff = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "AddBroadcastStaff");
+            CDMButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "CDMButton");
+            EmailButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "EmailButton");
+            CallButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "CallButton");
+            SelectedStaffListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "SelectedStaffListView");
+            EventGridView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "EventGridView");
+            DateStartInput = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "DateStartInput");
+            DateFinishInput = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "DateFinishInput");
+            SiteButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "SiteButton");
+            ShiftsPerDay = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "ShiftsPerDay");
+            AddSiteToEventButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "AddSiteToEventButton");
+            EventListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "EventListView");
+            EventConfirmButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "EventConfirmButton");
+            EventCancelButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "EventCancelButton");
+            SitePickerView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "SitePickerView");
+            SiteSearch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "SiteSearch");
+            SearchableViewClose = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "SearchableViewClose");
+            SiteListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "SiteListView");
+            SingleEventView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "SingleEventView");
+            VenueLocationName = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "VenueLocationName");
+            EventLocationEntry = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "EventLocationEntry");
+            EventRolePicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "EventRolePicker");
+            EventNotesEntry = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "EventNotesEntry");
+            EventAllStart = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.TimePicker>(this, "EventAllStart");
+            EventAllFin = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.TimePicker>(this, "EventAllFin");
+            SingleEventListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "SingleEventListView");
+            EventApplyButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "EventApplyButton");
+            AddShiftView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "AddShiftView");
+            VenueSearch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "VenueSearch");
+            VenueListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "VenueListView");
+            NotesStackLayout = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "NotesStackLayout");
+            NotesTitle = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "NotesTitle");
+            notesLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "notesLabel");
+            NotesSave = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "NotesSave");
+            operationalInput = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Editor>(this, "operationalInput");
+            accountNotesLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "accountNotesLabel");
+            accountInput = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Editor>(this, "accountInput");
+            AllocateStaffView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "AllocateStaffView");
+            RolePicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Picker>(this, "RolePicker");
+            AllocateCancel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "AllocateCancel");
+            searchStaff = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "searchStaff");
+            StaffListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "StaffListView");
+            TasksToDoGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "TasksToDoGrid");
+            TaskToDoClose = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "TaskToDoClose");
+            searchTasksToDo = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "searchTasksToDo");
+            TasksToDoListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "TasksToDoListView");
+            NotifyStackLayout = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "NotifyStackLayout");
+            NotifySave = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "NotifySave");
+            NotifyCancel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "NotifyCancel");
+            AppSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "AppSwitch");
+            CallSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "CallSwitch");
+            SMSSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "SMSSwitch");
+            EmailSwitch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Switch>(this, "EmailSwitch");
+            OccurrenceFrame = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "OccurrenceFrame");
+            OccurrenceTitleText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "OccurrenceTitleText");
+            HistoricalOccurrencesSearch = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "HistoricalOccurrencesSearch");
+            HistoricalOccurrencesListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "HistoricalOccurrencesListView");
+            ChildOccurrenceFrame = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "ChildOccurrenceFrame");
+            SubOccurrenceTitleText = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "SubOccurrenceTitleText");
+            ChildOccurrenceDate = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "ChildOccurrenceDate");
+            ChildOccurrenceID = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "ChildOccurrenceID");
+            ChildOccurrenceStatus = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "ChildOccurrenceStatus");
+            ChildOccurrenceTitle = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "ChildOccurrenceTitle");
+            ChildOccurrenceDescription = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "ChildOccurrenceDescription");
+            ChildOccurrencesListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "ChildOccurrencesListView");
+            WelfareFrame = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "WelfareFrame");
+            NotificationsTitle = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "NotificationsTitle");
+            WelfareListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "WelfareListView");
+            WelfareCancel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Plugin.Iconize.IconButton>(this, "WelfareCancel");
+            StaffWelfareListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "StaffWelfareListView");
+            NoNotificationsLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "NoNotificationsLabel");
+            PhotoFrame = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "PhotoFrame");
+            PhotoLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "PhotoLabel");
+            BookOnURI = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(this, "BookOnURI");
+            BookOffURI = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Image>(this, "BookOffURI");
+            MapFrame = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Frame>(this, "MapFrame");
+            MapLabel = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "MapLabel");
+            myMap = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::ZALTALIA.Core.CustomMap>(this, "myMap");
         }
     }
 }

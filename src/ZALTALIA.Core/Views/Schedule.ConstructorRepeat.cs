@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ZALTALIA.Core
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class Schedule : ContentPage
+	{
+		public Schedule()
+		{
+			InitializeComponent();
+
+		}
+
+	}
+}
