@@ -172,8 +172,8 @@ namespace ZALTALIA.Core
                         var Items = new List<string>();
                         foreach (JObject categoryobj in categoryarr.Children<JObject>())
                         {
-                            var Blah = categoryobj.ToObject<Utils.Roles>();
-                            Items.Add((Blah.RoleName + "-" + Blah.ID));
+                            var role = categoryobj.ToObject<Utils.Roles>();
+                            Items.Add((role.RoleName + "-" + role.ID));
                         }
                         ActionSheetPopulate = Items.ToArray();
                         load.Hide();
