@@ -30,8 +30,8 @@ namespace ZALTALIA.Core
                 
                 foreach (JObject result3 in deserialisedOccurrences.Children<JObject>())
                 {
-                    var LAN = result3.ToObject<Utils.IncidentUploadNew>();
-                    OccurrenceBackLog.Add(LAN); //Add the loaded task to backlog
+                    var occurrence = result3.ToObject<Utils.IncidentUploadNew>();
+                    OccurrenceBackLog.Add(occurrence); //Add the loaded task to backlog
                 }
             }
             
@@ -68,9 +68,9 @@ namespace ZALTALIA.Core
             catch (Exception e)
             {
                 Helpers.Settings.OccurrenceBackLog = JsonConvert.SerializeObject(OccurrenceBackLog); //Keep only the occurrences not yet uploaded
-                var temp = "There was en error whilst uploading a occurrence (Main Menu): " + e.Message + ".";
-                var result = new Audit(); //Add to audit file
-                result.AuditLog(temp);
+                var auditMessage = "There was en error whilst uploading a occurrence (Main Menu): " + e.Message + ".";
+                var audit = new Audit(); //Add to audit file
+                audit.AuditLog(auditMessage);
                 return false;
             }
         }
@@ -87,8 +87,8 @@ namespace ZALTALIA.Core
                 
                 foreach (JObject result3 in deserialisedTasks.Children<JObject>())
                 {
-                    var LAN = result3.ToObject<Utils.NFCBackLog>();
-                    TagBackLog.Add(LAN); //Add the loaded task to backlog
+                    var tag = result3.ToObject<Utils.NFCBackLog>();
+                    TagBackLog.Add(tag); //Add the loaded task to backlog
                 }
             }
             
@@ -127,9 +127,9 @@ namespace ZALTALIA.Core
             catch (Exception e)
             {
                 Helpers.Settings.TagBackLog = JsonConvert.SerializeObject(TagBackLog); //Keep only the tags not yet uploaded
-                var temp = "There was en error whilst uploading a tag (Main Menu): " + e.Message + ".";
-                var result = new Audit(); //Add to audit file
-                result.AuditLog(temp);
+                var auditMessage = "There was en error whilst uploading a tag (Main Menu): " + e.Message + ".";
+                var audit = new Audit(); //Add to audit file
+                audit.AuditLog(auditMessage);
                 return false;
             }
         }
