@@ -34,12 +34,12 @@ namespace ZALTALIA.Core
                     Helpers.Settings.SiteLong = 0; //Reset the site long to blank
                 }
                 
-                var isLocationAvailable = Plugin.Geolocator.CrossGeolocator.Current;
-                if (!isLocationAvailable.IsGeolocationAvailable || !isLocationAvailable.IsGeolocationEnabled) //if no location access
+                var geolocator = Plugin.Geolocator.CrossGeolocator.Current;
+                if (!geolocator.IsGeolocationAvailable || !geolocator.IsGeolocationEnabled) //if no location access
                 {
-                    var temp = "The geolocator is being denied permissions to operate (Main Menu)";
-                    var noLocation = new Audit();
-                    noLocation.AuditLog(temp);
+                    var auditMessage = "The geolocator is being denied permissions to operate (Main Menu)";
+                    var audit = new Audit();
+                    audit.AuditLog(auditMessage);
                     return null; //Return null
                 }
                 var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10))); //Get the current location
@@ -74,39 +74,39 @@ namespace ZALTALIA.Core
                 }
                 else //If nlo location found
                 {
-                    var temp = "Error getting location, location came back as null (Geolocator).";
-                    var result = new Audit(); //Add to audit file
-                    result.AuditLog(temp);
+                    var auditMessage = "Error getting location, location came back as null (Geolocator).";
+                    var audit = new Audit(); //Add to audit file
+                    audit.AuditLog(auditMessage);
                     return null; //Return null
                 }
             }
             catch (FeatureNotSupportedException n)
             {
                 Helpers.Settings.LocationNotSupported = true;
-                var temp = "Error getting location, not supported on device (Geolocator): " + n.Message + ".";
-                var result = new Audit(); //Add to audit file
-                result.AuditLog(temp);
+                var auditMessage = "Error getting location, not supported on device (Geolocator): " + n.Message + ".";
+                var audit = new Audit(); //Add to audit file
+                audit.AuditLog(auditMessage);
                 return null; //Return null
             }
             catch (FeatureNotEnabledException e) //If not enabled
             {
-                var temp = "Error getting location, not enabled on device (Geolocator): " + e.Message + ".";
-                var result = new Audit(); //Add to audit file
-                result.AuditLog(temp);
+                var auditMessage = "Error getting location, not enabled on device (Geolocator): " + e.Message + ".";
+                var audit = new Audit(); //Add to audit file
+                audit.AuditLog(auditMessage);
                 return null; //Return null
             }
             catch (PermissionException p) //If permission not allowed
             {
-                var temp = "Error getting location, permission exception (Geolocator): " + p.Message + ".";
-                var result = new Audit(); //Add to audit file
-                result.AuditLog(temp);
+                var auditMessage = "Error getting location, permission exception (Geolocator): " + p.Message + ".";
+                var audit = new Audit(); //Add to audit file
+                audit.AuditLog(auditMessage);
                 return null; //Return null
             }
             catch (Exception error) //Catch all
             {
-                var temp = "Error getting location, unable to get location (Geolocator): " + error.Message + ".";
-                var result = new Audit(); //Add to audit file
-                result.AuditLog(temp);
+                var auditMessage = "Error getting location, unable to get location (Geolocator): " + error.Message + ".";
+                var audit = new Audit(); //Add to audit file
+                audit.AuditLog(auditMessage);
                 return null; //Return null
             }
         }
