@@ -32,37 +32,37 @@ namespace ZALTALIA.Core
                                                                    maskType: null);
             try
             {
-                var TempInt = 0;
+                var os = 0;
                 if (Device.RuntimePlatform == Device.Android) //If on android
                 {
-                    TempInt = 1; //Set the temp integer
+                    os = 1; //Set the OS code
                 }
                 else if (Device.RuntimePlatform == Device.iOS) //If on iOS
                 {
-                    TempInt = 2; //Set the temp integer
+                    os = 2; //Set the OS code
                 }
                 else //Web, UWP etc
                 {
-                    TempInt = 0; //Set the temp integer
+                    os = 0; //Set the OS code
                 }
                 
                 //Set the password info
                 var plainString = Helpers.Settings.PassNew; //Get the password to encrypt
                 var salt = Crypto.CreateSalt(16); //Create the salt
-                var encystuff = Crypto.EncryptAes(await SecureStorage.GetAsync("Password"), plainString, salt); //Encrypt the data
+                var encrypted = Crypto.EncryptAes(await SecureStorage.GetAsync("Password"), plainString, salt); //Encrypt the data
                 var CryptStreamSalt = new System.IO.MemoryStream(salt); //Encrypt data in stream
-                var CryptStreamPass = new System.IO.MemoryStream(encystuff); //Encrpyt data in stream
+                var CryptStreamPass = new System.IO.MemoryStream(encrypted); //Encrpyt data in stream
                 var Salty = Convert.ToBase64String(CryptStreamSalt.ToArray()); //Convert into salt into string
-                var Stringy = Convert.ToBase64String(CryptStreamPass.ToArray()); //Convert password into string
+                var encryptedPassword = Convert.ToBase64String(CryptStreamPass.ToArray()); //Convert password into string
 
                 //Put data into the object
                 var logInDetails = new Utils.LogInObj
                 {
                     UserName = await SecureStorage.GetAsync("UserName"),
-                    Password = Stringy,
+                    Password = encryptedPassword,
                     Salty = Salty,
                     AppVersion = AppInfo.VersionString,
-                    OS = TempInt
+                    OS = os
                 };
                 
                 var serialisedData = JsonConvert.SerializeObject(logInDetails); //Serialise the data
@@ -78,24 +78,24 @@ namespace ZALTALIA.Core
 
                     foreach (JObject result2 in deserialisedData.Children<JObject>())
                     {
-                        var shift = result2.ToObject<Utils.StaffDetails>();
+                        var staffDetails = result2.ToObject<Utils.StaffDetails>();
                         
                         //Details to get user onto main menu
-                        Helpers.Settings.CoID = shift.CoID;
-                        Helpers.Settings.StaffID = shift.StaffID;
-                        Helpers.Settings.CompanyName = shift.CompanyName;
-                        Helpers.Settings.AreaManager = shift.AreaManager;
-                        Helpers.Settings.EnableExpenseLogs = shift.EnableExpenseLogs;
-                        Helpers.Settings.CoDB = shift.CoDB;
-                        Helpers.Settings.FirstName = shift.FirstName;
-                        Helpers.Settings.LastName = shift.LastName;
-                        Helpers.Settings.PrivacyPolicyConfirmed = shift.PrivacyPolicyConfirmed;
-                        await SecureStorage.SetAsync("AuthToken", shift.Token);
-                        Helpers.Settings.PhotoID = shift.FaceKitID;
-                        Helpers.Settings.ListenerDeferralDistance = shift.AppListenerDeferralDistance;
-                        Helpers.Settings.ListenerDeferralTime = shift.AppListenerDeferralTime;
+                        Helpers.Settings.CoID = staffDetails.CoID;
+                        Helpers.Settings.StaffID = staffDetails.StaffID;
+                        Helpers.Settings.CompanyName = staffDetails.CompanyName;
+                        Helpers.Settings.AreaManager = staffDetails.AreaManager;
+                        Helpers.Settings.EnableExpenseLogs = staffDetails.EnableExpenseLogs;
+                        Helpers.Settings.CoDB = staffDetails.CoDB;
+                        Helpers.Settings.FirstName = staffDetails.FirstName;
+                        Helpers.Settings.LastName = staffDetails.LastName;
+                        Helpers.Settings.PrivacyPolicyConfirmed = staffDetails.PrivacyPolicyConfirmed;
+                        await SecureStorage.SetAsync("AuthToken", staffDetails.Token);
+                        Helpers.Settings.PhotoID = staffDetails.FaceKitID;
+                        Helpers.Settings.ListenerDeferralDistance = staffDetails.AppListenerDeferralDistance;
+                        Helpers.Settings.ListenerDeferralTime = staffDetails.AppListenerDeferralTime;
 
-                        switch (shift.DoNotAllowAbsenceByStaff) //If absence not allowed
+                        switch (staffDetails.DoNotAllowAbsenceByStaff) //If absence not allowed
                         {
                             case "False":
                             case "No":
@@ -110,7 +110,7 @@ namespace ZALTALIA.Core
                                 break;
                         }
 
-                        switch (shift.AllowUpdateBankDetails) //If changing of bank acc allowed
+                        switch (staffDetails.AllowUpdateBankDetails) //If changing of bank acc allowed
                         {
                             case "False":
                             case "No":
@@ -125,7 +125,7 @@ namespace ZALTALIA.Core
                                 break;
                         }
 
-                        switch (shift.AllowAllStaffToSelfAllocate) //If self allocating allowed
+                        switch (staffDetails.AllowAllStaffToSelfAllocate) //If self allocating allowed
                         {
                             case "False":
                                 Helpers.Settings.AllowAllStaffToSelfAllocate = default;
@@ -138,7 +138,7 @@ namespace ZALTALIA.Core
                                 break;
                         }
 
-                        switch (shift.HidePaymentAdvice) //If payment advice hidden
+                        switch (staffDetails.HidePaymentAdvice) //If payment advice hidden
                         {
                             case "False":
                                 Helpers.Settings.HidePaymentAdvice = default;
@@ -151,10 +151,10 @@ namespace ZALTALIA.Core
                                 break;
                         }
 
-                        Helpers.Settings.AppPagesToShow = shift.AppPagesToShow; //Display all pages
-                        Helpers.Settings.ShiftConfirmationMessage = shift.ShiftConfirmationWarningForStaff; //Warning for no shift confirmation
+                        Helpers.Settings.AppPagesToShow = staffDetails.AppPagesToShow; //Display all pages
+                        Helpers.Settings.ShiftConfirmationMessage = staffDetails.ShiftConfirmationWarningForStaff; //Warning for no shift confirmation
 
-                        switch (shift.AllowOfflinePosLogs) //If not allowing offline point logs
+                        switch (staffDetails.AllowOfflinePosLogs) //If not allowing offline point logs
                         {
                             case "False":
                                 Helpers.Settings.AllowOfflinePosLogs = default;
@@ -167,7 +167,7 @@ namespace ZALTALIA.Core
                                 break;
                         }
 
-                        switch (shift.ChaseMissingDocuments) //Notification style
+                        switch (staffDetails.ChaseMissingDocuments) //Notification style
                         {
                             case "false":
                             case "False":
@@ -194,9 +194,9 @@ namespace ZALTALIA.Core
             }
             catch (Exception e) //Catch all
             {
-                var soundtrack = "There was en error verifying individual (Main Menu): " + e.Message + ".";
+                var auditMessage = "There was en error verifying individual (Main Menu): " + e.Message + ".";
                 var audit = new Audit(); //Add to audit file
-                audit.AuditLog(soundtrack);
+                audit.AuditLog(auditMessage);
                 loading.Hide(); //Hide the dialog
                 Application.Current.MainPage = new NavigationPage(new LogIn()); //Position main page onto log in page
             }
