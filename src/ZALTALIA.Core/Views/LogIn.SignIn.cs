@@ -163,11 +163,11 @@ namespace ZALTALIA.Core
                     MemoryStream mStream = new MemoryStream(salt);
                     MemoryStream encryptedStream = new MemoryStream(encrypted);
 
-                    string usingHere = Convert.ToBase64String(mStream.ToArray());
+                    string saltBase64 = Convert.ToBase64String(mStream.ToArray());
 
                     string encryptedPassword = Convert.ToBase64String(encryptedStream.ToArray());
 
-                    string dataJson = JsonConvert.SerializeObject(new LogInObj { UserName = userName, Password = encryptedPassword, Salty = usingHere, AppVersion = AppInfo.VersionString, OS = os });
+                    string dataJson = JsonConvert.SerializeObject(new LogInObj { UserName = userName, Password = encryptedPassword, Salty = saltBase64, AppVersion = AppInfo.VersionString, OS = os });
 
                     string url = "https://www.portal.example/api/login/PassportLogIn";
 
@@ -178,13 +178,13 @@ namespace ZALTALIA.Core
                         httpResponseMessage.EnsureSuccessStatusCode();
 
                         JArray companyListJson = JArray.Parse(httpResponseMessage.Content.ReadAsStringAsync().Result);
-                        StaffDetails shift = await CompanySelectionAsync(companyListJson, _loadingDialog);
-                        if (shift != null)
+                        StaffDetails staffDetails = await CompanySelectionAsync(companyListJson, _loadingDialog);
+                        if (staffDetails != null)
                         {
-                            if (shift.StaffID != 0)
+                            if (staffDetails.StaffID != 0)
                             {
                                 _logInStarted = true;
-                                await Verified(shift);
+                                await Verified(staffDetails);
                                 _logInStarted = false;
                             }
                             else
@@ -200,7 +200,7 @@ namespace ZALTALIA.Core
                                 else
                                 {
                                     _loginAttempts = 0;
-                                    string msg = $"There was an error with the sign-in process. StaffID is set to {shift.StaffID}.";
+                                    string msg = $"There was an error with the sign-in process. StaffID is set to {staffDetails.StaffID}.";
                                     new Audit().DOHLog(password.Text, msg);
                                     _loadingDialog.Hide();
 
@@ -509,7 +509,7 @@ namespace ZALTALIA.Core
         /// <returns></returns>
         private async Task<StaffDetails> CompanySelectionAsync(JArray companyListJson, IProgressDialog loadingText = null, bool showSupportOptions = false)
         {
-            StaffDetails shift = null;
+            StaffDetails staffDetails = null;
             List<StaffDetails> companyList = new List<StaffDetails>();
             List<string> possibleCompanies = new List<string>();
 
@@ -534,7 +534,7 @@ namespace ZALTALIA.Core
             if (companyList.Count == 1)
             {
                 //If only one staffID is active then go to the staff set up
-                shift = _shiftDetails = companyList[0];
+                staffDetails = _shiftDetails = companyList[0];
             }
             else if (companyList.Count > 1)
             {
@@ -562,7 +562,7 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
-                    shift = _shiftDetails = companyList.Find(item => item.IndexString == userChoice);
+                    staffDetails = _shiftDetails = companyList.Find(item => item.IndexString == userChoice);
                 }
             }
             else
@@ -570,7 +570,7 @@ namespace ZALTALIA.Core
                 await DisplayAlert("Alert", "Invalid mobile number or PIN entered, please try again or contact DORRERIA for support", "Ok");
                 loadingText.Hide();
             }
-            return shift;
+            return staffDetails;
         }
     }
 }
