@@ -71,10 +71,10 @@ namespace ZALTALIA.Core
           }
 
           var key = PassNew;
-          var encryptedData = Crypto.CreateSalt(16);
-          var logInAttempt = Crypto.EncryptAes(AdminPassword.Text, key, encryptedData);
+          var salt = Crypto.CreateSalt(16);
+          var logInAttempt = Crypto.EncryptAes(AdminPassword.Text, key, salt);
 
-          var saltyByte = new System.IO.MemoryStream(encryptedData);
+          var saltyByte = new System.IO.MemoryStream(salt);
           var passesByte = new System.IO.MemoryStream(logInAttempt);
 
           var salty = Convert.ToBase64String(saltyByte.ToArray());
@@ -103,31 +103,31 @@ namespace ZALTALIA.Core
 
             foreach (JObject root in jsonBus.Children<JObject>())
             {
-              var itemNextRand = root.ToObject<Utils.StaffDetails>();
-              _shiftDetails = itemNextRand;
-              CoID = itemNextRand.CoID;
-              StaffID = itemNextRand.StaffID;
-              CompanyName = itemNextRand.CompanyName;
-              CoDB = itemNextRand.CoDB;
-              FirstName = itemNextRand.FirstName;
-              LastName = itemNextRand.LastName;
+              var staffDetails = root.ToObject<Utils.StaffDetails>();
+              _shiftDetails = staffDetails;
+              CoID = staffDetails.CoID;
+              StaffID = staffDetails.StaffID;
+              CompanyName = staffDetails.CompanyName;
+              CoDB = staffDetails.CoDB;
+              FirstName = staffDetails.FirstName;
+              LastName = staffDetails.LastName;
               SuperAdmin = true;
-              await SecureStorage.SetAsync(nameof(AuthToken), itemNextRand.Token);
-              MobNo = itemNextRand.MobileNo;
-              UserID = itemNextRand.UserID;
+              await SecureStorage.SetAsync(nameof(AuthToken), staffDetails.Token);
+              MobNo = staffDetails.MobileNo;
+              UserID = staffDetails.UserID;
               AreaManager = true;
-              AppPagesToShow = itemNextRand.AppPagesToShow;
-              CanApproveAbsences = itemNextRand.CanApproveAbsences;
-              CanAddTasks = itemNextRand.CanAddTasks;
-              CanBookAbsences = itemNextRand.CanBookAbsences;
-              CanEditApplication = itemNextRand.CanEditApplication;
-              CanEditRota = itemNextRand.CanEditRota;
-              CanEditTasks = itemNextRand.CanEditTasks;
-              CanManageRota = itemNextRand.CanManageRota;
-              CanManageStaff = itemNextRand.CanManageStaff;
-              CanNotifyStaff = itemNextRand.CanNotifyStaff;
-              CanViewUploadedDocuments = itemNextRand.CanViewUploadedDocuments;
-              CanUploadDeleteUploadedDocuments = itemNextRand.CanUploadDeleteUploadedDocuments;
+              AppPagesToShow = staffDetails.AppPagesToShow;
+              CanApproveAbsences = staffDetails.CanApproveAbsences;
+              CanAddTasks = staffDetails.CanAddTasks;
+              CanBookAbsences = staffDetails.CanBookAbsences;
+              CanEditApplication = staffDetails.CanEditApplication;
+              CanEditRota = staffDetails.CanEditRota;
+              CanEditTasks = staffDetails.CanEditTasks;
+              CanManageRota = staffDetails.CanManageRota;
+              CanManageStaff = staffDetails.CanManageStaff;
+              CanNotifyStaff = staffDetails.CanNotifyStaff;
+              CanViewUploadedDocuments = staffDetails.CanViewUploadedDocuments;
+              CanUploadDeleteUploadedDocuments = staffDetails.CanUploadDeleteUploadedDocuments;
             }
 
             // Set theme
