@@ -487,11 +487,11 @@ namespace ZALTALIA.Core
                 {
                     try
                     {
-                        StaffDetails _shiftDetails = new StaffDetails();
-                        _shiftDetails.CoDB = Settings.CoDB;
-                        _shiftDetails.StaffID = Settings.StaffID;
-                        _shiftDetails.PrivacyPolicyConfirmed = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                        var policyJson = JsonConvert.SerializeObject(_shiftDetails); ;
+                        StaffDetails policyAcceptance = new StaffDetails();
+                        policyAcceptance.CoDB = Settings.CoDB;
+                        policyAcceptance.StaffID = Settings.StaffID;
+                        policyAcceptance.PrivacyPolicyConfirmed = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                        var policyJson = JsonConvert.SerializeObject(policyAcceptance); ;
                         var postResponse = await LetsGetData.PostDataAuth("https://fieldportal.example/api/Document/PostPolicy/", policyJson);
                         var responseContent = postResponse.Content.ReadAsStringAsync().Result;
 
@@ -528,14 +528,14 @@ namespace ZALTALIA.Core
                 {
                     try
                     {
-                        Utils.Documents _shiftDetails = new Utils.Documents();
-                        _shiftDetails.CoDB = Settings.CoDB;
-                        _shiftDetails.StaffID = Settings.StaffID;
-                        _shiftDetails.Signature = this.dataUrl;
-                        _shiftDetails.ID = this.DocID;
-                        _shiftDetails.DateRead = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                        _shiftDetails.IPAddress = Settings.IPAddress+" - "+Settings.OS+" - "+Settings.Browser+" - "+Settings.BrowserVersion + " - "+Settings.Latitude+" - "+Settings.Longitude;
-                        var policyJson = JsonConvert.SerializeObject(_shiftDetails); ;
+                        Utils.Documents documentRead = new Utils.Documents();
+                        documentRead.CoDB = Settings.CoDB;
+                        documentRead.StaffID = Settings.StaffID;
+                        documentRead.Signature = this.dataUrl;
+                        documentRead.ID = this.DocID;
+                        documentRead.DateRead = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                        documentRead.IPAddress = Settings.IPAddress+" - "+Settings.OS+" - "+Settings.Browser+" - "+Settings.BrowserVersion + " - "+Settings.Latitude+" - "+Settings.Longitude;
+                        var policyJson = JsonConvert.SerializeObject(documentRead); ;
                         var postResponse = await LetsGetData.PostDataAuth("https://fieldportal.example/api/Document/UpdateDocReads", policyJson);
                         var responseContent = postResponse.Content.ReadAsStringAsync().Result;
 
