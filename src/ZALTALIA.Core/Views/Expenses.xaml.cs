@@ -134,23 +134,23 @@ namespace ZALTALIA.Core
                 DependencyService.Get<ICrashlytics>().UpdateCrashlytics("SaveExpenseClaim, Expenses");
             }
             catch { }
-            Utils.Expenses Wrt = new Utils.Expenses();
+            Utils.Expenses claim = new Utils.Expenses();
             IProgressDialog Saving = UserDialogs.Instance.Loading("Submitting Expense Claim", null, null, true, null);
             try
             {
 
-                Wrt.CoDB = Settings.CoDB;
-                Wrt.StaffID = Settings.StaffID;
-                Wrt.ExpenseID = SelectedExpense.ExpenseID;
-                Wrt.ExpenseTitle = SelectedExpense.ExpenseTitle;
-                Wrt.ExpenseType = SelectedExpense.ExpenseType;
-                Wrt.DateOfReceipt = Convert.ToDateTime(ExpenseDate.Text).ToString("yyyy-MM-dd 00:00:00");
-                Wrt.AmountClaimed = Convert.ToDouble(ExpenseClaim.Text);
-                Wrt.Supplier = ExpenseSupplier.Text;
-                Wrt.Description = ExpenseDescription.Text;
-                Wrt.SignatureURI = SignatureUri;
-                Wrt.Photo = dataUri;
-                string ExpenseReq = JsonConvert.SerializeObject(Wrt);
+                claim.CoDB = Settings.CoDB;
+                claim.StaffID = Settings.StaffID;
+                claim.ExpenseID = SelectedExpense.ExpenseID;
+                claim.ExpenseTitle = SelectedExpense.ExpenseTitle;
+                claim.ExpenseType = SelectedExpense.ExpenseType;
+                claim.DateOfReceipt = Convert.ToDateTime(ExpenseDate.Text).ToString("yyyy-MM-dd 00:00:00");
+                claim.AmountClaimed = Convert.ToDouble(ExpenseClaim.Text);
+                claim.Supplier = ExpenseSupplier.Text;
+                claim.Description = ExpenseDescription.Text;
+                claim.SignatureURI = SignatureUri;
+                claim.Photo = dataUri;
+                string ExpenseReq = JsonConvert.SerializeObject(claim);
                 var WriteReq = await LetsGetData.PostDataAuth("https://www.dorreria.example/dorreria/Expense/WriteStaffExpenseClaim/", ExpenseReq);
                 var ResponseData = WriteReq.Content.ReadAsStringAsync().Result;
                 if (WriteReq.IsSuccessStatusCode == true)
@@ -430,8 +430,8 @@ namespace ZALTALIA.Core
             try
             {
                 if (e.SelectedItem == null) { return; }
-                Utils.Expenses Selectivity = (Utils.Expenses)sender.GetType().GetProperty("SelectedItem").GetValue(sender, null);
-                if (Selectivity.RequireImage == true)
+                Utils.Expenses expense = (Utils.Expenses)sender.GetType().GetProperty("SelectedItem").GetValue(sender, null);
+                if (expense.RequireImage == true)
                 {
                     PhotoButton.IsVisible = true;
                 }
@@ -440,19 +440,19 @@ namespace ZALTALIA.Core
                     PhotoButton.IsVisible = false;
                 }
                 //Check status of expense
-                if (Selectivity.SignatureDate == null && Selectivity.DateProcessed != null)
+                if (expense.SignatureDate == null && expense.DateProcessed != null)
                 {
                     ExpensesLabel.Text = "Unsigned Expense";
                 }
-                else if (Selectivity.SignatureDate == null)
+                else if (expense.SignatureDate == null)
                 {
                     ExpensesLabel.Text = "Unconfirmed Expense";
                 }
-                else if (Selectivity.SignatureDate != null && Selectivity.DateProcessed == null)
+                else if (expense.SignatureDate != null && expense.DateProcessed == null)
                 {
                     ExpensesLabel.Text = "Expense Being Processed";
                 }
-                else if (Selectivity.SignatureDate != null && Selectivity.DateProcessed != null)
+                else if (expense.SignatureDate != null && expense.DateProcessed != null)
                 {
                     ExpensesLabel.Text = "Accepted Expense";
                 }
@@ -461,22 +461,22 @@ namespace ZALTALIA.Core
                     ExpensesLabel.Text = "Unknown Status Expense";
                 }
                 //Continue as Normal
-                SelectedExpense = Selectivity;
+                SelectedExpense = expense;
                 dataUri = "";
-                ExpensePicker.SelectedItem = Selectivity.ExpenseTitle;
+                ExpensePicker.SelectedItem = expense.ExpenseTitle;
                 ExpensePicker.IsEnabled = false;
-                ExpenseDate.Text = Selectivity.DateOfReceipt;
-                if (Selectivity.AmountClaimed == 0)
+                ExpenseDate.Text = expense.DateOfReceipt;
+                if (expense.AmountClaimed == 0)
                 {
-                    ExpenseClaim.Text = Convert.ToString(Selectivity.AmountSuggested);
+                    ExpenseClaim.Text = Convert.ToString(expense.AmountSuggested);
                 }
                 else
                 {
-                    ExpenseClaim.Text = Convert.ToString(Selectivity.AmountClaimed);
+                    ExpenseClaim.Text = Convert.ToString(expense.AmountClaimed);
                 }
-                ExpenseSupplier.Text = Selectivity.Supplier;
-                ExpenseNotes.Text = Selectivity.Notes;
-                ExpenseDescription.Text = Selectivity.Description;
+                ExpenseSupplier.Text = expense.Supplier;
+                ExpenseNotes.Text = expense.Notes;
+                ExpenseDescription.Text = expense.Description;
                 if (SelectedExpense.DateProcessed != null && SelectedExpense.DateProcessed != "" && SelectedExpense.SignatureDate == null || SelectedExpense.DateProcessed != null && SelectedExpense.DateProcessed != "" && SelectedExpense.SignatureDate == "")
                 {
                     //Admin Has Started Processing But Staff Hasn't Signed Yet, Ability To Singoff
