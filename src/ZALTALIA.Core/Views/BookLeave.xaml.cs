@@ -293,8 +293,8 @@ namespace ZALTALIA.Core {
                     LeaveRequestType = Type,
                     StaffID = Helpers.Settings.StaffID
                 };
-                var JASON = JsonConvert.SerializeObject(request);
-                var ResponseMakeRequest = await LetsGetData.PostDataAuth("https://rota.example/api/Rota/LeaveRequest", JASON);
+                var requestJson = JsonConvert.SerializeObject(request);
+                var ResponseMakeRequest = await LetsGetData.PostDataAuth("https://rota.example/api/Rota/LeaveRequest", requestJson);
                 var StringContent = ResponseMakeRequest.Content.ReadAsStringAsync().Result;
                 if (ResponseMakeRequest.IsSuccessStatusCode && (ResponseMakeRequest.Content.ReadAsStringAsync().Result == "1"))
                 {
