@@ -150,11 +150,11 @@ namespace ZALTALIA.Core
             catch { }
 
             try{
-                String cliser = (sender as IconButton).ClassId;
+                String classId = (sender as IconButton).ClassId;
 
                 AddressHistoryListView.ItemsSource = null;
 
-                switch (cliser)
+                switch (classId)
                 {
                     case "AddressHistoryClose":
 						WhichID = 0;
