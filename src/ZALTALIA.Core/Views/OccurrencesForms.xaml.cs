@@ -313,8 +313,8 @@ namespace ZALTALIA.Core
             catch (Exception e)
             {
                 Load.Hide();
-                string Scrap = "There was a critical error gathering incident forms (Occurrence Forms): " + e.Message;
-                new Audit().AuditLog(Scrap);
+                string auditMessage = "There was a critical error gathering incident forms (Occurrence Forms): " + e.Message;
+                new Audit().AuditLog(auditMessage);
             }
         }
 
@@ -531,8 +531,8 @@ namespace ZALTALIA.Core
             catch (Exception e)
             {
                 Loading.Hide();
-                string Scrap = "There was a critical error getting incident questions (Occurrence Forms): " + e.Message;
-                new Audit().AuditLog(Scrap);
+                string auditMessage = "There was a critical error getting incident questions (Occurrence Forms): " + e.Message;
+                new Audit().AuditLog(auditMessage);
             }
         }
 
