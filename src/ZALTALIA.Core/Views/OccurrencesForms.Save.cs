@@ -211,8 +211,8 @@ namespace ZALTALIA.Core
                     }
                     catch (Exception ex)
                     {
-                        var arrs = "There was an error whilst backlogging details (Save) (Occurrences): " + ex.Message;
-                        new Audit().AuditLog(arrs);
+                        var auditMessage = "There was an error whilst backlogging details (Save) (Occurrences): " + ex.Message;
+                        new Audit().AuditLog(auditMessage);
                     }
 
                 }
@@ -286,8 +286,8 @@ namespace ZALTALIA.Core
                         }
                         catch (Exception ex)
                         {
-                            var arrs = "There was an error whilst saving details (Save) (Occurrences): " + ex.Message;
-                            new Audit().AuditLog(arrs);
+                            var auditMessage = "There was an error whilst saving details (Save) (Occurrences): " + ex.Message;
+                            new Audit().AuditLog(auditMessage);
                         }
                         Saving.Hide();
                         await UserDialogs.Instance.AlertAsync("Your report has been submitted under occurrence ID: " + ResponseBody + ".", "Submitted", "Ok");
@@ -307,8 +307,8 @@ namespace ZALTALIA.Core
                     {
                         Saving.Hide();
                         await UserDialogs.Instance.AlertAsync("You have successfully updated occurrence: " + ResponseBody + ".", "Submitted", "Ok");
-                        var arrs = Settings.FirstName + " " + Settings.LastName + " has submitted an occurrence at " + Settings.CurrentVenueID + ", occurrence ID: " + ResponseBody + ".";
-                        new Audit().AuditLog(arrs);
+                        var auditMessage = Settings.FirstName + " " + Settings.LastName + " has submitted an occurrence at " + Settings.CurrentVenueID + ", occurrence ID: " + ResponseBody + ".";
+                        new Audit().AuditLog(auditMessage);
                         HistoricalIncidentID = 0;
                         FormQuestions.Clear();
                         if (BadgeCount > 0)
@@ -360,8 +360,8 @@ namespace ZALTALIA.Core
                         }
                         Saving.Hide();
                         await UserDialogs.Instance.AlertAsync("Your report has been submitted under occurrence ID: " + ResponseBody + ".", "Submitted", "Ok");
-                        var arrs = Settings.FirstName + " " + Settings.LastName + " has submitted an occurrence at " + Settings.CurrentVenueID + ", occurrence ID: " + ResponseBody + ".";
-                        new Audit().AuditLog(arrs);
+                        var auditMessage = Settings.FirstName + " " + Settings.LastName + " has submitted an occurrence at " + Settings.CurrentVenueID + ", occurrence ID: " + ResponseBody + ".";
+                        new Audit().AuditLog(auditMessage);
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             StaffComboBox.SelectedIndex = 0;
@@ -371,8 +371,8 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
-                    var arrs = Settings.FirstName + " " + Settings.LastName + " has failed to submit an occurrence at " + Settings.CurrentVenueID + ".";
-                    new Audit().AuditLog(arrs);
+                    var auditMessage = Settings.FirstName + " " + Settings.LastName + " has failed to submit an occurrence at " + Settings.CurrentVenueID + ".";
+                    new Audit().AuditLog(auditMessage);
                     Saving.Hide();
                     bool yes = await UserDialogs.Instance.ConfirmAsync("Failed to log occurrence, would you like to backlog it for upload later?", "Alert!", "Yes", "No");
 
@@ -429,8 +429,8 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
-                    var arrs = "There was a critical error whilst posting an incident report (Occurrence Forms): " + ex.Message;
-                    new Audit().AuditLog(arrs);
+                    var auditMessage = "There was a critical error whilst posting an incident report (Occurrence Forms): " + ex.Message;
+                    new Audit().AuditLog(auditMessage);
                 }
             }
             Saving.Hide();
