@@ -36,7 +36,7 @@ namespace ZALTALIA.Core
             {
                 foreach (var x in FormQuestions)
                 {
-                    if (x.QuestionType == -1)
+                    if (x.QuestionType == (int)QuestionType.Photos)
                     {
                         x.Answers = null;
                         x.Answer = "";
