@@ -86,8 +86,8 @@ namespace ZALTALIA.Core
                 }
                 catch (Exception f)
                 {
-                    var aler = "There was an error whilst parsing the AddressSince (on dissapearing) (Application Personal Details Page): " + f.Message;
-                    new Audit().AuditLog(aler);
+                    var auditMessage = "There was an error whilst parsing the AddressSince (on dissapearing) (Application Personal Details Page): " + f.Message;
+                    new Audit().AuditLog(auditMessage);
                 }
                 try
                 {
@@ -98,8 +98,8 @@ namespace ZALTALIA.Core
                 }
                 catch (Exception _e)
                 {
-                    var aler = "There was an error whilst parsing the DOB (on dissapearing) (Application Personal Details Page): " + _e.Message;
-                    new Audit().AuditLog(aler);
+                    var auditMessage = "There was an error whilst parsing the DOB (on dissapearing) (Application Personal Details Page): " + _e.Message;
+                    new Audit().AuditLog(auditMessage);
                 }
                 ApplicationDetails.EmailAddress = emailInput.Text;
                 ApplicationDetails.Forename = firstNameInput.Text;
@@ -134,8 +134,8 @@ namespace ZALTALIA.Core
                 }
                 catch (Exception g)
                 {
-                    var aler = "There was an error whilst parsing the SIAExpiry (on dissapearing) (Application Personal Details Page): " + g.Message;
-                    new Audit().AuditLog(aler);
+                    var auditMessage = "There was an error whilst parsing the SIAExpiry (on dissapearing) (Application Personal Details Page): " + g.Message;
+                    new Audit().AuditLog(auditMessage);
                 }
                 ApplicationDetails.SIANo = SIANoInput.Text;
                 ApplicationDetails.SortCode = SortCodeInput.Text;
