@@ -452,8 +452,8 @@ namespace ZALTALIA.Core
                 if (response.IsSuccessStatusCode)
                 {
 
-                    var erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " deleted shift " + shift.RotaShiftID.ToString() + " at " + shift.VenueName + ".";
-                    new Audit().AuditLog(erms);
+                    var auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " deleted shift " + shift.RotaShiftID.ToString() + " at " + shift.VenueName + ".";
+                    new Audit().AuditLog(auditMessage);
                     Loading.Hide();
                     await DisplayAlert("Shift deleted", "You have successfully deleted shift " + shift.RotaShiftID.ToString() + " at " + shift.VenueName + ".", "Ok");
                 }
@@ -466,8 +466,8 @@ namespace ZALTALIA.Core
             }
             catch
             {
-                string erms = "There was an error deleting shift: " + shift.RotaShiftID.ToString() + ".";
-                new Audit().AuditLog(erms);
+                string auditMessage = "There was an error deleting shift: " + shift.RotaShiftID.ToString() + ".";
+                new Audit().AuditLog(auditMessage);
                 Loading.Hide();
             }
             Loading.Hide();
@@ -559,49 +559,49 @@ namespace ZALTALIA.Core
                         {
                             case 1:
 
-                                var erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " has booked " + FullName + " " + BookingString + " at " + RotaShiftID.ToString() + ": " + VenueName + ".";
-                                new Audit().AuditLog(erms);
+                                var auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " has booked " + FullName + " " + BookingString + " at " + RotaShiftID.ToString() + ": " + VenueName + ".";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Success", "Book " + BookingString + " attmpt for " + FullName + " was successful!", "Ok");
                                 break;
                             case -1:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " cannot book off " + FullName + " within 2 minutes of " + FullName + " booking on.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " cannot book off " + FullName + " within 2 minutes of " + FullName + " booking on.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book off", "Cannot book off " + FullName + " within 2 minutes of " + FullName + " booking on.", "Ok");
 
                                 break;
                             case -2:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " has attempted to book " + FullName + " onto a shift that has already been declined.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " has attempted to book " + FullName + " onto a shift that has already been declined.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book on", "This shift has been declined therefore you cannot book " + FullName + " onto this shift. Please create a new one.", "Ok");
                                 break;
                             case -3:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book off " + FullName + " more than the allotted time margin before the end of their shift.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book off " + FullName + " more than the allotted time margin before the end of their shift.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book off", "You cannot book off " + FullName + " more than the allotted time margin before the end of their shift.", "Ok");
                                 break;
                             case -4:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book off " + FullName + " more than the alloted time margin after the end of their shift.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book off " + FullName + " more than the alloted time margin after the end of their shift.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book off", "You cannot book off " + FullName + " more than the alloted time margin after the end of their shift.", "Ok");
                                 break;
                             case -5:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book on " + FullName + " more than the allotted time margin before the start of their shift.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book on " + FullName + " more than the allotted time margin before the start of their shift.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book on", "You cannot book on " + FullName + " more than the allotted time margin before the start of their shift.", "Ok");
                                 break;
                             case -6:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book on " + FullName + " more than the allotted time margin after the end of their shift.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + " attempted to book on " + FullName + " more than the allotted time margin after the end of their shift.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book on", "You cannot book on " + FullName + " more than the allotted time margin after the end of their shift.", "Ok");
                                 break;
                             case -7:
-                                erms = "Your location is not being reported as in range. Please disable WiFi if you are using it as this can sometimes mask your actual location.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = "Your location is not being reported as in range. Please disable WiFi if you are using it as this can sometimes mask your actual location.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Failure to book " + BookingString + ".", "Your location is not being reported as in range. Please disable WiFi if you are using it as this can sometimes mask your actual location.", "Ok");
                                 break;
                             default:
-                                erms = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + "attempted to bookon/off but there has been an unknown resonse from the server and it failed.";
-                                new Audit().AuditLog(erms);
+                                auditMessage = Core.Helpers.Settings.FirstName + " " + Core.Helpers.Settings.LastName + "attempted to bookon/off but there has been an unknown resonse from the server and it failed.";
+                                new Audit().AuditLog(auditMessage);
                                 await DisplayAlert("Unknown Result", "There has been an unknown resonse from the server and this attempt has failed.", "Ok");
                                 break;
                         }
@@ -609,8 +609,8 @@ namespace ZALTALIA.Core
                 }
                 else
                 {
-                    var erms = "Book " + BookingString + " attempt failed due to a failure to reach the server, Staff Member: " + Core.Helpers.Settings.StaffID.ToString();
-                    new Audit().AuditLog(erms);
+                    var auditMessage = "Book " + BookingString + " attempt failed due to a failure to reach the server, Staff Member: " + Core.Helpers.Settings.StaffID.ToString();
+                    new Audit().AuditLog(auditMessage);
                     Loading.Hide();
                     await DisplayAlert("Alert", $"{response.StatusCode} {response.ReasonPhrase}: Book " + BookingString + " attempt has failed for an unknown reason. Please try again later or contact DORRERIA for help.", "OK");
                 }
@@ -619,8 +619,8 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string erms = "There was an error whilst booking on staff memeber (Manage Staff): " + RotaShiftID.ToString() + " : " + ex.Message;
-                new Audit().AuditLog(erms);
+                string auditMessage = "There was an error whilst booking on staff memeber (Manage Staff): " + RotaShiftID.ToString() + " : " + ex.Message;
+                new Audit().AuditLog(auditMessage);
                 Loading.Hide();
                 await DisplayAlert("Alert", "Book " + BookingString + " attempt has failed for an unknown reason. Please try again later or contact DORRERIA for help.", "OK");
                 await GetShifts();
