@@ -21,7 +21,7 @@ namespace ZALTALIA.Core
             }
             try
             {
-                string Ongoing;
+                string tokenJson;
                 Utils.UploadFCMToken TokenReq = new Utils.UploadFCMToken
                 {
                     CoDB = Helpers.Settings.CoDB,
@@ -31,9 +31,9 @@ namespace ZALTALIA.Core
                     LastLoggedInID = Helpers.Settings.LastLoggedInID
                 };
 
-                Ongoing = JsonConvert.SerializeObject(TokenReq);
+                tokenJson = JsonConvert.SerializeObject(TokenReq);
 
-                HttpResponseMessage message = await LetsGetData.PostDataAuth("https://www.staffapp.example/api/staff/PushToken2019", Ongoing);
+                HttpResponseMessage message = await LetsGetData.PostDataAuth("https://www.staffapp.example/api/staff/PushToken2019", tokenJson);
                 _ = message.Content.ReadAsStringAsync().Result;
 
                 if (message.IsSuccessStatusCode)
