@@ -242,9 +242,9 @@ namespace ZALTALIA.Core
                 var staff = (sender as IconButton).CommandParameter as AvailableStaff;
 
                 int index = 0;
-                foreach (AvailableStaff staffic in AvailStaff)
+                foreach (AvailableStaff member in AvailStaff)
                 {
-                    if (staff.ID == staffic.ID)
+                    if (staff.ID == member.ID)
                     {
                         break;
                     }
@@ -278,9 +278,9 @@ namespace ZALTALIA.Core
                     ShiftID = BroadcastShiftID
                 };
 
-                foreach (AvailableStaff staffic in AvailStaff)
+                foreach (AvailableStaff member in AvailStaff)
                 {
-                    BS.StaffIDs = BS.StaffIDs + staffic.ID + ",";
+                    BS.StaffIDs = BS.StaffIDs + member.ID + ",";
                 }
 
                 string myContent = JsonConvert.SerializeObject(BS);
