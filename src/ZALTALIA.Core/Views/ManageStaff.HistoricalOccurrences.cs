@@ -49,29 +49,29 @@ namespace ZALTALIA.Core
 
                     if (!ChildOccurrenceFrame.IsVisible)
                     {
-                        var businessUnitsJson = JArray.Parse(HistoricalOccurencesRaw);
+                        var occurrencesJson = JArray.Parse(HistoricalOccurencesRaw);
 
-                        foreach (JObject root in businessUnitsJson.Children<JObject>())
+                        foreach (JObject root in occurrencesJson.Children<JObject>())
                         {
-                            IncidentQuestions bu = root.ToObject<IncidentQuestions>();
+                            IncidentQuestions childOccurrence = root.ToObject<IncidentQuestions>();
 
-                            if (bu.ParentID == item.IncidentID)
+                            if (childOccurrence.ParentID == item.IncidentID)
                             {
-                                ChildOccurrences.Add(bu);
+                                ChildOccurrences.Add(childOccurrence);
 
-                                switch (bu.Status)
+                                switch (childOccurrence.Status)
                                 {
                                     case 0:
-                                        bu.StatusText = "Open";
-                                        bu.StatusColour = Color.FromHex("#00ff00");
+                                        childOccurrence.StatusText = "Open";
+                                        childOccurrence.StatusColour = Color.FromHex("#00ff00");
                                         break;
                                     case 1:
-                                        bu.StatusText = "Closed";
-                                        bu.StatusColour = Color.FromHex("#990000");
+                                        childOccurrence.StatusText = "Closed";
+                                        childOccurrence.StatusColour = Color.FromHex("#990000");
                                         break;
                                     default:
-                                        bu.StatusText = "Unknown";
-                                        bu.StatusColour = Color.FromHex(Settings.ButtonText);
+                                        childOccurrence.StatusText = "Unknown";
+                                        childOccurrence.StatusColour = Color.FromHex(Settings.ButtonText);
                                         break;
                                 }
                             }
@@ -182,9 +182,9 @@ namespace ZALTALIA.Core
             }
 
             Button thisButton = sender as Button;
-            IncidentQuestions response = thisButton.CommandParameter as IncidentQuestions;
+            IncidentQuestions occurrence = thisButton.CommandParameter as IncidentQuestions;
 
-            var result = await UserDialogs.Instance.ActionSheetAsync($"Update {response.Title}'s status", "Cancel", null, cancelToken: null, buttons: new string[] { "Open", "Close", "Delete" });
+            var result = await UserDialogs.Instance.ActionSheetAsync($"Update {occurrence.Title}'s status", "Cancel", null, cancelToken: null, buttons: new string[] { "Open", "Close", "Delete" });
 
             var SuccessOutcome = "";
 
@@ -199,15 +199,15 @@ namespace ZALTALIA.Core
                     ChildOccurrencesListView.ItemsSource = ChildOccurrences;
                     return;
                 case "Open":
-                    response.Status = 0;
-                    response.StatusText = "Open";
-                    response.StatusColour = Color.FromHex("#00ff00");
+                    occurrence.Status = 0;
+                    occurrence.StatusText = "Open";
+                    occurrence.StatusColour = Color.FromHex("#00ff00");
                     SuccessOutcome = "Opened";
                     break;
                 case "Close":
-                    response.Status = 1;
-                    response.StatusText = "Closed";
-                    response.StatusColour = Color.FromHex("#990000");
+                    occurrence.Status = 1;
+                    occurrence.StatusText = "Closed";
+                    occurrence.StatusColour = Color.FromHex("#990000");
                     SuccessOutcome = "Closed";
                     break;
                 case "Delete":
@@ -222,9 +222,9 @@ namespace ZALTALIA.Core
                     }
                     else
                     {
-                        response.Status = 2;
-                        response.StatusText = "Delete";
-                        response.StatusColour = Color.FromHex( Settings.ButtonText);
+                        occurrence.Status = 2;
+                        occurrence.StatusText = "Delete";
+                        occurrence.StatusColour = Color.FromHex( Settings.ButtonText);
                         SuccessOutcome = "Deleted";
                     }
                     break;
@@ -234,8 +234,8 @@ namespace ZALTALIA.Core
             string statusData = JsonConvert.SerializeObject(new IncidentQuestions
             {
                 CoDB = Settings.CoDB,
-                IncidentID = response.IncidentID,
-                Status = response.Status,
+                IncidentID = occurrence.IncidentID,
+                Status = occurrence.Status,
                 StaffID = Settings.StaffID,
                 BrowserVersion = Settings.BrowserVersion
             });
@@ -251,35 +251,35 @@ namespace ZALTALIA.Core
             {
                 loading.Hide();
 
-                await DisplayAlert("Submitted", "You have successfully updated occurrence " + response.IncidentID + " " + response.Title + "'s status to " + SuccessOutcome + ".", "Ok");
+                await DisplayAlert("Submitted", "You have successfully updated occurrence " + occurrence.IncidentID + " " + occurrence.Title + "'s status to " + SuccessOutcome + ".", "Ok");
 
                 await ViewOccurrence(CurrentShift);
 
                 if (ChildOccurrenceFrame.IsVisible)
                 {
-                    var businessUnitsJson = JArray.Parse(HistoricalOccurencesRaw);
+                    var occurrencesJson = JArray.Parse(HistoricalOccurencesRaw);
 
-                    foreach (JObject root in businessUnitsJson.Children<JObject>())
+                    foreach (JObject root in occurrencesJson.Children<JObject>())
                     {
-                        IncidentQuestions bu = root.ToObject<IncidentQuestions>();
+                        IncidentQuestions childOccurrence = root.ToObject<IncidentQuestions>();
 
-                        if (bu.ParentID == response.ParentID)
+                        if (childOccurrence.ParentID == occurrence.ParentID)
                         {
-                            ChildOccurrences.Add(bu);
+                            ChildOccurrences.Add(childOccurrence);
 
-                            switch (bu.Status)
+                            switch (childOccurrence.Status)
                             {
                                 case 0:
-                                    bu.StatusText = "Open";
-                                    bu.StatusColour = Color.FromHex("#00ff00");
+                                    childOccurrence.StatusText = "Open";
+                                    childOccurrence.StatusColour = Color.FromHex("#00ff00");
                                     break;
                                 case 1:
-                                    bu.StatusText = "Closed";
-                                    bu.StatusColour = Color.FromHex("#990000");
+                                    childOccurrence.StatusText = "Closed";
+                                    childOccurrence.StatusColour = Color.FromHex("#990000");
                                     break;
                                 default:
-                                    bu.StatusText = "Unknown";
-                                    bu.StatusColour = Color.FromHex(Settings.ButtonText);
+                                    childOccurrence.StatusText = "Unknown";
+                                    childOccurrence.StatusColour = Color.FromHex(Settings.ButtonText);
                                     break;
                             }
                         }
@@ -294,36 +294,36 @@ namespace ZALTALIA.Core
             {
                 loading.Hide();
 
-                await DisplayAlert("Failure", "An error has occured and occurrence " + response.IncidentID + " " + response.Title + "'s status has not been altered. Please try again later.", "Ok");
+                await DisplayAlert("Failure", "An error has occured and occurrence " + occurrence.IncidentID + " " + occurrence.Title + "'s status has not been altered. Please try again later.", "Ok");
 
                 await ViewOccurrence(CurrentShift);
             }
 
             if(ChildOccurrenceFrame.IsVisible)
             {
-                var businessUnitsJson = JArray.Parse(HistoricalOccurencesRaw);
+                var occurrencesJson = JArray.Parse(HistoricalOccurencesRaw);
 
-                foreach (JObject root in businessUnitsJson.Children<JObject>())
+                foreach (JObject root in occurrencesJson.Children<JObject>())
                 {
-                    IncidentQuestions bu = root.ToObject<IncidentQuestions>();
+                    IncidentQuestions childOccurrence = root.ToObject<IncidentQuestions>();
 
-                    if (bu.ParentID == response.ParentID)
+                    if (childOccurrence.ParentID == occurrence.ParentID)
                     {
-                        ChildOccurrences.Add(bu);
+                        ChildOccurrences.Add(childOccurrence);
 
-                        switch (bu.Status)
+                        switch (childOccurrence.Status)
                         {
                             case 0:
-                                bu.StatusText = "Open";
-                                bu.StatusColour = Color.FromHex("#00ff00");
+                                childOccurrence.StatusText = "Open";
+                                childOccurrence.StatusColour = Color.FromHex("#00ff00");
                                 break;
                             case 1:
-                                bu.StatusText = "Closed";
-                                bu.StatusColour = Color.FromHex("#990000");
+                                childOccurrence.StatusText = "Closed";
+                                childOccurrence.StatusColour = Color.FromHex("#990000");
                                 break;
                             default:
-                                bu.StatusText = "Unknown";
-                                bu.StatusColour = Color.FromHex(Settings.ButtonText);
+                                childOccurrence.StatusText = "Unknown";
+                                childOccurrence.StatusColour = Color.FromHex(Settings.ButtonText);
                                 break;
                         }
                     }
