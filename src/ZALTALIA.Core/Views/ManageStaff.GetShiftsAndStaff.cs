@@ -340,11 +340,11 @@ namespace ZALTALIA.Core
 
                 // Get shift staff from API and Deserialise
                 var client = await LetsGetData.GetDataAuth("https://api.rota.example/api/staff/GatherStaff/" + Settings.CoDB + "/" + RotaShiftID.ToString());
-                var kpmstaffdataobjects = client.Content.ReadAsStringAsync().Result;
+                var staffJson = client.Content.ReadAsStringAsync().Result;
 
                 if (client.IsSuccessStatusCode) {
                     if (client.Content.ReadAsStringAsync().Result != "[]") {
-                        var json = JArray.Parse(kpmstaffdataobjects);
+                        var json = JArray.Parse(staffJson);
                         var ListJson = json.Children<JObject>();
 
                         foreach (var item in ListJson) {
