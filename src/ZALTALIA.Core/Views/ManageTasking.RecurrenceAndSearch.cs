@@ -480,22 +480,22 @@ namespace ZALTALIA.Core
             // text new value, if the text is in any of the task names then add it to the tasks list
             var tasks = new List<NFCAll>();
 
-            foreach (Grouping<string, NFCAll> offerGroup in GroupedTasks)
+            foreach (Grouping<string, NFCAll> taskGroup in GroupedTasks)
             {
-                foreach (NFCAll ncj in offerGroup)
+                foreach (NFCAll task in taskGroup)
                 {
-                    if ((e.NewTextValue != null) && (ncj.TaskDescription.ToLower() + ncj.GroupDescription.ToLower()).Contains(e.NewTextValue.ToLower()))
+                    if ((e.NewTextValue != null) && (task.TaskDescription.ToLower() + task.GroupDescription.ToLower()).Contains(e.NewTextValue.ToLower()))
                     {
-                        tasks.Add(ncj);
+                        tasks.Add(task);
                     }
                 }
             }
 
             // set the observable collection datasource to the listview
             var grouped = new ObservableCollection<Grouping<object, NFCAll>>(
-                from shiftContents in tasks
-                group shiftContents by shiftContents.GroupDescription into offerGroup
-                select new Grouping<object, NFCAll>(offerGroup.Key, offerGroup)
+                from task in tasks
+                group task by task.GroupDescription into taskGroup
+                select new Grouping<object, NFCAll>(taskGroup.Key, taskGroup)
             );
 
             // bind listview
