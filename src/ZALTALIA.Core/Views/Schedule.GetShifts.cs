@@ -39,10 +39,9 @@ namespace ZALTALIA.Core
                 /// Check if connected to the internet and get the shifts
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet || Connectivity.NetworkAccess == NetworkAccess.Unknown)
                 {
-                    var getshifts = await LetsGetData.GetDataAuth("https://www.rota-service.example/app/rota/GetScheduledShifts/" + Settings.CoDB + "/" + Settings.StaffID + "/" + 0 + "/" + 0);
+                    var response = await LetsGetData.GetDataAuth("https://www.rota-service.example/app/rota/GetScheduledShifts/" + Settings.CoDB + "/" + Settings.StaffID + "/" + 0 + "/" + 0);
 
                     /// Extract JSON response from server and check success
-                    var response = getshifts;
                     var values = response.Content.ReadAsStringAsync().Result;
                     if (response.IsSuccessStatusCode && response.Content.ReadAsStringAsync().Result != "[]")
                     {
