@@ -240,7 +240,7 @@ namespace ZALTALIA.Core
                                         parsedShift.UnconfirmedVisibility = true;
                                         parsedShift.Unconfirmed = "Shared shift, click to accept!";
                                         break;
-                                    case 99:
+                                    case _absenceCode:
                                         parsedShift.Option = "Leave";
                                         break;
                                     case 7:
