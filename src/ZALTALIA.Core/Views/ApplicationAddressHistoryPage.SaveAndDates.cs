@@ -23,7 +23,7 @@ namespace ZALTALIA.Core
                     // ignored
                 }
 
-                var name = ((Xamarin.Forms.View) sender as Button).ClassId;
+                var name = (sender as Button).ClassId;
                 var ahObject = new Address();
 
                 //using the class Name Of The Button
