@@ -50,7 +50,7 @@ namespace ZALTALIA.Core
                     var Message = ShiftSwapPost.Content.ReadAsStringAsync().Result;
                     if (ShiftSwapPost.IsSuccessStatusCode == true)
                     {
-                        var Text = (ZALTALIA.Core.Helpers.Settings.FirstName + " " + ZALTALIA.Core.Helpers.Settings.LastName + " confirmed shared shift " + Shift.ShiftShareID.ToString() + " at " + Shift.VenueName + ".").ToString();
+                        var Text = ZALTALIA.Core.Helpers.Settings.FirstName + " " + ZALTALIA.Core.Helpers.Settings.LastName + " confirmed shared shift " + Shift.ShiftShareID.ToString() + " at " + Shift.VenueName + ".";
                         new Audit().AuditLog(Text);
                         await DisplayAlert("Confirmed Shift", "You have confirmed you will attend " + Shift.VenueName + " at " + Shift.ShiftStart + ".", "Ok");
                         await GetShifts();
@@ -63,7 +63,7 @@ namespace ZALTALIA.Core
                 catch (Exception ex)
                 {
                     await DisplayAlert("Alert", "Failed to Confirm", "OK");
-                    var Text = ("There was a critical error whilst confirming shared shift (Schedule): " + Shift.ShiftShareID.ToString() + " : " + ex.Message).ToString();
+                    var Text = "There was a critical error whilst confirming shared shift (Schedule): " + Shift.ShiftShareID.ToString() + " : " + ex.Message;
                     new Audit().AuditLog(Text);
                     await GetShifts();
                 }
@@ -139,7 +139,7 @@ namespace ZALTALIA.Core
                     {
                         load.Hide();
                         await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
-                        var Text = ("There was a server error whilst gathering an occurrence: " + ShiftResponse.Content.ReadAsStringAsync().Result).ToString();
+                        var Text = "There was a server error whilst gathering an occurrence: " + ShiftResponse.Content.ReadAsStringAsync().Result;
                         new Audit().AuditLog(Text);
                         return;
                     }
@@ -156,14 +156,14 @@ namespace ZALTALIA.Core
                     load.Hide();
                     await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
 
-                    var Text = ("There was a critical error whilst gathering occurrence data (Schedule): " + ex.Message).ToString();
+                    var Text = "There was a critical error whilst gathering occurrence data (Schedule): " + ex.Message;
                     new Audit().AuditLog(Text);
                 }
                 ((ListView)sender).SelectedItem = null;
             }
             catch (Exception ex)
             {
-                var Text = ("There was an error whilst selecting an item (Schedule): " + ex.Message).ToString();
+                var Text = "There was an error whilst selecting an item (Schedule): " + ex.Message;
                 new Audit().AuditLog(Text);
             }
         }
@@ -187,7 +187,7 @@ namespace ZALTALIA.Core
                 {
                     load.Hide();
                     await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
-                    var Text = ("There was a server error whilst gathering an occurrence: " + ShiftResponse.Content.ReadAsStringAsync().Result).ToString();
+                    var Text = "There was a server error whilst gathering an occurrence: " + ShiftResponse.Content.ReadAsStringAsync().Result;
                     new Audit().AuditLog(Text);
                     return;
                 }
@@ -197,7 +197,7 @@ namespace ZALTALIA.Core
             {
                 load.Hide();
                 await DisplayAlert("Alert", "There has been an error whilst gathering your occurrence data, please try again later", "Ok");
-                var Text = ("There was a critical error whilst gathering occurrence data (Schedule): " + ex.Message).ToString();
+                var Text = "There was a critical error whilst gathering occurrence data (Schedule): " + ex.Message;
                 new Audit().AuditLog(Text);
                 return;
             }
@@ -300,7 +300,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                var Text = ("Failure whilst taking a photo(Schedule): " + ex.Message + ".").ToString();
+                var Text = "Failure whilst taking a photo(Schedule): " + ex.Message + ".";
                 new Audit().AuditLog(Text);
                 return null;
             }
@@ -352,7 +352,7 @@ namespace ZALTALIA.Core
             catch (Exception ex)
             {
                 Loading.Hide();
-                var Text = ("There has been an error during the selfie upload process (Schedule): " + ex.Message + ".").ToString();
+                var Text = "There has been an error during the selfie upload process (Schedule): " + ex.Message + ".";
                 new Audit().AuditLog(Text);
             }
         }
