@@ -116,7 +116,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string er = "There was an error whilst refreshing work history (History): " + ex.Message.ToString();
+                string er = "There was an error whilst refreshing work history (History): " + ex.Message;
                 Audit audit = new Audit();
                 audit.AuditLog(er);
             }
@@ -138,7 +138,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string er = "There was an error whilst refreshing notifications (History): " + ex.Message.ToString();
+                string er = "There was an error whilst refreshing notifications (History): " + ex.Message;
                 Audit audit = new Audit();
                 audit.AuditLog(er);
             }
@@ -173,7 +173,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string er = "There was an error whilst selecting items (Work History): " + ex.Message.ToString();
+                string er = "There was an error whilst selecting items (Work History): " + ex.Message;
                 Audit audit = new Audit();
                 audit.AuditLog(er);
             }
@@ -240,7 +240,7 @@ namespace ZALTALIA.Core
             catch (Exception ex)
             {
                 await DisplayAlert("No messages", "There are no messages for you", "OK");
-                string er = "There was an error whilst getting notification history (History): " + ex.Message.ToString();
+                string er = "There was an error whilst getting notification history (History): " + ex.Message;
                 Audit audit = new Audit();
                 audit.AuditLog(er);
             }
@@ -262,7 +262,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string er = "There was an error whilst selecting notification history (History): " + ex.Message.ToString();
+                string er = "There was an error whilst selecting notification history (History): " + ex.Message;
                 Audit audit = new Audit();
                 audit.AuditLog(er);
             }
@@ -302,7 +302,7 @@ namespace ZALTALIA.Core
                 catch(Exception ex)
                 {
                     await DisplayAlert("Alert", "Failed to Confirm", "OK");
-                    string er = "There was a critical error whilst confirming shared shift (History): " + Settings.ShiftShareID.ToString() + " : " + ex.Message.ToString();
+                    string er = "There was a critical error whilst confirming shared shift (History): " + Settings.ShiftShareID.ToString() + " : " + ex.Message;
                     Audit audit = new Audit();
                     audit.AuditLog(er);
                     await GetWorkHistory();
@@ -341,7 +341,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string er = "There was an error whilst marking as complete (History): " + ex.Message.ToString();
+                string er = "There was an error whilst marking as complete (History): " + ex.Message;
                 Audit audit = new Audit();
                 audit.AuditLog(er);
             }
