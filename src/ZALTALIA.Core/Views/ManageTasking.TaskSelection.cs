@@ -88,7 +88,7 @@ namespace ZALTALIA.Core
             }
             catch (Exception ex)
             {
-                string logdetails = "There was an error whilst selecting an item (Manage Tasking): " + ex.Message.ToString();
+                string logdetails = "There was an error whilst selecting an item (Manage Tasking): " + ex.Message;
                 new Audit().AuditLog(logdetails);
             }
         }
@@ -541,7 +541,7 @@ namespace ZALTALIA.Core
             catch (Exception ex)
             {
                 IgnoreIndexChanges = false;
-                string logdetails = "There was an error during the loading of a task to edit (Manage Tasking)" + ex.Message.ToString();
+                string logdetails = "There was an error during the loading of a task to edit (Manage Tasking)" + ex.Message;
                 new Audit().AuditLog(logdetails);
                 load.Hide();
             }
