@@ -196,9 +196,8 @@ namespace ZALTALIA.Core
                 else
                 {
                     Stream image = await PadView.GetImageStreamAsync(SignatureImageFormat.Png);
-                    Stream stream = image;
                     MemoryStream ms = new MemoryStream();
-                    stream.CopyTo(ms);
+                    image.CopyTo(ms);
                     string finalText2 = Convert.ToBase64String(ms.ToArray());
                     dataUrl = "data:image/png;base64," + finalText2;
                 }
