@@ -270,8 +270,7 @@ namespace ZALTALIA.Core
             {
                 foreach (var Form in MyForms) //Loop through forms
                 {
-                    var anc = Form as Utils.IncidentForm;
-                    var formstr = anc.ID.ToString() + "¬" + anc.Description + "¬" + anc.Title + "¬" + anc.Deleted; //Join form variables together
+                    var formstr = Form.ID.ToString() + "¬" + Form.Description + "¬" + Form.Title + "¬" + Form.Deleted; //Join form variables together
                     Forms.Add(formstr); //Add form string to Forms 
                 }
 
@@ -542,8 +541,7 @@ namespace ZALTALIA.Core
             {
                 foreach (var Question in MyQuestions)
                 {
-                    var inc = Question as Utils.IncidentQuestions;
-                    var questionstr = inc.ID.ToString() + "¬" + inc.QuestionType.ToString() + "¬" + inc.Description + "¬" + inc.MaxLength.ToString() + "¬" + inc.Required.ToString() + "¬" + inc.FormID.ToString() + "¬" + inc.Deleted.ToString();
+                    var questionstr = Question.ID.ToString() + "¬" + Question.QuestionType.ToString() + "¬" + Question.Description + "¬" + Question.MaxLength.ToString() + "¬" + Question.Required.ToString() + "¬" + Question.FormID.ToString() + "¬" + Question.Deleted.ToString();
                     Questions.Add(questionstr);
                 }
 
