@@ -245,7 +245,7 @@ namespace ZALTALIA.Core
                         EditorBox.IsVisible = false;
                         break;
 
-                    case -2:
+                    case (int)QuestionType.HiddenEditor:
                         foreach (var sd in FormQuestions)
                         {
                             if (sd.ID == IncidentQuestionID)
@@ -487,7 +487,7 @@ namespace ZALTALIA.Core
             {
                 try
                 {
-                    IncidentQuestionType = -2;
+                    IncidentQuestionType = (int)QuestionType.HiddenEditor;
 
                     EditorTitle.Text = "Notes: ";
                     QuestionEditor.MaxLength = 999999;
