@@ -370,16 +370,7 @@ namespace ZALTALIA.Core
                 }
                 else if (CurrentlyEmployedHere == true)
                 {
-                    if (Device.RuntimePlatform == "iOS")
-                    { 
-                        this.TickBoxButton.Text = "No";
-                    }
-                    else
-                    {
-                        this.TickBoxButton.Text = "md-check-box-outline-blank";
-                    }
-                    CurrentlyEmployedHere = false;
-                    EndDateInput.IsEnabled = true;
+                    ResetCurrentlyEmployedTick();
                 }
                 
             }
