@@ -165,7 +165,7 @@ namespace ZALTALIA.Server
             return Router.Text("1");
         }
 
-        // FormAnswers: "{ID}¬{Description}¬{Title}¬{Deleted}"; ID 0 = new. Answers the forms now defined.
+        // FormAnswers: "{ID}¬{Description}¬{Title}¬{Deleted}¬{Type}"; ID 0 = new. Answers the forms now defined.
         static IResult SaveForms(Call c)
         {
             string coDB = c.Str("CoDB");
@@ -173,12 +173,13 @@ namespace ZALTALIA.Server
             foreach (JsonNode line in c.Body["FormAnswers"] as JsonArray ?? new JsonArray())
             {
                 string[] p = line.ToString().Split('¬');
-                if (p.Length < 4) return Results.BadRequest("Bad form line: " + line);
+                if (p.Length < 5) return Results.BadRequest("Bad form line: " + line);
                 JsonObject form = c.Data.Items("IncidentForms", coDB).FirstOrDefault(f => f["ID"].ToString() == p[0]);
-                if (form == null) c.Data.List("IncidentForms").Add(form = new JsonObject { ["CoDB"] = coDB, ["ID"] = c.Data.NextId(), ["Type"] = "Incident", ["IsChild"] = false });
+                if (form == null) c.Data.List("IncidentForms").Add(form = new JsonObject { ["CoDB"] = coDB, ["ID"] = c.Data.NextId(), ["IsChild"] = false });
                 form["Description"] = p[1];
                 form["Title"] = p[2];
                 form["Deleted"] = int.TryParse(p[3], out int d) ? d : 0;
+                form["Type"] = p[4];
             }
             return Forms(c, coDB);
         }

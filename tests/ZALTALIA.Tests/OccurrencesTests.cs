@@ -171,7 +171,7 @@ namespace ZALTALIA.Tests
             Assert.DoesNotContain(s.Data.Items("IncidentForms"), f => (string)f["Title"] == "Lost Property");
             s.Run("answer Ok", "tap Add", "answer Lost Property", "answer Items handed in", "answer Site Report");
             Assert.Contains("You have successfully updated these forms details", s.Screen);
-            Assert.Equal("Items handed in", (string)Form(s, "Lost Property")["Description"]);
+            Assert.Equal(("Items handed in", "2"), ((string)Form(s, "Lost Property")["Description"], (string)Form(s, "Lost Property")["Type"]));
             s.Run("answer Ok", "select FormsList 1", "answer Edit Form Description/Type", "answer Patrol Log", "answer Two-hourly patrol",
                 "select FormsList 2", "answer Delete Form", "tap Save", "answer Ok");
             Assert.Equal("Two-hourly patrol", (string)Form(s, "Patrol Log")["Description"]);

@@ -270,7 +270,7 @@ namespace ZALTALIA.Core
             {
                 foreach (var Form in MyForms) //Loop through forms
                 {
-                    var formstr = Form.ID.ToString() + "¬" + Form.Description + "¬" + Form.Title + "¬" + Form.Deleted; //Join form variables together
+                    var formstr = Form.ID.ToString() + "¬" + Form.Description + "¬" + Form.Title + "¬" + Form.Deleted + "¬" + Form.Type; //Join form variables together
                     Forms.Add(formstr); //Add form string to Forms 
                 }
 
