@@ -508,12 +508,14 @@ namespace ZALTALIA.Core
                             if (Cancel == false)
                             {
                                 ((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text = MaxLength.ToString();
+                                MyQuestions.Add(new Utils.IncidentQuestions { QuestionType = QuestionTypeInt, Description = QuestionDescription, MaxLength = MaxLength, FormID = FormID });
                                 await UploadQuestions();
                             }
                         }
                         else if (Cancel == false)
                         {
                             MaxLength = Convert.ToInt32(((Xamarin.Forms.Entry)FindByName("QuestionMaxLengthText")).Text);
+                            MyQuestions.Add(new Utils.IncidentQuestions { QuestionType = QuestionTypeInt, Description = QuestionDescription, MaxLength = MaxLength, FormID = FormID });
                             await UploadQuestions();
                         }
                     }
