@@ -57,9 +57,15 @@ namespace ZALTALIA.Tests
             s.Dismiss();
             s.Run("push", "answer Confirm", "answer Confirm", "answer Ok", "menu Schedule");
             Assert.Contains(Rota.Start(offered[1]).ToString("dddd, dd MMMM yyyy") + " | North Gate Retail Park", s.Screen);
+            Assert.False((bool)s.Data.Items("Notifications").Last()["Highlight"]);
             s.Run("push", "answer Dismiss");
             Assert.Equal(0, Store.L(offered[0]["StaffID"]));
             Assert.NotEqual(0, Store.L(offered[0]["ShiftShareID"]));
+            Push.Send(s.Data, "ZAL042", 102, "Shift available", "Shift available again", Store.L(offered[0]["ShiftShareID"]));
+            s.Run("push", "answer Confirm", "answer Cancel");
+            Assert.Contains("Your shift has not been confirmed", s.Screen);
+            s.Run("answer Ok");
+            Assert.True((bool)s.Data.Items("Notifications").Last()["Highlight"]);
         }
     }
 }

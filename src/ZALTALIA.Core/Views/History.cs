@@ -71,7 +71,6 @@ namespace ZALTALIA.Core
                         if (await UserDialogs.Instance.ConfirmAsync(Settings.NotificationBody, Settings.NotificationTitle, "Confirm", "Dismiss"))
                         {
                             await ConfirmSharedShift();
-                            await MarkComplete();
                         }
                     }
                 }
@@ -295,6 +294,7 @@ namespace ZALTALIA.Core
                         audit.AuditLog(Message2);
                         await DisplayAlert("Confirmed Shift", "You have confirmed the following " + Settings.NotificationBody + ".", "Ok");
                         await GetNotificationHistory();
+                        await MarkComplete();
                     }
                     else
                         await DisplayAlert("Shift confirmation unsuccessful.", "Your attempt to confirm your shift was unsuccessful. Please try again later or contact DORRERIA for help.", "OK");
