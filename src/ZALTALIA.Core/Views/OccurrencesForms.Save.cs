@@ -350,7 +350,7 @@ namespace ZALTALIA.Core
                         }
                         else
                         {
-                            if (StayOnOccurrences)
+                            if (StayOnOccurrences == false)
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
