@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
+using ZALTALIA.Server;
 
 namespace ZALTALIA.Tests
 {
@@ -116,6 +117,13 @@ namespace ZALTALIA.Tests
             s.Run("tap Sign", "sign PadView", "tap Save");
             Assert.Contains("StaffHandbook.pdf", s.Screen);
             Assert.NotNull(s.Data.Staff("ZAL042", 101)["PrivacyPolicyConfirmed"]);
+            var handbook = s.Data.Items("PolicyDocs").Single(d => Store.L(d["ID"]) == 501);
+            s.Data.List("PolicyDocs").Remove(handbook);
+            s.Run("tap Sign", "sign PadView", "tap Save");
+            Assert.Contains("There was an error whilst saving your signature", s.Screen);
+            s.Run("answer Ok");
+            Assert.Contains("StaffHandbook.pdf", s.Screen);
+            s.Data.List("PolicyDocs").Add(handbook);
             s.Run("tap Sign", "sign PadView", "tap Save", "answer Ok");
             Assert.Contains("HealthandSafetyPolicy.pdf", s.Screen);
             s.Run("tap Sign", "sign PadView", "tap Save", "answer Ok");

@@ -555,6 +555,7 @@ namespace ZALTALIA.Core
                             PDFView.IsVisible = true;
                             PadView.IsVisible = false;
                             SaveSignButton.Text = "Sign";
+                            return;
                         }
                     }
                     catch (Exception exc)
@@ -568,6 +569,7 @@ namespace ZALTALIA.Core
                         SaveSignButton.Text = "Sign";
                         LocalPDFLink = "";
                         _loadingDialog.Hide();
+                        return;
                     }
                     if (DocumentsToSign.Count > 0)
                     {
