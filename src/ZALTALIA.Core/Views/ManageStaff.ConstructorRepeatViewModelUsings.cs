@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Extensions;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
         public ManageStaff()

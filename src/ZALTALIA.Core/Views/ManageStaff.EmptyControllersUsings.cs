@@ -11,7 +11,6 @@ using Acr.UserDialogs;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
     }

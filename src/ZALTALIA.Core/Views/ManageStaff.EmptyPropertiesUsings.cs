@@ -7,7 +7,6 @@ using System.Net.Http;
 
 namespace ZALTALIA.Core
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ManageStaff : ContentPage
 	{
 		

@@ -10,7 +10,6 @@ using ZALTALIA.Resources;
 
 namespace ZALTALIA.Core
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManageStaff : ContentPage
     {
     }
